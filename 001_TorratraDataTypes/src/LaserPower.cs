@@ -1,0 +1,11 @@
+namespace Torratra.DataTypes
+{
+    /// <summary>
+    /// Off is 0, so an unset field of this type reads Off.
+    /// </summary>
+    public enum LaserPower
+    {
+        Off,
+        On
+    }
+}

@@ -1,0 +1,87 @@
+using Torratra.Common;
+using System;
+
+
+namespace OperatingProcedures
+{
+    /// <summary>
+    /// Procedure acquisition settings; the constructor fills every field, so a new instance is
+    /// usable without further setup.
+    /// </summary>
+    public class AcquisitionMethod
+    {
+        public AcquisitionMethod()
+        {
+            Guid = Guid.NewGuid();
+            Name = "DefaultName";
+
+            Calibrated = true;
+            AutoIntegration = false;
+            // Extensions.Zero is given the property's current value, which is still
+            // default(TimeSpan) at this point.
+            MaxIntegrationTime = Extensions.Zero(MaxIntegrationTime);
+            // The default integration time is 200 milliseconds.
+            IntegrationTime = new TimeSpan(0, 0, 0, 0, 200);
+            LaserPower = 1;
+            InternalAverages = 1;
+            Reference = true;
+            ReferenceOnce = false;
+            Count = 1;
+            DelayTime = Extensions.Zero(DelayTime);
+            DelayAfter = false;
+            Raster = true;
+        }
+
+        public Guid Guid { get; set; }
+
+        public string Name { get; set; }
+
+        public bool Calibrated { get; set; }
+
+        public bool AutoIntegration { get; set; }
+
+        public TimeSpan MaxIntegrationTime { get; set; }
+
+        public TimeSpan IntegrationTime { get; set; }
+
+        public int LaserPower { get; set; }
+
+        public int InternalAverages { get; set; }
+
+        public bool Reference { get; set; }
+
+        public bool ReferenceOnce { get; set; }
+
+        public int Count { get; set; }
+
+        public TimeSpan DelayTime { get; set; }
+
+        public bool DelayAfter { get; set; }
+
+        public bool Raster { get; set; }
+
+        /// <summary>
+        /// Overwrites every field, including Guid, so afterwards this instance carries the source's
+        /// identity.
+        /// </summary>
+        public void Copy(AcquisitionMethod oldAcquisitionMethod)
+        {
+            // CloneObject is applied to value-typed fields too; for those, assigning alone would
+            // already copy.
+            Guid = oldAcquisitionMethod.Guid.CloneObject();
+            Name = oldAcquisitionMethod.Name.CloneObject();
+            Calibrated = oldAcquisitionMethod.Calibrated.CloneObject();
+            AutoIntegration = oldAcquisitionMethod.AutoIntegration.CloneObject();
+            MaxIntegrationTime = oldAcquisitionMethod.MaxIntegrationTime.CloneObject();
+            IntegrationTime = oldAcquisitionMethod.IntegrationTime.CloneObject();
+            LaserPower = oldAcquisitionMethod.LaserPower.CloneObject();
+            InternalAverages = oldAcquisitionMethod.InternalAverages.CloneObject();
+            Reference = oldAcquisitionMethod.Reference.CloneObject();
+            ReferenceOnce = oldAcquisitionMethod.ReferenceOnce.CloneObject();
+            Count = oldAcquisitionMethod.Count.CloneObject();
+            DelayTime = oldAcquisitionMethod.DelayTime.CloneObject();
+            DelayAfter = oldAcquisitionMethod.DelayAfter.CloneObject();
+            Raster = oldAcquisitionMethod.Raster.CloneObject();
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Infragistics.Windows.DataPresenter;
+using Helpers;
+
+using System.Windows.Markup;
+using Microsoft.Win32;
+using WpfComponents.UserWindows;
+using WpfComponents.Windows;
+using WpfComponents.UserWindows.OperatingProcedure;
+using DataTypes;
+using Common.Constants;
+
+
+
+namespace WpfComponents.UserControls.OperatingProcedures
+{
+    /// <summary>
+    /// Interaction logic for OperatingProcedureManagerUc.xaml
+    /// </summary>
+    public partial class OperatingProcedureManagerUc : UserControl
+    {
+        public OperatingProcedureManagerUc()
+        {
+            this.InitializeComponent();
+            // Assigning Resources replaces this control's own dictionary with the application-wide
+            // one. It runs after InitializeComponent has loaded the XAML.
+            Resources = (ResourceDictionary)Application.Current.Resources;
+            OPFieldLayout.Settings.RecordSelectorLocation = RecordSelectorLocation.Default;
+        }
+
+        /// <summary>
+        /// Right-clicking a row selects it and makes it active, so the grid's context menu opens
+        /// with that clicked record current.
+        /// </summary>
+        private void DataRecordPresenter_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var record = sender as DataRecordPresenter;
+            if (record != null)
+            {
+                record.Record.IsSelected = true;
+                record.Record.IsActive = true;
+            }
+        }
+
+    }
+
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using WpfComponents.UserWindows.ServicePortal;
+using Registration.Commands;
+using DataTypes;
+using Records;
+using Infragistics.Windows.DataPresenter;
+using WpfComponents.Windows;
+using Helpers;
+using WpfComponents.UserWindows;
+using WpfComponents.Helpers;
+
+namespace WpfComponents.UserControls.ServicePortal
+{
+    /// <summary>
+    /// Interaction logic for Terminal.xaml
+    /// </summary>
+    public partial class Terminal : System.Windows.Controls.UserControl
+    {
+        public Terminal()
+        {
+            // InitializeComponent creates the controls declared in Terminal.xaml, so named fields
+            // such as Terminal_TerminalListView stay null until it has run.
+            InitializeComponent();
+        }
+    }
+}
