@@ -1,5 +1,6 @@
 namespace Torratra.DataTypes
 {
+    [System.Serializable]
     public class FileTypes
     {
         /// <summary>

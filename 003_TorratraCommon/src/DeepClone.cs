@@ -9,7 +9,7 @@ namespace Torratra.Common
         /// Round-trips through BinaryFormatter, so T and everything it references must be marked
         /// serializable or Serialize throws.
         /// </summary>
-        public static T CloneObject<T>(T obj)
+        public static T CloneObject<T>(this T obj)
         {
             using (MemoryStream ms = new MemoryStream())
             {

@@ -1,10 +1,11 @@
 using Torratra.Common;
 
-namespace OperatingProcedures
+namespace Torratra.DataTypes.OperatingProcedures
 {
     /// <summary>
     /// Start and End are stored as given; nothing checks that Start is at most End.
     /// </summary>
+    [System.Serializable]
     public class Region 
     {
         public Region(float start, float end)

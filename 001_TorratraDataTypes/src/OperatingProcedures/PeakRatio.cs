@@ -1,11 +1,12 @@
 using Torratra.Common;
 using System.Collections.Generic;
 
-namespace OperatingProcedures
+namespace Torratra.DataTypes.OperatingProcedures
 {
     /// <summary>
     /// Two peak locations with the acceptable ratio ranges, each given as a Region.
     /// </summary>
+    [System.Serializable]
     public class PeakRatio
     {
         public PeakRatio(float peakOneLocation, float peakTwoLocation, List<Region> expectedRatios)

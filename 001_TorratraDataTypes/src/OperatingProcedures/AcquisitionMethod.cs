@@ -2,7 +2,7 @@ using Torratra.Common;
 using System;
 
 
-namespace OperatingProcedures
+namespace Torratra.DataTypes.OperatingProcedures
 {
     /// <summary>
     /// Procedure acquisition settings; the constructor fills every field, so a new instance is

@@ -1,11 +1,12 @@
 using Torratra.Common;
 
-namespace OperatingProcedures
+namespace Torratra.DataTypes.OperatingProcedures
 {
     /// <summary>
     /// Holds one identification model; each constructor sets one of Pearson or RatioMethod and
     /// nulls the other.
     /// </summary>
+    [System.Serializable]
     public class Models
     {
         public Models(Pearson pearson)

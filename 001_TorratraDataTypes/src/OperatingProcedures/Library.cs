@@ -1,8 +1,9 @@
 using Torratra.Common;
 using System;
 
-namespace OperatingProcedures
+namespace Torratra.DataTypes.OperatingProcedures
 {
+    [System.Serializable]
     public class Library
     {
         /// <summary>

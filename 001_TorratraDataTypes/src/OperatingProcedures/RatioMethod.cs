@@ -1,11 +1,12 @@
 using Torratra.Common;
 using System.Collections.Generic;
 
-namespace OperatingProcedures
+namespace Torratra.DataTypes.OperatingProcedures
 {
     /// <summary>
     /// Peak-ratio model; the default constructor gives an empty list, not null.
     /// </summary>
+    [System.Serializable]
     public class RatioMethod
     {
         public RatioMethod()

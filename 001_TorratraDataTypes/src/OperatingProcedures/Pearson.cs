@@ -1,11 +1,12 @@
 using Torratra.Common;
 using System.Collections.Generic;
 
-namespace OperatingProcedures
+namespace Torratra.DataTypes.OperatingProcedures
 {
     /// <summary>
     /// Correlation-search model settings; RegionOfInterest and LibrariesToSearch may be null.
     /// </summary>
+    [System.Serializable]
     public class Pearson
     {
         public Pearson()

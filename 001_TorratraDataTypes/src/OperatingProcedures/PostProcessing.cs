@@ -1,7 +1,7 @@
 using Torratra.Common;
 using System.Collections.Generic;
 
-namespace OperatingProcedures
+namespace Torratra.DataTypes.OperatingProcedures
 {
     /// <summary>
     /// There is no constructor, so CustomReference is null until assigned.

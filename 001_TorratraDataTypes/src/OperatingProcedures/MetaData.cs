@@ -1,7 +1,7 @@
 using Torratra.Common;
 using Torratra.DataTypes;
 
-namespace OperatingProcedures
+namespace Torratra.DataTypes.OperatingProcedures
 {
     /// <summary>
     /// Options for saving results; FileTypes starts as a fresh instance, so it is non-null by
