@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.DockManager.Events;
 using Torratra.DataTypes;
 using Torratra.Helpers;

@@ -2,9 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.DockManager.Events;
-using Infragistics.Windows.Helpers;
 using WpfComponents.BaseWpfControls;
 
 namespace WpfComponents.UserControls

@@ -2,15 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
-using Helpers;
 
 using System.Windows.Markup;
 using Microsoft.Win32;
-using WpfComponents.UserWindows;
-using WpfComponents.Windows;
-using WpfComponents.UserWindows.OperatingProcedure;
-using DataTypes;
-using Common.Constants;
 
 
 

@@ -12,7 +12,6 @@ using Torratra.Instruments.Controller;
 using Torratra.DataTypes;
 using Torratra.Instruments.Connections;
 using Torratra.Instruments.Devices;
-using WpfComponents.Properties;
 using System.Text;
 using Torratra.Records;
 

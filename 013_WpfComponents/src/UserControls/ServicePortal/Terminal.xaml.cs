@@ -1,15 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using WpfComponents.UserWindows.ServicePortal;
-using Registration.Commands;
-using DataTypes;
-using Records;
 using Infragistics.Windows.DataPresenter;
-using WpfComponents.Windows;
-using Helpers;
-using WpfComponents.UserWindows;
-using WpfComponents.Helpers;
 
 namespace WpfComponents.UserControls.ServicePortal
 {

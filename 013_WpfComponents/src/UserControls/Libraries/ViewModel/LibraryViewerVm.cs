@@ -1,7 +1,6 @@
 using System.Windows;
 using WpfComponents.BaseWpfDecorators;
 using Torratra.Helpers;
-using WpfComponents.UserControls.Libraries.Controllers;
 
 namespace WpfComponents.UserControls.Libraries.ViewModel
 {
