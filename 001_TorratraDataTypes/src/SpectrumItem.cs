@@ -654,6 +654,55 @@ namespace Torratra.DataTypes
             }
         }
 
+        /// <summary>
+        /// A new compliance sample (new id, version 1) from this spectrum: its data, the
+        /// instrument it came from, the settings it was taken with and its library matches.
+        /// </summary>
+        public Sample.Sample ToSample()
+        {
+            var sample = new Sample.Sample
+            {
+                Name = Name,
+                FirstWavenumber = FirstWavenumber,
+                Intensities = Intensities != null ? new List<float>(Intensities) : new List<float>()
+            };
+            sample.ComplianceMetaData.Created = new GlobalDateTime(AcquireDateTime.ToUniversalTime()).UnixTime;
+            sample.SampleMetaData.LotId = LotId;
+            sample.SampleMetaData.Comment = Comment;
+            sample.SampleMetaData.ReferenceIntensities = RefIntensities != null ? new List<float>(RefIntensities) : null;
+            sample.SampleSpectrometerData.SerialNumber = SerialNum;
+            sample.SampleSpectrometerData.LastCalibrationDateTime = new GlobalDateTime(LastCalDateTime.ToUniversalTime()).UnixTime;
+            sample.SampleSpectrometerData.LaserTemperature = LdTemp;
+            sample.SampleSpectrometerData.ImagerTemperature = ITemp;
+            sample.SampleSpectrometerData.PcbTemperature = PcbTemp;
+            sample.SampleVersionData.MqxFoxCreekVersion = FirmwareVersion;
+            sample.OperatingProcedure = new OperatingProcedures.OperatingProcedure
+            {
+                AcquisitionMethod =
+                {
+                    IntegrationTime = (float)IntTime,
+                    LaserPower = LaserPwr,
+                    InternalAverages = Averages,
+                    AutoIntegration = AutoInt,
+                    Calibrated = Calibrated,
+                    Reference = Referencing
+                },
+                PostProcessing = new OperatingProcedures.PostProcessing { Baseline = Baselined }
+            };
+            if (Correlations != null)
+            {
+                sample.Results = Correlations.Select(c => new Sample.SampleResult
+                {
+                    Name = c.Name,
+                    Intensities = c.Intensities != null ? new List<float>(c.Intensities) : new List<float>(),
+                    FirstWavenumber = c.FirstWavenumber,
+                    SourceLibraryName = c.SourceLibrary,
+                    ResultScore = c.MatchScore
+                }).ToList();
+            }
+            return sample;
+        }
+
         public static explicit operator SpectrumItem(List<float> listfloats)
         {
             // Uses the caller's list itself, so later changes on either side are shared.

@@ -33,6 +33,14 @@ namespace Torratra.Common
             {
                 Directory.CreateDirectory(_locations.Drivers);
             }
+            if (!Directory.Exists(_locations.Temp))
+            {
+                Directory.CreateDirectory(_locations.Temp);
+            }
+            if (!Directory.Exists(_locations.FirmwareUpgrade))
+            {
+                Directory.CreateDirectory(_locations.FirmwareUpgrade);
+            }
         }
 
         private DataLocations()
@@ -65,6 +73,21 @@ namespace Torratra.Common
         public string ErrorsFolder
         {
             get { return Path.Combine(CommonData, "errors"); }
+        }
+
+        public string Temp
+        {
+            get { return Path.Combine(CommonData, "Temp"); }
+        }
+
+        public string Diagnostics
+        {
+            get { return Path.Combine(CommonData, "Diagnostics"); }
+        }
+
+        public string FirmwareUpgrade
+        {
+            get { return Path.Combine(CommonData, "FirmwareUpgrade"); }
         }
 
         private static DataLocations _locations;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Torratra.Common
 {
@@ -59,6 +60,50 @@ namespace Torratra.Common
                 SystemLogger.Exception(_logger, SystemLogger.MemberLocation(), ex);
             }
             return serializedData;
+        }
+
+        /// <summary>
+        /// Serializes like Serialize but leaves out members whose value is null.
+        /// </summary>
+        public static string SerializeNull<T>(T data)
+        {
+            string serializedData = string.Empty;
+            try
+            {
+                serializedData = JsonConvert.SerializeObject(data, Formatting.Indented,
+                    new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+            }
+            catch (Exception ex)
+            {
+                SystemLogger.Exception(_logger, SystemLogger.MemberLocation(), ex);
+            }
+            return serializedData;
+        }
+
+        /// <summary>
+        /// True when the text parses as a JSON object or array; empty text and plain values are
+        /// not valid.
+        /// </summary>
+        public static bool IsValidJsonString(string data)
+        {
+            if (string.IsNullOrWhiteSpace(data))
+            {
+                return false;
+            }
+            string text = data.Trim();
+            if (!(text.StartsWith("{") && text.EndsWith("}")) && !(text.StartsWith("[") && text.EndsWith("]")))
+            {
+                return false;
+            }
+            try
+            {
+                JToken.Parse(text);
+                return true;
+            }
+            catch (JsonReaderException)
+            {
+                return false;
+            }
         }
 
         /// <summary>

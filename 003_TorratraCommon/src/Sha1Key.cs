@@ -35,6 +35,25 @@ namespace Torratra.Common
         }
 
         /// <summary>
+        /// The SHA1 hash of the UTF-16 bytes of the text, as signed by Rsa.SignData.
+        /// </summary>
+        public static byte[] ComputeHash(string text)
+        {
+            return _cryptoService.ComputeHash(Encoding.Unicode.GetBytes(text));
+        }
+
+        /// <summary>
+        /// A Guid made from the first 16 bytes of the text's hash, so the same name always gives
+        /// the same Guid.
+        /// </summary>
+        public static Guid GuidFromString(string text)
+        {
+            byte[] guidBytes = new byte[16];
+            Array.Copy(ComputeHash(text), guidBytes, guidBytes.Length);
+            return new Guid(guidBytes);
+        }
+
+        /// <summary>
         /// The unmanaged copy is zeroed and freed in finally even if conversion throws; an empty
         /// secure string yields an empty hash.
         /// </summary>

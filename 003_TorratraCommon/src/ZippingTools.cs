@@ -138,5 +138,48 @@ namespace Torratra.Common
             }
             return data;
         }
+
+        /// <summary>
+        /// Returns each file entry of the archive as its name with its contents, in archive order;
+        /// an archive that cannot be opened or read yields an empty list.
+        /// </summary>
+        public static List<Tuple<string, byte[]>> ExtractZipFileToListOfTuples(string zipFilePath, string zipPassword)
+        {
+            List<Tuple<string, byte[]>> list = new List<Tuple<string, byte[]>>();
+            try
+            {
+                using (FileStream fs = File.OpenRead(zipFilePath))
+                {
+                    using (ZipFile zipFile = new ZipFile(fs))
+                    {
+                        if (!string.IsNullOrEmpty(zipPassword))
+                        {
+                            zipFile.Password = zipPassword;
+                        }
+                        foreach (ZipEntry zipEntry in zipFile)
+                        {
+                            if (!zipEntry.IsFile)
+                            {
+                                continue;
+                            }
+                            using (Stream zipStream = zipFile.GetInputStream(zipEntry))
+                            {
+                                using (MemoryStream outMemory = new MemoryStream())
+                                {
+                                    StreamUtils.Copy(zipStream, outMemory, new byte[4096]);
+                                    list.Add(new Tuple<string, byte[]>(zipEntry.Name, outMemory.ToArray()));
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                SystemLogger.Exception(Logger, "ExtractZipFileToListOfTuples", ex);
+                list.Clear();
+            }
+            return list;
+        }
     }
 }

@@ -20,16 +20,17 @@ namespace Torratra.DataTypes.OperatingProcedures
             // Extensions.Zero is given the property's current value, which is still
             // default(TimeSpan) at this point.
             MaxIntegrationTime = Extensions.Zero(MaxIntegrationTime);
-            // The default integration time is 200 milliseconds.
-            IntegrationTime = new TimeSpan(0, 0, 0, 0, 200);
+            // The default integration time is 200 milliseconds, kept in seconds.
+            IntegrationTime = 0.2f;
             LaserPower = 1;
             InternalAverages = 1;
             Reference = true;
             ReferenceOnce = false;
             Count = 1;
-            DelayTime = Extensions.Zero(DelayTime);
+            DelayTime = 0;
             DelayAfter = false;
             Raster = true;
+            SmartTip = 0;
         }
 
         public Guid Guid { get; set; }
@@ -42,7 +43,10 @@ namespace Torratra.DataTypes.OperatingProcedures
 
         public TimeSpan MaxIntegrationTime { get; set; }
 
-        public TimeSpan IntegrationTime { get; set; }
+        /// <summary>
+        /// Integration time in seconds.
+        /// </summary>
+        public float IntegrationTime { get; set; }
 
         public int LaserPower { get; set; }
 
@@ -54,11 +58,19 @@ namespace Torratra.DataTypes.OperatingProcedures
 
         public int Count { get; set; }
 
-        public TimeSpan DelayTime { get; set; }
+        /// <summary>
+        /// Delay between acquisitions in seconds.
+        /// </summary>
+        public double DelayTime { get; set; }
 
         public bool DelayAfter { get; set; }
 
         public bool Raster { get; set; }
+
+        /// <summary>
+        /// Tip code of the attachment the procedure needs; 0 accepts any tip.
+        /// </summary>
+        public int SmartTip { get; set; }
 
         /// <summary>
         /// Overwrites every field, including Guid, so afterwards this instance carries the source's
@@ -82,6 +94,7 @@ namespace Torratra.DataTypes.OperatingProcedures
             DelayTime = oldAcquisitionMethod.DelayTime.CloneObject();
             DelayAfter = oldAcquisitionMethod.DelayAfter.CloneObject();
             Raster = oldAcquisitionMethod.Raster.CloneObject();
+            SmartTip = oldAcquisitionMethod.SmartTip;
         }
     }
 }

@@ -1,8 +1,7 @@
 using Torratra.Common;
 using System;
 using System.Collections.Generic;
-using System.Reflection.Emit;
-using System.Runtime.Serialization.Json;
+using Torratra.DataTypes.Signatures;
 
 namespace Torratra.DataTypes.OperatingProcedures
 {
@@ -22,6 +21,11 @@ namespace Torratra.DataTypes.OperatingProcedures
             PostProcessing = null;
             Models = null;
             Enabled = true;
+            Description = string.Empty;
+            long now = new GlobalDateTime(true).UnixTime;
+            ComplianceMetaData = new ComplianceMetaData { Created = now, LastModified = now };
+            LevelOneSignatures = new List<BaseSignature>();
+            LevelTwoSignatures = new List<BaseSignature>();
         }
 
         public Guid Guid { get; set; }
@@ -40,6 +44,30 @@ namespace Torratra.DataTypes.OperatingProcedures
 
         public List<Models> Models { get; set; }
 
+        public string Description { get; set; }
+
+        /// <summary>
+        /// The library versions the procedure identifies against; null when it does not
+        /// identify.
+        /// </summary>
+        public Identification Identification { get; set; }
+
+        /// <summary>
+        /// The training set the procedure verifies against; null when it does not verify.
+        /// </summary>
+        public Verification Verification { get; set; }
+
+        /// <summary>
+        /// Barcode rules for sample name and lot id; null when none are set.
+        /// </summary>
+        public SelectionCriteria SelectionCriteria { get; set; }
+
+        public ComplianceMetaData ComplianceMetaData { get; set; }
+
+        public List<BaseSignature> LevelOneSignatures { get; set; }
+
+        public List<BaseSignature> LevelTwoSignatures { get; set; }
+
 
         /// <summary>
         /// Copies all fields of input OperatingProcedure into current instance.
@@ -50,6 +78,16 @@ namespace Torratra.DataTypes.OperatingProcedures
             Guid = oldOperatingProcedure.Guid.CloneObject();
             Name = oldOperatingProcedure.Name.CloneObject();
             Version = oldOperatingProcedure.Version.CloneObject();
+            Enabled = oldOperatingProcedure.Enabled;
+            Description = oldOperatingProcedure.Description;
+            // These steps are optional: a null source means the step is absent, so null is
+            // copied (CloneObject cannot take null).
+            Identification = oldOperatingProcedure.Identification == null ? null : oldOperatingProcedure.Identification.CloneObject();
+            Verification = oldOperatingProcedure.Verification == null ? null : oldOperatingProcedure.Verification.CloneObject();
+            SelectionCriteria = oldOperatingProcedure.SelectionCriteria == null ? null : oldOperatingProcedure.SelectionCriteria.CloneObject();
+            ComplianceMetaData = oldOperatingProcedure.ComplianceMetaData == null ? null : oldOperatingProcedure.ComplianceMetaData.CloneObject();
+            LevelOneSignatures = oldOperatingProcedure.LevelOneSignatures == null ? null : oldOperatingProcedure.LevelOneSignatures.CloneObject();
+            LevelTwoSignatures = oldOperatingProcedure.LevelTwoSignatures == null ? null : oldOperatingProcedure.LevelTwoSignatures.CloneObject();
             // Copies into the existing child objects, so these must be non-null here.
             AcquisitionMethod.Copy(oldOperatingProcedure.AcquisitionMethod);
             MetaData.Copy(oldOperatingProcedure.MetaData);

@@ -7,7 +7,7 @@ namespace Torratra.DataTypes.OperatingProcedures
     /// Correlation-search model settings; RegionOfInterest and LibrariesToSearch may be null.
     /// </summary>
     [System.Serializable]
-    public class Pearson
+    public class Pearson : BaseModel
     {
         public Pearson()
         {
@@ -30,6 +30,14 @@ namespace Torratra.DataTypes.OperatingProcedures
             Name = name;
         }
         /// <summary>
+        /// Settings as edited on screen; no libraries to search and no expected top match.
+        /// </summary>
+        public Pearson(string name, double threshold, int resultsToDisplay, Region regionOfInterest)
+            : this(name, threshold, resultsToDisplay, regionOfInterest, null, string.Empty)
+        {
+        }
+
+        /// <summary>
         /// The region and list are stored as given, so the caller's objects stay shared with this
         /// instance.
         /// </summary>
@@ -43,11 +51,18 @@ namespace Torratra.DataTypes.OperatingProcedures
             Name = name;
         }
 
-        public string Name { get; set; }
-
         public double Threshold { get; set; }
 
         public int TopMatchReturnCount { get; set; }
+
+        /// <summary>
+        /// The number of top matches shown; the same value as TopMatchReturnCount.
+        /// </summary>
+        public int ResultsToDisplay
+        {
+            get { return TopMatchReturnCount; }
+            set { TopMatchReturnCount = value; }
+        }
 
         public Region RegionOfInterest { get; set; }
 

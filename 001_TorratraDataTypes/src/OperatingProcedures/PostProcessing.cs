@@ -14,14 +14,21 @@ namespace Torratra.DataTypes.OperatingProcedures
 
         public List<float> CustomReference { get; set; }
 
+        public string CustomSubtractionName { get; set; }
+
+        public List<float> CustomSubtraction { get; set; }
+
         /// <summary>
-        /// Unlike the other optional members, CustomReference is copied even when null.
+        /// The lists are copied even when null (CloneObject cannot take null, so null is
+        /// assigned directly).
         /// </summary>
         public void Copy(PostProcessing oldPostProcessing)
         {
             Smooth = oldPostProcessing.Smooth.CloneObject();
             Baseline = oldPostProcessing.Baseline.CloneObject();
-            CustomReference = oldPostProcessing.CustomReference.CloneObject();
+            CustomReference = oldPostProcessing.CustomReference == null ? null : oldPostProcessing.CustomReference.CloneObject();
+            CustomSubtractionName = oldPostProcessing.CustomSubtractionName;
+            CustomSubtraction = oldPostProcessing.CustomSubtraction == null ? null : oldPostProcessing.CustomSubtraction.CloneObject();
         }
 
     }

@@ -1,0 +1,19 @@
+using System;
+
+namespace Torratra.DataTypes.VirtualObjects.Signatures
+{
+    /// <summary>
+    /// Level-two signature row of a sample.
+    /// </summary>
+    public class DbSampleLevelTwoSignature : DbBaseSignature
+    {
+        public DbSampleLevelTwoSignature()
+        {
+        }
+
+        public DbSampleLevelTwoSignature(Guid eventId, Guid userId, string userName, string reason, string comment, byte[] signedHashValue, string rsaXmlParameters)
+            : base(2, eventId, userId, userName, reason, comment, signedHashValue, rsaXmlParameters)
+        {
+        }
+    }
+}
