@@ -9,6 +9,7 @@ namespace Torratra.DataTypes
     {
         InvalidInputData = 202,
         NotAnError = 0,
+        NoError = NotAnError,
         TestError = 1,
         InvalidCommmand = 100,
         ComTimeout = 101,
@@ -29,6 +30,10 @@ namespace Torratra.DataTypes
         ArgumentOutOfRangeException = 122,
         ArgumentException = 123,
         InvalidOperationException = 124,
+        INSTRUMENT_HARDWARE_ERROR = 125,
+        DEVICE_INTERLOCK_SAFETY_SWITCH_OPEN = 126,
+        ExceptionDisconnect = 127,
+        DisableDataCollectionAlreadyOn = 128,
 
         
         FilePathInvalid = 200,
@@ -36,9 +41,21 @@ namespace Torratra.DataTypes
         UploadLibrary = 202,
         InvalidData = 203,
         ActionAborted = 204,
+        USER_CANCELLED = 205,
+        FILE_CONTENTS_EMPTY = 206,
+        CAUGHT_EXCEPTION_ERROR = 207,
+        UNCAUGHT_ERROR = 208,
+        NULL_POINTER_PASSED = 209,
+        ErrorNullParameter = 210,
+        NullObject = 211,
+        EmptySpectrum = 212,
+        SpectrumEmpty = EmptySpectrum,
+        FlatLineIntensity = 213,
 
 
         GeneralExpection = 300,
+        GeneralException = GeneralExpection,
+        CODE_300 = GeneralExpection,
         ListUserLibraryFailed = 301,
         ListStjLibraryFailed = 302,
         ListUserLibraryContentsFailed = 303,
@@ -55,7 +72,8 @@ namespace Torratra.DataTypes
         RestartRequired = 314,
         DuplicateData = 315,
         UnknownDevice = 316,
-        FirmwareUpdateError = 317
+        FirmwareUpdateError = 317,
+        FirmwareOutOfSync = 318
     }
 
     /// <summary>

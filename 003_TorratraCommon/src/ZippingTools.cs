@@ -13,7 +13,20 @@ namespace Torratra.Common
 
         public static void FastZipDirectory(string sourceDirectory, string outPathName, bool openDirectory = false)
         {
+            FastZipDirectory(sourceDirectory, outPathName, false, openDirectory);
+        }
+
+        /// <summary>
+        /// With encrypt set, the archive is protected with the firmware package key
+        /// (SecurityStrings.FirmwarePackage).
+        /// </summary>
+        public static void FastZipDirectory(string sourceDirectory, string outPathName, bool encrypt, bool openDirectory)
+        {
             FastZip fastZip = new FastZip();
+            if (encrypt)
+            {
+                fastZip.Password = SecurityStrings.FirmwarePackage;
+            }
             fastZip.CreateZip(outPathName, sourceDirectory, true, null);
 
             // Stops here when the archive was not created, so no folder is opened.
@@ -31,13 +44,35 @@ namespace Torratra.Common
 
         public static void FastUnZipToDirectory(string zipFilePath, string targetDirectory, bool openDirectory = false)
         {
+            FastUnZipToDirectory(zipFilePath, targetDirectory, false, openDirectory);
+        }
+
+        /// <summary>
+        /// With encrypted set, the archive is opened with the firmware package key
+        /// (SecurityStrings.FirmwarePackage).
+        /// </summary>
+        public static void FastUnZipToDirectory(string zipFilePath, string targetDirectory, bool encrypted, bool openDirectory)
+        {
             FastZip fastZip = new FastZip();
+            if (encrypted)
+            {
+                fastZip.Password = SecurityStrings.FirmwarePackage;
+            }
             fastZip.ExtractZip(zipFilePath, targetDirectory, null);
 
             if (openDirectory && Directory.Exists(targetDirectory))
             {
                 Process.Start(targetDirectory);
             }
+        }
+
+        /// <summary>
+        /// With encrypt set, the archive is protected with the firmware package key
+        /// (SecurityStrings.FirmwarePackage).
+        /// </summary>
+        public static void ZipFiles(IEnumerable<string> files, string outPathName, bool encrypt, string comment, bool openDirectory = false)
+        {
+            ZipFiles(files, outPathName, encrypt ? SecurityStrings.FirmwarePackage : null, comment, openDirectory);
         }
 
         public static void ZipFiles(IEnumerable<string> files, string outPathName, string password, string comment, bool openDirectory = false)

@@ -12,6 +12,7 @@ namespace Torratra.DataTypes.Library
     /// A versioned set of reference spectra; as a training set it also carries the p-value model
     /// built from its samples.
     /// </summary>
+    [Serializable]
     public class Library
     {
         private const string _logger = "Torratra.DataTypes.Library.Library";

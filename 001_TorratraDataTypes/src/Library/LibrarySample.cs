@@ -8,6 +8,7 @@ namespace Torratra.DataTypes.Library
     /// <summary>
     /// A sample's spectrum as held in a library or training set.
     /// </summary>
+    [Serializable]
     public class LibrarySample
     {
         public LibrarySample()

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 namespace Torratra.DataTypes.OperatingProcedures
 {
+    using Library = Torratra.DataTypes.Library.Library;
+
     /// <summary>
     /// Correlation-search model settings; RegionOfInterest and LibrariesToSearch may be null.
     /// </summary>
