@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.DataPresenter.Events;
 using Torratra.DataTypes;
 using Torratra.Common;
 
