@@ -1,7 +1,7 @@
 // Stands in for the field layouts, settings and enums of the Infragistics WPF data presenter (not
-// served here). Only AutoGenerateFields, the fields' names, visibility, format, width, alignment,
-// editability and cell style, the record style and CellClickAction change what the grid shows; the
-// other settings are kept as given.
+// served here). Only AutoGenerateFields, SelectionTypeRecord, CellClickAction, DataItemUpdateTrigger,
+// the record style and the fields' names, visibility, format, alignment, editability and cell style
+// change what the grid does; the other settings are kept as given.
 using System.Collections.ObjectModel;
 using System.Windows;
 
