@@ -109,7 +109,7 @@ namespace WpfComponents.UserControls.ServicePortal
                 InstrumentParameters.Configure(device);
                 if (voltages != null)
                 {
-                    InstrumentGauges.Configure(voltages, device.Type);
+                    InstrumentGauges.Configure(voltages, device.Model.GetSpectrometerType());
                 }
                 
                 var status = new StringResponse(new ERR(), "Unknown");
