@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Torratra.DataTypes;
 using System.Diagnostics;
-using Common.Helpers;
 
 namespace Torratra.Processing
 {

@@ -5504,7 +5504,7 @@ namespace Torratra.Processing
                 sb.Append("\r\n\tAverage Peak Intensity: " + avgIntensities[i]);
                 sb.Append("\r\n\tStandard Deviation of Peak Intensity: " + stdIntensities[i]);
             }
-            recordHandler.TextFileSave(recordHandler.LastSaveFilePath, sb.ToString());
+            recordHandler.TextFileSave(RecordHandler.LastSaveFilePath, sb.ToString());
         }
 
         #endregion

@@ -14,7 +14,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Torratra.DataTypes;
 using Torratra.Common;
-using Torratra.Helpers;
+using UserSettings = Torratra.DataTypes.UserSettings;
 
 namespace Torratra.Records
 {
@@ -43,7 +43,7 @@ namespace Torratra.Records
         public object ObjectToSave { get; set; }
 
         //Save panel, this will allow for save without setting the location of the file
-        public string LastSaveFilePath { get; set; }
+        public static string LastSaveFilePath { get; set; }
 
         //outputs directory
         private string AutoSaveDirectory { get; set; }
@@ -79,7 +79,7 @@ namespace Torratra.Records
             try
             {
                 SaveFileDialog saveFile = new SaveFileDialog();
-                saveFile.Filter = GlobalStrings.IsVelvivel ? "RMN File (.rmn)|*.rmn|SPC File (.spc)|*.spc|ASCII File (.txt)|*.txt" : "RMN File (.rmn)|*.rmn|SPC File (.spc)|*.spc|ASCII File (.txt)|*.txt|LIB File (.lib)|*.lib|ALL (all)|*all";
+                saveFile.Filter = GlobalParams.IsVelvivel ? "RMN File (.rmn)|*.rmn|SPC File (.spc)|*.spc|ASCII File (.txt)|*.txt" : "RMN File (.rmn)|*.rmn|SPC File (.spc)|*.spc|ASCII File (.txt)|*.txt|LIB File (.lib)|*.lib|ALL (all)|*all";
                 saveFile.Title = "Save File";
                 saveFile.FileName = fileName;
                 saveFile.OverwritePrompt = true;
@@ -186,7 +186,7 @@ namespace Torratra.Records
                 OpenFileList.Clear();
 
                 OpenFileDialog openFile = new OpenFileDialog();
-                openFile.Filter = GlobalStrings.IsVelvivel ? "Spectral Files (*.rmn;*.spc;*.txt;)|*.rmn;*.spc;*.txt;" : "Spectral Files (*.rmn;*.spc;*.txt;*.lib;)|*.rmn;*.spc;*.txt;*.lib;";
+                openFile.Filter = GlobalParams.IsVelvivel ? "Spectral Files (*.rmn;*.spc;*.txt;)|*.rmn;*.spc;*.txt;" : "Spectral Files (*.rmn;*.spc;*.txt;*.lib;)|*.rmn;*.spc;*.txt;*.lib;";
                 openFile.Title = "Load File";
                 openFile.Multiselect = true;
                 var openResult = openFile.ShowDialog();

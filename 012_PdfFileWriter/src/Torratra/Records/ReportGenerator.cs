@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Torratra.Common;
 using Torratra.DataTypes;
 using PdfFileWriter;
 using System.Reflection;
@@ -25,10 +26,10 @@ namespace Torratra.Records
         private SpectrumItem _currentSpectrumItem;
         
         /// <summary>
-        /// Chooses which embedded logo resource is loaded for every report made afterwards, since
-        /// the property is static and shared by all instances.
+        /// Chooses which embedded logo resource is loaded for every report: the product flag that
+        /// App sets in GlobalParams.
         /// </summary>
-        public static bool IsVelvivel { get; set; } = false; //if Velvivel, then an alt header will be used.
+        public static bool IsVelvivel => GlobalParams.IsVelvivel; //if Velvivel, then an alt header will be used.
 
         #region Chart/Table Constants
 
