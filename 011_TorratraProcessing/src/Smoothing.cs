@@ -60,7 +60,7 @@ namespace Torratra.Processing
             }// end-for i
 
             //correct for negative values
-            var diff = Math.Abs(Accord.Math.Matrix.Min(retVal));
+            var diff = Math.Abs(Math.Min(0, Accord.Math.Matrix.Min(retVal)));
             for (int i = 0; i < retVal.Count(); i++)
             {
                 retVal[i] += diff;

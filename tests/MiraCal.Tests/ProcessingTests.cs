@@ -44,6 +44,8 @@ namespace MiraCal.Tests
             {
                 Assert.AreEqual(2.0, smoothed[i + 1] - smoothed[i], 1e-6, "step at " + i);
             }
+            // A spectrum with no negative values is not shifted.
+            Assert.AreEqual(line[500], smoothed[500], 1e-6);
         }
 
         [Test]
