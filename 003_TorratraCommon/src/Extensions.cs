@@ -16,5 +16,13 @@ namespace Torratra.Common
         {
             return timeSpan.Equals(new TimeSpan(0, 0, 0, 0, 0));
         }
+
+        /// <summary>
+        /// string.IsNullOrEmpty as an extension, so it can be called on a null text.
+        /// </summary>
+        public static bool IsNullOrEmpty(this string text)
+        {
+            return string.IsNullOrEmpty(text);
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace Torratra.Common
         /// Returns default(T) on a parse error after logging it, so callers cannot tell bad input
         /// from a JSON "null".
         /// </summary>
-        public static T Deserialize<T>(string data)
+        public static T Deserialize<T>(this string data)
         {
             T value = default(T);
             try

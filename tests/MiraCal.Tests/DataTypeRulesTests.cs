@@ -177,6 +177,15 @@ namespace MiraCal.Tests
         }
 
         [Test]
+        public void ModelTextNamesTheSpectrometerType()
+        {
+            Assert.AreEqual(SpectrometerType.QtAscend, "QT Ascend".GetSpectrometerType());
+            Assert.AreEqual(SpectrometerType.MxOrf60, "MX-ORF 60".GetSpectrometerType());
+            Assert.AreEqual(SpectrometerType.Raman, "Unknown 9".GetSpectrometerType());
+            Assert.AreEqual(SpectrometerType.Raman, ((string)null).GetSpectrometerType());
+        }
+
+        [Test]
         public void RxValidateCutsTheFramingAndRejectsShortReplies()
         {
             var rx = new RxValidate();
