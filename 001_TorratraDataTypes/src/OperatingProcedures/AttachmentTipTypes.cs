@@ -2,15 +2,15 @@ namespace Torratra.DataTypes.OperatingProcedures
 {
     /// <summary>
     /// Attachment tips an instrument can carry; the value is the tip code an operating procedure
-    /// stores (0: any tip).
+    /// stores (0: any tip). Codes above 1000 are the solid tips, which need a Class 3 instrument.
     /// </summary>
     public enum AttachmentTipTypes
     {
         None = 0,
         TipOne = 1,
         TipTwo = 2,
-        SolidTipOne = 3,
-        SolidTipTwo = 4
+        SolidTipOne = 1001,
+        SolidTipTwo = 1002
     }
 
     public static class AttachmentTipTypesHelper
