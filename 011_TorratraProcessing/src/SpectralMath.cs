@@ -2099,6 +2099,30 @@ namespace Torratra.Processing
         }
 
         /// <summary>
+        /// Baselines the first count intensities as BaselineSpectrumItem does.
+        /// </summary>
+        public static List<float> Baseline(List<float> intensities, int count, int width = 115)
+        {
+            return BaselineSpectrumItem(new SpectrumItem { Intensities = intensities.Take(count).ToList() }, width);
+        }
+
+        /// <summary>
+        /// Baselines the first count intensities of a spectrum with the default width.
+        /// </summary>
+        public static List<float> Baseline(SpectrumItem spectrumItem, int count)
+        {
+            return Baseline(spectrumItem.Intensities, count);
+        }
+
+        /// <summary>
+        /// Scales the intensities so that the largest is 1.
+        /// </summary>
+        public static List<double> Normalize(List<float> intensities)
+        {
+            return SpectralConvert.Normalize(intensities.Select(x => (double)x).ToList());
+        }
+
+        /// <summary>
         /// Running the alternate interp/baseline and subtracting the baseline from the base spectrum.
         /// </summary>
         /// <param name="spectrumItem"></param>
