@@ -10,5 +10,15 @@ namespace Torratra.Records
         public const string Spc = ".spc";
         public const string Txt = ".txt";
         public const string DotLib = ".lib";
+        public const string Json = ".json";
+        public const string Lrm = ".lrm";
+
+        /// <summary>
+        /// The protected record files: sample, library, training set and operating procedure.
+        /// </summary>
+        public const string Srmp = ".srmp";
+        public const string Lrmp = ".lrmp";
+        public const string Trmp = ".trmp";
+        public const string Ormp = ".ormp";
     }
 }

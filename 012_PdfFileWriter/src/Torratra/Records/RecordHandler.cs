@@ -13,6 +13,9 @@ using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Torratra.DataTypes;
+using Torratra.DataTypes.Library;
+using Torratra.DataTypes.OperatingProcedures;
+using Torratra.DataTypes.Sample;
 using Torratra.Common;
 using UserSettings = Torratra.DataTypes.UserSettings;
 
@@ -378,6 +381,71 @@ namespace Torratra.Records
             {
                 SystemLogger.Exception(_logger, "VcommFileDialog", e);
             }
+        }
+
+        public ERR SaveDatabaseDialog(ERR err, string fileName)
+        {
+            if (err.IsAnError) return err;
+
+            try
+            {
+                SaveFileDialog saveDatabase = new SaveFileDialog();
+                saveDatabase.Filter = "Database File (.db)|*.db";
+                saveDatabase.Title = "Backup Database";
+                saveDatabase.FileName = fileName;
+                saveDatabase.DefaultExt = ".db";
+                saveDatabase.OverwritePrompt = true;
+                var saveResult = saveDatabase.ShowDialog();
+                if (saveResult == null || (bool)!saveResult)
+                {
+                    err.SetError(ErrorCodeEnum.USER_CANCELLED);
+                    return err;
+                }
+
+                LastSaveFilePath = saveDatabase.FileName;
+            }
+            catch (Exception e)
+            {
+                SystemLogger.Exception(_logger, "SaveDatabaseDialog", e);
+            }
+
+            return err;
+        }
+
+        /// <summary>
+        /// The database file the user picks, or an empty string when cancelled.
+        /// </summary>
+        public string OpenDatabaseDialog()
+        {
+            var files = OpenAnyFileDialog(false, "Database File (*.db;)|*.db");
+            return files.Count == 1 ? files[0] : string.Empty;
+        }
+
+        /// <summary>
+        /// The files the user picks; an empty filter offers all files. Empty when cancelled.
+        /// </summary>
+        public List<string> OpenAnyFileDialog(bool multiselect, string filter)
+        {
+            var retval = new List<string>();
+            try
+            {
+                OpenFileDialog openFile = new OpenFileDialog();
+                openFile.Filter = string.IsNullOrEmpty(filter) ? "All Files (*.*)|*.*" : filter;
+                openFile.Title = "Load File";
+                openFile.Multiselect = multiselect;
+                openFile.InitialDirectory = Path.GetDirectoryName(LastSaveFilePath ?? string.Empty);
+                var openResult = openFile.ShowDialog();
+                if (openResult != null && (bool)openResult)
+                {
+                    retval.AddRange(openFile.FileNames);
+                }
+            }
+            catch (Exception e)
+            {
+                SystemLogger.Exception(_logger, "OpenAnyFileDialog", e);
+            }
+
+            return retval;
         }
         #endregion
 
@@ -1097,7 +1165,7 @@ namespace Torratra.Records
             return err;
         }
 
-        private ERR SaveRmnFile(ERR err, string filePath, List<SpectrumItem> spectrumItems)
+        public ERR SaveRmnFile(ERR err, string filePath, List<SpectrumItem> spectrumItems)
         {
             if (err.IsAnError) return err;
 
@@ -1415,6 +1483,249 @@ namespace Torratra.Records
             return err;
         }
 
+        #endregion
+
+        #region IMPORT EXPORT
+        /// <summary>
+        /// The protected record files: a zip protected with the program's key that holds the record
+        /// as JSON in one entry named after its kind. Libraries and training sets are both a
+        /// Library and differ by extension and entry.
+        /// </summary>
+        private static readonly Dictionary<string, Tuple<Type, string>> ProtectedKinds = new Dictionary<string, Tuple<Type, string>>
+        {
+            { RecordExtensions.Srmp, Tuple.Create(typeof(Sample), "Sample") },
+            { RecordExtensions.Lrmp, Tuple.Create(typeof(Library), "Library") },
+            { RecordExtensions.Trmp, Tuple.Create(typeof(Library), "TrainingSet") },
+            { RecordExtensions.Ormp, Tuple.Create(typeof(OperatingProcedure), "OperatingProcedure") },
+        };
+
+        /// <summary>
+        /// The spectral files a sample is also written to and read from, with their SwitchSave
+        /// format; any other extension of a sample means all formats.
+        /// </summary>
+        private static readonly Dictionary<string, int> SpectralFormats = new Dictionary<string, int>
+        {
+            { RecordExtensions.Rmn, 1 },
+            { RecordExtensions.Spc, 2 },
+            { RecordExtensions.Txt, 3 },
+            { RecordExtensions.DotLib, 4 },
+        };
+
+        /// <summary>
+        /// Asks where to export the record and writes it there. Null when the user cancels, else
+        /// whether it was written.
+        /// </summary>
+        public bool? Export<T>(T item, bool compliance, string fileName, string filter)
+        {
+            try
+            {
+                SaveFileDialog saveFile = new SaveFileDialog
+                {
+                    Filter = filter,
+                    Title = DataTypesStrings.Export,
+                    FileName = fileName,
+                    InitialDirectory = Path.GetDirectoryName(LastSaveFilePath ?? string.Empty),
+                    OverwritePrompt = true
+                };
+                var saveResult = saveFile.ShowDialog();
+                if (saveResult == null || (bool)!saveResult)
+                {
+                    return null;
+                }
+
+                LastSaveFilePath = saveFile.FileName;
+                return !Export(item, saveFile.FileName).IsAnError;
+            }
+            catch (Exception e)
+            {
+                SystemLogger.Exception(_logger, "Export", e);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Writes the record in the form its file extension names: protected, plain JSON, or for
+        /// a sample a spectral file.
+        /// </summary>
+        public ERR Export<T>(T item, string filePath)
+        {
+            var err = new ERR(false);
+            try
+            {
+                string extension = Path.GetExtension(filePath).ToLowerInvariant();
+                Tuple<Type, string> kind;
+                string json = JsonTools.Serialize(item);
+                if (ProtectedKinds.TryGetValue(extension, out kind) && kind.Item1 == typeof(T) && json.Length > 0)
+                {
+                    string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+                    Directory.CreateDirectory(folder);
+                    try
+                    {
+                        File.WriteAllText(Path.Combine(folder, kind.Item2 + RecordExtensions.Json), json);
+                        ZipFolder(filePath, folder, SecurityStrings.FirmwarePackage);
+                    }
+                    finally
+                    {
+                        Directory.Delete(folder, true);
+                    }
+                }
+                else if ((extension == RecordExtensions.Json) && json.Length > 0)
+                {
+                    File.WriteAllText(filePath, json);
+                }
+                else if (item is Sample && !ProtectedKinds.ContainsKey(extension))
+                {
+                    int format;
+                    SelectedSaveFormat = SpectralFormats.TryGetValue(extension, out format) ? format : 5;
+                    string path = format > 0 ? filePath.Substring(0, filePath.Length - extension.Length) : filePath;
+                    err = SwitchSave(err, path, new List<SpectrumItem> { (item as Sample).ToSpectrumItem() });
+                }
+                else
+                {
+                    err.SetError(ErrorCodeEnum.FilePathInvalid, filePath);
+                }
+            }
+            catch (Exception e)
+            {
+                SystemLogger.Exception(_logger, "Export", e);
+                err.SetError(ErrorCodeEnum.CAUGHT_EXCEPTION_ERROR, "Export");
+            }
+
+            return err;
+        }
+
+        /// <summary>
+        /// Asks for the files to import and reads them. Item2 is null when the user cancels, false
+        /// when a file is not a record of this kind, else true.
+        /// </summary>
+        public Tuple<List<T>, bool?> ImportList<T>(bool compliance, string filter)
+        {
+            var files = OpenAnyFileDialog(true, filter);
+            if (files.Count == 0)
+            {
+                return new Tuple<List<T>, bool?>(new List<T>(), null);
+            }
+
+            return ImportFiles<T>(files, compliance, filter);
+        }
+
+        /// <summary>
+        /// Reads records from files whose extensions the filter offers: protected files, and when
+        /// not in compliance mode plain JSON and, for samples, spectral files. Item2 is false at
+        /// the first file that is not a record of this kind.
+        /// </summary>
+        public Tuple<List<T>, bool?> ImportFiles<T>(IEnumerable<string> filePaths, bool compliance, string filter)
+        {
+            var items = new List<T>();
+            var offered = filter.Split('|').Where((part, index) => index % 2 == 1)
+                .SelectMany(patterns => patterns.Split(';')).Select(pattern => pattern.Trim().TrimStart('*').ToLowerInvariant()).ToList();
+            foreach (var filePath in filePaths)
+            {
+                string extension = Path.GetExtension(filePath).ToLowerInvariant();
+                Tuple<Type, string> kind;
+                List<T> read = null;
+                if (!offered.Contains(extension))
+                {
+                    read = null;
+                }
+                else if (ProtectedKinds.TryGetValue(extension, out kind))
+                {
+                    var entry = ZippingTools.ExtractZipFileToListOfTuples(filePath, SecurityStrings.FirmwarePackage)
+                        .FirstOrDefault(file => file.Item1 == kind.Item2 + RecordExtensions.Json);
+                    read = ReadRecord<T>(entry == null ? null : Encoding.UTF8.GetString(entry.Item2));
+                }
+                else if (!compliance && (extension == RecordExtensions.Json || extension == RecordExtensions.Lrm))
+                {
+                    read = ReadRecord<T>(File.ReadAllText(filePath));
+                }
+                else if (!compliance && typeof(T) == typeof(Sample) && SpectralFormats.ContainsKey(extension))
+                {
+                    read = LoadSpectralFile(filePath).Select(item => (T)(object)item.ToSample()).ToList();
+                }
+
+                if (read == null || read.Count == 0)
+                {
+                    return new Tuple<List<T>, bool?>(items, false);
+                }
+                items.AddRange(read);
+            }
+
+            return new Tuple<List<T>, bool?>(items, true);
+        }
+
+        /// <summary>
+        /// Asks for RMN files and reads each spectrum as a new sample; empty when cancelled.
+        /// </summary>
+        public List<Sample> ImportRmnAsSample()
+        {
+            string filter = "RMN File (.rmn)|*.rmn";
+            return ImportFiles<Sample>(OpenAnyFileDialog(true, filter), false, filter).Item1;
+        }
+
+        /// <summary>
+        /// Asks for a spectral file and writes the sample's spectrum to it; a cancel is no failure.
+        /// </summary>
+        public bool ExportSample(Sample sample)
+        {
+            var err = SaveFileDialog(new ERR(false), sample.Name);
+            if (err.ErrorCode == ErrorCodeEnum.USER_CANCELLED) return true;
+
+            string filePath = LastSaveFilePath;
+            string extension = Path.GetExtension(filePath).ToLowerInvariant();
+            if (SpectralFormats.ContainsKey(extension))
+            {
+                filePath = filePath.Substring(0, filePath.Length - extension.Length);
+            }
+            return !SwitchSave(err, filePath, new List<SpectrumItem> { sample.ToSpectrumItem() }).IsAnError;
+        }
+
+        /// <summary>
+        /// The record in the JSON, as a list of one; null when it is no record of this kind.
+        /// </summary>
+        private static List<T> ReadRecord<T>(string json)
+        {
+            if (string.IsNullOrEmpty(json)) return null;
+            try
+            {
+                var settings = new JsonSerializerSettings
+                {
+                    MissingMemberHandling = MissingMemberHandling.Error,
+                    ObjectCreationHandling = ObjectCreationHandling.Replace
+                };
+                T item = JsonConvert.DeserializeObject<T>(json, settings);
+                return item == null ? null : new List<T> { item };
+            }
+            catch (JsonException e)
+            {
+                SystemLogger.Exception(_logger, "ReadRecord", e);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The spectra of an RMN, SPC, ASCII or LIB file.
+        /// </summary>
+        private List<SpectrumItem> LoadSpectralFile(string filePath)
+        {
+            LoadedGroups = new List<List<SpectrumItem>>();
+            var err = new ERR(false);
+            switch (Path.GetExtension(filePath).ToLowerInvariant())
+            {
+                case RecordExtensions.Rmn:
+                    LoadRmnFile(filePath);
+                    break;
+                case RecordExtensions.Spc:
+                    Task.Run(() => LoadSpc(err, filePath)).Wait();
+                    break;
+                case RecordExtensions.Txt:
+                    Task.Run(() => LoadAsciiXy(err, filePath)).Wait();
+                    break;
+                case RecordExtensions.DotLib:
+                    Task.Run(() => LoadDotLib(err, filePath)).Wait();
+                    break;
+            }
+            return LoadedGroups.SelectMany(group => group).ToList();
+        }
         #endregion
 
         public bool CreateDirectory(string directoryPath)
