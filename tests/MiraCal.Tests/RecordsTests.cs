@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using NUnit.Framework;
+using PdfSharp.Pdf.IO;
 using Torratra.Common;
+using Torratra.DataTypes;
 using Torratra.DataTypes.Library;
 using Torratra.DataTypes.OperatingProcedures;
 using Torratra.DataTypes.Sample;
 using Torratra.DataTypes.Signatures;
 using Torratra.Records;
+using Torratra.Records.Resources;
 
 namespace MiraCal.Tests
 {
@@ -123,6 +127,46 @@ namespace MiraCal.Tests
             Assert.AreEqual(true, result.Item2);
             Assert.AreEqual("Ethanol", result.Item1[0].Name);
             CollectionAssert.AreEqual(new[] { 1.5f, 2.5f, 3.5f }, result.Item1[0].Intensities);
+        }
+
+        private static int PageCount(string path)
+        {
+            return PdfReader.Open(path, PdfDocumentOpenMode.Import).PageCount;
+        }
+
+        [Test]
+        public void AuditTrailArchiveOfManyEventsContinuesOnMorePages()
+        {
+            var path = Path.Combine(_folder, "audit.pdf");
+            var events = Enumerable.Range(0, 120).Select(i => new List<string> { "Sample", "SampleExported", "2026-12-13 10:00:" + i, "qa", "Quality Assurance", "M3-0042", "Sample " + i + " exported to a protected file" }).ToList();
+
+            new ReportGenerator().PDFAuditTrailArchive(path, events);
+
+            Assert.Greater(PageCount(path), 1);
+        }
+
+        [Test]
+        public void OperatingProcedureReportIsWrittenWithSignatures()
+        {
+            var path = Path.Combine(_folder, "op.pdf");
+            var op = NewProcedure();
+            var signatures = op.LevelOneSignatures.Concat(op.LevelTwoSignatures)
+                .Select(s => new SignatureAdapter(s.Level, s.Created, s.User, s.UserName, s.Reason, s.Comment)).ToList();
+
+            new ReportGenerator().PdfOperatingProcedureReport(op, path, new User { UserName = "qa", FullName = "Quality Assurance" }, signatures);
+
+            Assert.AreEqual(1, PageCount(path));
+        }
+
+        [Test]
+        public void SummaryReportOfSamplesIsWritten()
+        {
+            var path = Path.Combine(_folder, "summary.pdf");
+
+            new ReportGenerator().PDFMultiSampleReport(path, new List<SampleAdapter> { new SampleAdapter(NewSample()), new SampleAdapter(new Sample { Name = "Unmatched" }) });
+
+            Assert.AreEqual(1, PageCount(path));
+            StringAssert.StartsWith("AuditTrail", ReportStrings.AuditTrailCsvFileName);
         }
     }
 }

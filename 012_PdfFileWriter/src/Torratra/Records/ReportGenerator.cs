@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using Torratra.Common;
 using Torratra.DataTypes;
+using Torratra.DataTypes.OperatingProcedures;
+using Torratra.DataTypes.Sample;
 using PdfFileWriter;
 using System.Reflection;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -92,7 +94,8 @@ namespace Torratra.Records
         /// </summary>
         /// <param name="spectrumItem">The spectrum item to be reported on.</param>
         /// <param name="filePath">Where to save the final PDF report?</param>
-        public void PdfReport(SpectrumItem spectrumItem, string filePath)
+        /// <param name="signatures">Signatures listed after the report, if any.</param>
+        public void PdfReport(SpectrumItem spectrumItem, string filePath, List<SignatureAdapter> signatures = null)
         {
             // A null item or an empty path yields no file at all rather than an error.
             if(spectrumItem == null || String.IsNullOrEmpty(filePath)) return;
@@ -197,6 +200,11 @@ namespace Torratra.Records
             // Drawn at a fixed 0.25 in from the bottom, independent of RemainingPageRoom; the time
             // uses the current culture.
             _currentContents.DrawText(arialFont, 7, 0.75, 0.25, "Report Created: " + DateTime.Now);
+            if (_sampleRows != null)
+            {
+                DrawTable("Identification Report", new[] { 1.5, 5.5 }, null, _sampleRows, TableFontSize);
+            }
+            DrawSignatures("Identification Report", signatures);
 
             //Commit the file to this pre-planned format
             _currentDocument.CreateFile();
@@ -208,6 +216,277 @@ namespace Torratra.Records
                 _currentSpectrumItem.Correlations.Clear();
             }
         }
+
+        #region Compliance Reports
+        private const string _logger = "Torratra.Records.ReportGenerator";
+        /// <summary>
+        /// Lowest top of a table row: a row that would reach below it goes on the next page, so
+        /// the footer stays clear.
+        /// </summary>
+        private const double BottomRoom = 0.75;
+        private const double TableFontSize = 9;
+
+        /// <summary>
+        /// Rows of a compliance sample that PdfReport draws below its chart; set only while
+        /// PdfM3SampleReport runs.
+        /// </summary>
+        private List<List<string>> _sampleRows;
+
+        /// <summary>
+        /// Create a PDF report of a compliance sample: the identification report of its spectrum
+        /// and best matches, its sample data and its signatures.
+        /// </summary>
+        public void PdfM3SampleReport(Sample sample, string filePath, List<SignatureAdapter> signatures)
+        {
+            if (sample == null || String.IsNullOrEmpty(filePath)) return;
+            var item = sample.ToSpectrumItem();
+            // Only matches with a spectrum can be drawn; without one the report shows N/A.
+            foreach (var result in sample.Results.Where(r => r.Intensities != null && r.Intensities.Count > 0))
+            {
+                item.Correlations.Add(new CorrelationItem
+                {
+                    Name = result.Name,
+                    SourceLibrary = result.SourceLibraryName,
+                    MatchScore = result.ResultScore,
+                    FirstWavenumber = result.FirstWavenumber,
+                    Intensities = new List<float>(result.Intensities)
+                });
+            }
+
+            _sampleRows = new List<List<string>>
+            {
+                Row("Sample Version", sample.Version.ToString()),
+                Row("Lot ID", sample.SampleMetaData?.LotId),
+                Row("Operating Procedure", sample.OperatingProcedure == null ? "" : sample.OperatingProcedure.Name + " (" + sample.OperatingProcedure.Version + ")"),
+                Row("Result", ResultText(sample))
+            };
+            try
+            {
+                PdfReport(item, filePath, signatures);
+            }
+            finally
+            {
+                _sampleRows = null;
+            }
+        }
+
+        /// <summary>
+        /// Create a PDF summary of several compliance samples, one table row each.
+        /// </summary>
+        public void PDFMultiSampleReport(string filePath, List<SampleAdapter> samples)
+        {
+            const string title = "Summary Report";
+            if (samples == null || !StartDocument(filePath, title)) return;
+
+            DrawTable(title, new[] { 1.4, 1.3, 0.9, 1.3, 1.4, 0.7 }, Row("Sample", "Acquired", "Lot ID", "Operating Procedure", "Result", "Signature Level"),
+                samples.Select(s => Row(s.Name, s.DateTime.ToString(CultureInfo.InvariantCulture), s.Sample.SampleMetaData?.LotId,
+                    s.Sample.OperatingProcedure?.Name, ResultText(s.Sample), s.SignatureLevel.ToString())), TableFontSize);
+            DrawSignatureLines(title);
+            _currentDocument.CreateFile();
+        }
+
+        /// <summary>
+        /// Create a PDF report of an operating procedure with its signatures, for the given user.
+        /// </summary>
+        public void PdfOperatingProcedureReport(OperatingProcedure op, string filePath, User user, List<SignatureAdapter> signatures)
+        {
+            const string title = "Operating Procedure Report";
+            if (op == null || !StartDocument(filePath, title)) return;
+
+            var method = op.AcquisitionMethod ?? new AcquisitionMethod();
+            var rows = new List<List<string>>
+            {
+                Row("Name", op.Name),
+                Row("Version", op.Version.ToString()),
+                Row("Description", op.Description),
+                Row("Enabled", op.Enabled.ToString()),
+                Row("Created", op.ComplianceMetaData == null ? "" : new GlobalDateTime(op.ComplianceMetaData.Created).ToString()),
+                Row("Last Modified", op.ComplianceMetaData == null ? "" : new GlobalDateTime(op.ComplianceMetaData.LastModified).ToString()),
+                Row("Author", op.ComplianceMetaData?.Author?.FullName),
+                Row("Integration Time", String.Format("{0:0.00}", method.IntegrationTime) + " [s]"),
+                Row("Auto Integration", method.AutoIntegration.ToString()),
+                Row("Laser Power", method.LaserPower.ToString()),
+                Row("Averages", method.InternalAverages.ToString()),
+                Row("Calibrated", method.Calibrated.ToString()),
+                Row("Reference", method.Reference.ToString()),
+                Row("Smart Tip", method.SmartTip.ToString()),
+                Row("Baseline", (op.PostProcessing?.Baseline ?? false).ToString()),
+                Row("Smoothing", (op.PostProcessing?.Smooth ?? false).ToString()),
+                Row("Identification", op.Identification?.Libraries == null ? "None"
+                    : String.Join(", ", op.Identification.Libraries.Select(l => l.Name + " (" + l.Version + ")")) + String.Format("; threshold {0:0.00}", op.Identification.Threshold)),
+                Row("Verification", op.Verification == null ? "None"
+                    : op.Verification.TrainingSetName + " (" + op.Verification.Version + ")" + String.Format("; confidence {0:0.00}", op.Verification.ConfidenceInterval)),
+                Row("Report By", user == null ? "" : user.FullName + " (" + user.UserName + ")")
+            };
+            DrawTable(title, new[] { 1.5, 5.5 }, null, rows, TableFontSize);
+            DrawSignatures(title, signatures);
+            DrawSignatureLines(title);
+            _currentDocument.CreateFile();
+        }
+
+        /// <summary>
+        /// Create a PDF archive of the audit trail: one row per event with its seven columns
+        /// (type, action, created, user id, full name, device serial number, details).
+        /// </summary>
+        public void PDFAuditTrailArchive(string filePath, List<List<string>> events)
+        {
+            const string title = "Audit Trail Archive";
+            if (events == null || !StartDocument(filePath, title)) return;
+
+            DrawTable(title, new[] { 0.8, 1.0, 1.0, 0.9, 0.9, 0.7, 1.7 }, Row("Type", "Action", "Created", "User", "Full Name", "Serial Number", "Details"), events, 7);
+            DrawSignatureLines(title);
+            _currentDocument.CreateFile();
+        }
+
+        private static List<string> Row(params string[] cells)
+        {
+            return cells.ToList();
+        }
+
+        /// <summary>
+        /// Best match with its score, and the verification p-value when there is one.
+        /// </summary>
+        private static string ResultText(Sample sample)
+        {
+            var best = sample.Results?.FirstOrDefault();
+            var text = best == null ? "" : String.Format("{0} ({1:0.00})", best.Name, best.ResultScore);
+            return sample.PValueResult == null ? text : (text + String.Format(" P-Value {0:0.000}", sample.PValueResult)).Trim();
+        }
+
+        /// <summary>
+        /// Creates the document and its first page; false when the file cannot be created.
+        /// </summary>
+        private bool StartDocument(string filePath, string title)
+        {
+            if (String.IsNullOrEmpty(filePath)) return false;
+            try
+            {
+                _currentDocument = new PdfDocument(PaperType.Letter, false, UnitOfMeasure.Inch, filePath);
+            }
+            catch (Exception ex)
+            {
+                SystemLogger.Exception(_logger, "StartDocument", ex);
+                return false;
+            }
+            NewPage(title);
+            return true;
+        }
+
+        /// <summary>
+        /// Starts a page with the logo, the title and the footer, and writing below the title.
+        /// </summary>
+        private void NewPage(string title)
+        {
+            _currentPage = new PdfPage(_currentDocument);
+            _currentContents = new PdfContents(_currentPage);
+            var arialFont = new PdfFont(_currentDocument, "Arial", FontStyle.Bold, true);
+            var assembly = Assembly.GetEntryAssembly();
+            var stream = assembly == null ? null : IsVelvivel ? assembly.GetManifestResourceStream("Peak.Images.NIRS.jpg")
+                : assembly.GetManifestResourceStream("Peak.Images.torratra_logo_f.jpg");
+            if (stream != null)
+            {
+                CurrentLogo = new Bitmap(Image.FromStream(stream));
+                CreateImage();
+            }
+
+            RemainingPageRoom = TopHeight;
+            _currentContents.DrawText(arialFont, 14, 1, RemainingPageRoom, title);
+            RemainingPageRoom -= 0.5;
+            _currentContents.DrawText(arialFont, 7, 0.75, 0.25, "Report Created: " + DateTime.Now);
+        }
+
+        /// <summary>
+        /// Draws the rows as a table below RemainingPageRoom, under the header row when one is
+        /// given; a row that does not fit above the footer starts a new page, header again.
+        /// </summary>
+        private void DrawTable(string title, double[] columnWidths, List<string> header, IEnumerable<List<string>> rows, double fontSize)
+        {
+            var arialFont = new PdfFont(_currentDocument, "Arial", FontStyle.Regular, true);
+            RemainingPageRoom -= 0.25;
+            var pdfTable = StartTable(arialFont, fontSize, columnWidths, header);
+            foreach (var row in rows)
+            {
+                if (RemainingPageRoom - RowHeightNeeded(arialFont, fontSize, columnWidths, row) < BottomRoom)
+                {
+                    pdfTable.Close();
+                    NewPage(title);
+                    pdfTable = StartTable(arialFont, fontSize, columnWidths, header);
+                }
+                DrawRow(pdfTable, row);
+            }
+            pdfTable.Close();
+        }
+
+        private PdfTable StartTable(PdfFont font, double fontSize, double[] columnWidths, List<string> header)
+        {
+            var pdfTable = new PdfTable(_currentPage, _currentContents, font, fontSize);
+            pdfTable.RowTopPosition = RemainingPageRoom;
+            pdfTable.SetColumnWidth(columnWidths);
+            pdfTable.BorderLineColor = Color.Black;
+            pdfTable.BorderLineControl = BorderControl.Both;
+            pdfTable.BorderLineWidth = 0.01; // 0.01 inch = about 0.25pt
+            pdfTable.DefaultCellStyle.Alignment = ContentAlignment.BottomLeft;
+            pdfTable.DefaultCellStyle.BackgroundColor = Color.White;
+            if (header != null)
+            {
+                DrawRow(pdfTable, header);
+            }
+            return pdfTable;
+        }
+
+        private void DrawRow(PdfTable pdfTable, List<string> cells)
+        {
+            for (int i = 0; i < cells.Count && i < pdfTable.Cell.Length; i++)
+            {
+                pdfTable.Cell[i].Value = cells[i];
+            }
+            pdfTable.DrawRow();
+            RemainingPageRoom -= pdfTable.RowHeight;
+        }
+
+        /// <summary>
+        /// A generous estimate of a row's height: each cell's text laid into three quarters of
+        /// its column, since the table wraps at spaces, plus one line of padding.
+        /// </summary>
+        private static double RowHeightNeeded(PdfFont font, double fontSize, double[] columnWidths, List<string> cells)
+        {
+            double lines = 1;
+            for (int i = 0; i < cells.Count && i < columnWidths.Length; i++)
+            {
+                lines = Math.Max(lines, Math.Ceiling(font.TextWidth(fontSize, cells[i] ?? "") / (columnWidths[i] * 0.75)));
+            }
+            return (lines + 1) * font.LineSpacing(fontSize);
+        }
+
+        /// <summary>
+        /// The signatures as a table: level, signer, date, reason and comment.
+        /// </summary>
+        private void DrawSignatures(string title, List<SignatureAdapter> signatures)
+        {
+            if (signatures == null || !signatures.Any()) return;
+            DrawTable(title, new[] { 0.6, 1.3, 1.5, 1.6, 2.0 }, Row("Level", "Signed By", "Date", "Reason", "Comment"),
+                signatures.Select(s => Row(s.Level.ToString(), s.UserName, s.DateTime, s.Reason, s.Comment)), TableFontSize);
+        }
+
+        /// <summary>
+        /// The User and Approved By lines, on a new page when they do not fit.
+        /// </summary>
+        private void DrawSignatureLines(string title)
+        {
+            if (RemainingPageRoom - 1.25 < BottomRoom)
+            {
+                NewPage(title);
+            }
+            var arialFont = new PdfFont(_currentDocument, "Arial", FontStyle.Bold, true);
+            RemainingPageRoom -= 0.5;
+            _currentContents.DrawText(arialFont, 10, 1, RemainingPageRoom, "User");
+            _currentContents.DrawText(arialFont, 10, 2, RemainingPageRoom, ":_____________________________________________");
+            RemainingPageRoom -= 0.5;
+            _currentContents.DrawText(arialFont, 10, 1, RemainingPageRoom, "Approved By");
+            _currentContents.DrawText(arialFont, 10, 2, RemainingPageRoom, ":_____________________________________________");
+            RemainingPageRoom -= 0.5;
+        }
+        #endregion //compliance reports
 
         #region Depricated PDF Report Multi
         /// <summary>
