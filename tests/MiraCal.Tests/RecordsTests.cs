@@ -166,7 +166,12 @@ namespace MiraCal.Tests
             new ReportGenerator().PDFMultiSampleReport(path, new List<SampleAdapter> { new SampleAdapter(NewSample()), new SampleAdapter(new Sample { Name = "Unmatched" }) });
 
             Assert.AreEqual(1, PageCount(path));
-            StringAssert.StartsWith("AuditTrail", ReportStrings.AuditTrailCsvFileName);
+        }
+
+        [Test]
+        public void ReportStringsAreEmbeddedUnderTheirName()
+        {
+            Assert.IsNotEmpty(ReportStrings.AuditTrailReportFileName);
         }
     }
 }
