@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using NUnit.Framework;
 using Torratra.Common;
+using Torratra.Compliance;
 using Torratra.Compliance.ORM.VirtualObjects;
 using Torratra.Compliance.Sql;
 using Torratra.Compliance.SQL;
@@ -133,6 +134,37 @@ namespace MiraCal.Tests
             }
 
             Assert.That(_db.EventsQuery.GetRange(2000, 3000).Select(x => x.Created), Is.EquivalentTo(new long[] { 2000, 3000 }));
+        }
+
+        [Test]
+        public void OperatingProcedureNewVersionReplacesTheCurrentOneAndDeletingKeepsTheArchive()
+        {
+            var query = _db.OperatingProcedureQuery;
+            var opGuid = Guid.NewGuid();
+            foreach (var version in new[] { 1, 2 })
+            {
+                // As OpController.Add does: archive, then replace the current row.
+                var op = new DbOperatingProcedure(opGuid, version, "OP", "{}") { EventId = Guid.NewGuid() };
+                Assert.That(query.ArchiveOperatingProcedure(op, op.EventId, string.Empty));
+                Assert.That(query.Add(op));
+            }
+
+            Assert.That(query.GetFromGuidAndVersion(opGuid, 1), Is.Null);
+            query.UpdateSync(opGuid, 2, true);
+            Assert.That(query.GetFromOpGuid(opGuid).Single().Sync);
+
+            var current = query.GetFromGuidAndVersion(opGuid, 2);
+            Assert.That(query.DeleteOperatingProcedure(current));
+            Assert.That(query.DeleteOperatingProcedure(current), Is.False);
+            Assert.That(query.GetFromOpGuid(opGuid), Is.Empty);
+            Assert.That(query.GetArchivedFromOpGuid(opGuid).Select(x => x.Version), Is.EqualTo(new[] { 1, 2 }));
+        }
+
+        [Test]
+        public void GenericNameRuleRejectsBlankNamesAndFileNameCharacters()
+        {
+            Assert.That(Rules.ValidateGenericName("Ethanol 96%"));
+            Assert.That(new[] { "", "  ", "a/b", "a:b", "a?b" }.Any(Rules.ValidateGenericName), Is.False);
         }
 
         private Guid SaveSample(string name)
