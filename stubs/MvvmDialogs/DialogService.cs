@@ -44,7 +44,7 @@ namespace MvvmDialogs
             // (the owner view models usually sit on a control inside it).
             window.Owner = Application.Current.Windows.OfType<Window>()
                 .FirstOrDefault(w => w != window && w.IsLoaded && w.DataContext == ownerViewModel)
-                ?? Application.Current.MainWindow;
+                ?? (Application.Current.MainWindow != window ? Application.Current.MainWindow : null);
             window.Show();
         }
     }
