@@ -1,15 +1,21 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Torratra.DataTypes;
+using Torratra.DataTypes.DeviceFactoryInformation;
 
 namespace Torratra.Instruments.Connections
 {
     /// <summary>
     /// Simulated session that answers commands from a fixed table without touching hardware; every
-    /// session-level call succeeds and writes nothing to a port.
+    /// session-level call succeeds and writes nothing to a port. The sync commands of NorthFork
+    /// are answered from a store kept in memory for the life of the session.
     /// </summary>
     public class DemoSession : IComPortSession
     {
@@ -38,8 +44,10 @@ namespace Torratra.Instruments.Connections
             }
         }
         /// <summary>
-        /// Keys must match the command text exactly, including the trailing carriage return. Any
-        /// other command, even one differing only in spacing, falls through to InvalidCommmand.
+        /// Keys must match the command text exactly, including the trailing carriage return. A key
+        /// ending in "*" stands for any last word, so one key answers a setting with every value.
+        /// Any other command, even one differing only in spacing, falls through to
+        /// InvalidCommmand.
         /// </summary>
         private readonly Dictionary<string,string> _dictionary = new Dictionary<string, string>
         {
@@ -88,8 +96,39 @@ namespace Torratra.Instruments.Connections
             {"start\r","LastAcquisition.json" },
             {"start match\r","LastAcquisition.json\r\n\r\n>" },
             {"download LastAcquisition.json\r","12345\r\n\r\n>" },
-            {"DateTime\r","\r\n"+System.DateTime.Now+"\r\n\r\n>" }
+            {"DateTime\r","\r\n"+System.DateTime.Now+"\r\n\r\n>" },
+            {"software wagonhound\r","\r\n1.00\r\n\r\n>" },
+            {"a5kernelversion\r","\r\n4.1.15\r\n\r\n>" },
+            {"status magsw\r","\r\nInterlock SAFE\r\n\r\n>" },
+            {"method *\r","\r\n\r\n>" },
+            {"laserpwr on\r","\r\n\r\n>" },
+            {"laserpwr off\r","\r\n\r\n>" },
+            {"laserpwr *\r","\r\n\r\n>" },
+            {"raster on\r","\r\n\r\n>" },
+            {"raster off\r","\r\n\r\n>" },
+            {"referencing *\r","\r\n\r\n>" },
+            {"cal *\r","\r\n\r\n>" },
+            {"baselining *\r","\r\n\r\n>" },
+            {"int_time auto  *\r","\r\n\r\n>" },
+            {"int_time  *\r","\r\n\r\n>" },
+            {"averages  *\r","\r\n\r\n>" },
+            {"start op *\r","LastAcquisition.json\r\n\r\n>" }
         };
+
+        /// <summary>
+        /// Files held for the sync commands, by kind and name.
+        /// </summary>
+        private readonly Dictionary<SyncCommandType, Dictionary<string, byte[]>> _syncStore = new Dictionary<SyncCommandType, Dictionary<string, byte[]>>();
+
+        /// <summary>
+        /// Data announced by the last download command, handed out by SendAck.
+        /// </summary>
+        private byte[] _download;
+
+        /// <summary>
+        /// Where the bytes of the next SendBytes go, set by a sync add command.
+        /// </summary>
+        private Action<byte[]> _upload;
 
         #endregion
 
@@ -110,11 +149,7 @@ namespace Torratra.Instruments.Connections
         public ERR SendCommandGetResponse(ERR err, string command, out string response, ResponseType responseType = ResponseType.Standard,
             int readExactly = 0, int timeoutExtention = 0)
         {
-            if (_dictionary.ContainsKey(command))
-            {
-                response = _dictionary[command];
-            }
-            else
+            if (!Answer(command, out response))
             {
                 response = "";
                 err.SetError(ErrorCodeEnum.InvalidCommmand);
@@ -123,6 +158,100 @@ namespace Torratra.Instruments.Connections
         }
 
         public ERR SendCommand(ERR err, string command) => err;
+
+        /// <summary>
+        /// Looks the command up in the table, the "*" keys second; sync commands go to the store.
+        /// A download command leaves the spectrum resource for SendAck.
+        /// </summary>
+        private bool Answer(string command, out string response)
+        {
+            var text = command.TrimEnd('\r');
+            if (text.StartsWith("sync "))
+            {
+                return Sync(text.Split(' '), out response);
+            }
+            var space = text.LastIndexOf(' ');
+            if (!_dictionary.TryGetValue(command, out response) &&
+                !(space > 0 && _dictionary.TryGetValue(text.Substring(0, space + 1) + "*\r", out response)))
+            {
+                return false;
+            }
+            if (text.StartsWith("download "))
+            {
+                _download = Encoding.UTF8.GetBytes(Json);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// "sync get kind [name]" announces the listing or the file, "sync add kind name length"
+        /// takes the next SendBytes, "sync delete kind name" removes a file and "sync flush get"
+        /// drops the samples and audit trail the host has pulled.
+        /// </summary>
+        private bool Sync(string[] words, out string response)
+        {
+            response = "\r\n\r\n>";
+            SyncCommandType kind;
+            if (words.Length == 3 && words[1] == "flush")
+            {
+                if (words[2] == "get")
+                {
+                    _syncStore.Remove(SyncCommandType.Samples);
+                    _syncStore.Remove(SyncCommandType.AuditTrail);
+                }
+                return true;
+            }
+            if (words.Length < 3 || !Enum.TryParse(words[2], out kind))
+            {
+                return false;
+            }
+            if (!_syncStore.ContainsKey(kind))
+            {
+                _syncStore[kind] = new Dictionary<string, byte[]>();
+            }
+            var files = _syncStore[kind];
+            switch (words[1])
+            {
+                case "get" when words.Length == 3:
+                    _download = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new SyncFile
+                    {
+                        FileType = kind,
+                        SyncNames = files.Select(f => SyncEntry(f.Key, f.Value)).ToList()
+                    }));
+                    break;
+                case "get" when words.Length == 4 && files.ContainsKey(words[3]):
+                    _download = files[words[3]];
+                    break;
+                case "add" when words.Length == 5:
+                    _upload = data => files[words[3]] = data;
+                    return true;
+                case "delete" when words.Length == 4:
+                    return files.Remove(words[3]);
+                default:
+                    return false;
+            }
+            response = string.Format("\r\n{0}\r\n\r\n>", _download.Length);
+            return true;
+        }
+
+        /// <summary>
+        /// A listing entry; a JSON file with a Version gives its version and Name its description.
+        /// </summary>
+        private static SyncName SyncEntry(string name, byte[] data)
+        {
+            var entry = new SyncName { Name = name, Version = "0", Description = string.Empty };
+            try
+            {
+                var json = JObject.Parse(Encoding.UTF8.GetString(data));
+                entry.Version = (string)json["Version"] ?? entry.Version;
+                entry.Description = (string)json["Name"] ?? entry.Description;
+            }
+            catch (JsonException)
+            {
+                // not a JSON object: the entry keeps version 0
+            }
+            return entry;
+        }
 
         public bool UseSha1 { get; set; }
         public bool UseOldEncoding { get; set; }
@@ -155,20 +284,53 @@ namespace Torratra.Instruments.Connections
         public int BytesSent { get; set; }
         public ERR CloseSession() => new ERR(false);
 
-        public StringResponse SendCommand(string command, System.TimeSpan timeout) => new StringResponse(new ERR(false), string.Empty);
-
-        public DataResponse SendCommand(string command, int length, System.TimeSpan timeout) => new DataResponse( new ERR(false), string.Empty);
-
-        public DataResponse SendAck(int length, System.TimeSpan timeout) => new DataResponse(new ERR(false), string.Empty);
-
-        public StringResponse StandardTerminated(string command, System.TimeSpan timeout) => new StringResponse(new ERR(false), string.Empty);
-        public IntegerResponse StandardInteger(string command, System.TimeSpan timeout) => new IntegerResponse(new ERR(false), string.Empty,string.Empty, command);
+        public StringResponse SendCommand(string command, System.TimeSpan timeout)
+        {
+            string raw;
+            var err = SendCommandGetResponse(new ERR(false), command, out raw);
+            return new StringResponse(err, raw);
+        }
 
         /// <summary>
-        /// Returns null rather than a response object, so callers that dereference the result will
-        /// throw.
+        /// Like SendAck, hands out the data announced before; length is ignored.
         /// </summary>
-        public StringResponse SendBytes(byte[] firmwareByteArray) => null;
+        public DataResponse SendCommand(string command, int length, System.TimeSpan timeout) => SendAck(length, timeout);
+
+        public DataResponse SendAck(int length, System.TimeSpan timeout)
+        {
+            var response = new DataResponse(new ERR(false), string.Empty);
+            if (_download == null)
+            {
+                response.Error.SetError(ErrorCodeEnum.InvalidData, "Nothing to download");
+            }
+            response.Data = _download;
+            _download = null;
+            return response;
+        }
+
+        public StringResponse StandardTerminated(string command, System.TimeSpan timeout)
+        {
+            var response = SendCommand(command + "\r", timeout);
+            response.Response = ComPortBase.Terminated(response.Raw);
+            return response;
+        }
+
+        public IntegerResponse StandardInteger(string command, System.TimeSpan timeout)
+        {
+            var response = StandardTerminated(command, timeout);
+            return new IntegerResponse(response.Error, response.Raw, response.Response, command);
+        }
+
+        /// <summary>
+        /// Stores the bytes where the last sync add asked for them; any other upload is taken and
+        /// dropped.
+        /// </summary>
+        public StringResponse SendBytes(byte[] firmwareByteArray)
+        {
+            _upload?.Invoke(firmwareByteArray);
+            _upload = null;
+            return new StringResponse(new ERR(false), "\r\n\r\n>");
+        }
 
         public StringResponse StandardAck(int count, System.TimeSpan timeout) => new StringResponse(new ERR(false), string.Empty);
 

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Torratra.Common;
 using Torratra.DataTypes;
 using Torratra.DataTypes.UserSettings;
-using Torratra.Helpers;
 using Torratra.Instruments.Connections;
 using Torratra.Instruments.Controller;
 using MahApps.Metro.Controls;
@@ -60,6 +59,10 @@ namespace Torratra.Instruments.Devices
         public Boolean IsDrs { get; set; }
         readonly DrsSettings _drsState;
         public Boolean UseSha1 { get; set; }
+        /// <summary>
+        /// Sync link over the same session.
+        /// </summary>
+        public NorthFork NorthFork { get; private set; }
 
 
         public Linux(UserSettings settings, IComPortSession session) : base(settings, session)
@@ -71,6 +74,7 @@ namespace Torratra.Instruments.Devices
             _specializedDevicesSettings = new SpecializedDevicesSettings();
             IsDrs = false;
             UseSha1 = session.UseSha1;
+            NorthFork = new NorthFork(session);
             new SpectrometerController(this);
         }
 
@@ -162,7 +166,7 @@ namespace Torratra.Instruments.Devices
                     // The match variant is only used when the library count was read without
                     // error. If the count fails, the whole acquisition is skipped and the count
                     // error is returned.
-                    startCommand = "start  match";
+                    startCommand = "start match";
                 }
                 else
                 {

@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading.Tasks;
 using NUnit.Framework;
 using Torratra.DataTypes;
-using Torratra.Helpers;
 using Torratra.Instruments.Connections;
 using static System.Math;
 using static Torratra.DataTypes.ErrorCodeEnum;
@@ -1055,6 +1054,28 @@ namespace Torratra.Instruments.Devices
             }
                 );
             err.SetError(InvalidFirmware, "Mqx Cannot Enable Stj Components");
+            err.LogError();
+            return err;
+        }
+
+        public async Task<ERR> ListWysriLibraries(ERR err)
+        {
+            await Task.Run(() =>
+            {
+            }
+                );
+            err.SetError(InvalidFirmware, "Mqx Cannot List Wysri Libraries");
+            err.LogError();
+            return err;
+        }
+
+        public async Task<ERR> UploadEncryptedLibrary(ERR err, IEnumerable<string> filePathList)
+        {
+            await Task.Run(() =>
+            {
+            }
+                );
+            err.SetError(InvalidFirmware, "Mqx Cannot Upload Encrypted Libraries");
             err.LogError();
             return err;
         }

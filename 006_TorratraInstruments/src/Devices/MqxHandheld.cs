@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Torratra.DataTypes;
-using Torratra.Helpers;
 using Torratra.Instruments.Connections;
 
 namespace Torratra.Instruments.Devices
@@ -1071,6 +1070,26 @@ namespace Torratra.Instruments.Devices
             return Task.Run(() =>
                                 {
                                     err.SetError(ErrorCodeEnum.InvalidFirmware, "Mqx Cannot Enable Stj Components");
+                                    err.LogError();
+                                    return err;
+                                });
+        }
+
+        public Task<ERR> ListWysriLibraries(ERR err)
+        {
+            return Task.Run(() =>
+                                {
+                                    err.SetError(ErrorCodeEnum.InvalidFirmware, "Mqx Cannot List Wysri Libraries");
+                                    err.LogError();
+                                    return err;
+                                });
+        }
+
+        public Task<ERR> UploadEncryptedLibrary(ERR err, IEnumerable<string> filePathList)
+        {
+            return Task.Run(() =>
+                                {
+                                    err.SetError(ErrorCodeEnum.InvalidFirmware, "Mqx Cannot Upload Encrypted Libraries");
                                     err.LogError();
                                     return err;
                                 });
