@@ -79,5 +79,17 @@ namespace Torratra.Instruments.Controller
         public double LdTemp { get; set; }
         public bool AutoSave { get; set; }
         public string CalibrationType { get; set; }
+
+        /// <summary>
+        /// MqxVersion as text, under the firmware component's name.
+        /// </summary>
+        [JsonIgnore]
+        public string MqxFoxCreekVersion => MqxVersion.ToString();
+
+        /// <summary>
+        /// A5Version (VCOMM) as text, under the firmware component's name.
+        /// </summary>
+        [JsonIgnore]
+        public string VcommNorthForkVersion => A5Version.ToString();
 	}
 }

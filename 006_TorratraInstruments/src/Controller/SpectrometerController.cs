@@ -1,5 +1,7 @@
 using Torratra.Common;
 using Torratra.DataTypes;
+using Torratra.DataTypes.DeviceFactoryInformation;
+using Torratra.DataTypes.OperatingProcedures;
 using Torratra.Instruments.Connections;
 using Torratra.Instruments.Devices;
 using System;
@@ -120,9 +122,12 @@ namespace Torratra.Instruments.Controller
 			return deviceVoltage;
 		}
 
-		public bool CheckInterlock()
+		/// <summary>
+		/// The interlock reply; a reply containing UNSAFE, in any case, means the interlock is
+		/// open. A read error is stored in LastError.
+		/// </summary>
+		public StringResponse CheckInterlock()
 		{
-			bool flag = false;
 			this.FireDeviceBusy(true);
 			StringResponse deviceInterlock = this._device.DeviceInterlock;
 			this.FireDeviceBusy(false);
@@ -130,13 +135,7 @@ namespace Torratra.Instruments.Controller
 			{
 				this.LastError = deviceInterlock.Error;
 			}
-			else
-			{
-				// Any reply containing UNSAFE, in any case, means the interlock is open; on a read
-				// error this returns false and the error is stored.
-				flag = deviceInterlock.Response.ToUpper().Contains("UNSAFE");
-			}
-			return flag;
+			return deviceInterlock;
 		}
 
 		public bool RasterPower(DeviceInformation di)
@@ -288,11 +287,14 @@ namespace Torratra.Instruments.Controller
 			return !stringResponse.Error.IsAnError && di.Bpr.Count<string>() == 10;
 		}
 
-		public string BuildQCReport()
+		/// <summary>
+		/// settingsReport heads the report "Settings Report" instead of "QC Report".
+		/// </summary>
+		public string BuildQCReport(bool settingsReport = false)
 		{
 			this.FireDeviceBusy(true);
 			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendFormat("QC Report {0} {1} {2} {3}", new object[] { this.ModelText, this.SerialNumber, DateTime.Now.ToShortDateString(), DateTime.Now.ToShortTimeString() });
+			stringBuilder.AppendFormat("{0} {1} {2} {3} {4}", new object[] { settingsReport ? "Settings Report" : "QC Report", this.ModelText, this.SerialNumber, DateTime.Now.ToShortDateString(), DateTime.Now.ToShortTimeString() });
 			stringBuilder.AppendLine();
 			this.QCString("id", stringBuilder);
 			this.QCString("status", stringBuilder);
@@ -606,7 +608,9 @@ namespace Torratra.Instruments.Controller
 
 		private bool CheckInterlock(DeviceInformation device)
 		{
-			device.InterlockStatus = this.CheckInterlock();
+			StringResponse deviceInterlock = this.CheckInterlock();
+			// On a read error the status stays false and the error is stored.
+			device.InterlockStatus = !deviceInterlock.Error.IsAnError && deviceInterlock.Response.ToUpper().Contains("UNSAFE");
 			return !this.LastError.IsAnError;
 		}
 
@@ -893,6 +897,175 @@ namespace Torratra.Instruments.Controller
 				CalibrationResetAndType(di.CalibrationType) &&
 				ChangeLdTemp(di.LdTemp);
 			return result;
+		}
+
+		/// <summary>
+		/// Sends one command with the quick timeout, raising DeviceBusy around it; an error is
+		/// stored in LastError.
+		/// </summary>
+		private StringResponse Send(string command)
+		{
+			this.FireDeviceBusy(true);
+			StringResponse stringResponse = this._device.Session.StandardTerminated(command, this._device.QuickTimeout);
+			this.FireDeviceBusy(false);
+			if (stringResponse.Error.IsAnError)
+			{
+				this.LastError = stringResponse.Error;
+			}
+			return stringResponse;
+		}
+
+		/// <summary>
+		/// The attachment tip fitted now, from the reply "type serial title"; no tip (None) when
+		/// the reply cannot be read.
+		/// </summary>
+		public SmartTip GetSmartTip()
+		{
+			SmartTip smartTip = new SmartTip() { SerialNumber = string.Empty, Title = string.Empty };
+			StringResponse stringResponse = this.Send("tip");
+			string[] strArrays = stringResponse.Response.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+			int num = 0;
+			if (!stringResponse.Error.IsAnError && strArrays.Length > 0 && int.TryParse(strArrays[0], out num))
+			{
+				smartTip.Type = (AttachmentTipTypes)num;
+				smartTip.SerialNumber = strArrays.Length > 1 ? strArrays[1] : string.Empty;
+				smartTip.Title = strArrays.Length > 2 ? strArrays[2] : string.Empty;
+			}
+			return smartTip;
+		}
+
+		/// <summary>
+		/// Snapshot of the device kept across a firmware update.
+		/// </summary>
+		public DeviceInformationBase BuildDeviceInformationBase()
+		{
+			return new DeviceInformationBase() { DeviceEeprom = this.FactoryGet() };
+		}
+
+		/// <summary>
+		/// Reads the factory EEPROM: the device answers the byte count, then sends the data after
+		/// an acknowledge. Null when the read fails.
+		/// </summary>
+		public DeviceEeprom FactoryGet()
+		{
+			this.FireDeviceBusy(true);
+			IntegerResponse length = this._device.Session.StandardInteger("eeprom get", this._device.QuickTimeout);
+			DataResponse data = length.Error.IsAnError ? null : this._device.Session.SendAck(length.Response, this._device.QuickTimeout);
+			this.FireDeviceBusy(false);
+			if (data == null || data.Error.IsAnError)
+			{
+				this.LastError = data == null ? length.Error : data.Error;
+				return null;
+			}
+			return new DeviceEeprom() { Data = data.Data };
+		}
+
+		/// <summary>
+		/// Writes a saved EEPROM back to the device.
+		/// </summary>
+		public bool UploadRestoreEeprom(DeviceEeprom eeprom)
+		{
+			return eeprom != null && this.UpdateEeprom(eeprom.Data);
+		}
+
+		/// <summary>
+		/// Writes EEPROM data to the device: the byte count first, then the data.
+		/// </summary>
+		public bool UpdateEeprom(byte[] data)
+		{
+			if (data == null || data.Length == 0)
+			{
+				return false;
+			}
+			StringResponse stringResponse = this.Send(string.Format("eeprom set {0}", data.Length));
+			if (!stringResponse.Error.IsAnError)
+			{
+				stringResponse = this._device.Session.SendBytes(data);
+				this.LastError = stringResponse.Error;
+			}
+			return !stringResponse.Error.IsAnError;
+		}
+
+		public bool ResetEeprom()
+		{
+			return !this.Send("eeprom reset").Error.IsAnError;
+		}
+
+		/// <summary>
+		/// Puts the factory settings back into the EEPROM.
+		/// </summary>
+		public bool FactoryEeprom()
+		{
+			return !this.Send("eeprom factory").Error.IsAnError;
+		}
+
+		/// <summary>
+		/// Turns the device's transfer messages on or off around a long series of commands.
+		/// </summary>
+		public void SetTransferMessage(bool on)
+		{
+			this.LastError = this._device.SoftwareTransfer(on);
+		}
+
+		public StringResponse CalValidate()
+		{
+			this.FireDeviceBusy(true);
+			StringResponse deviceCalValidate = this._device.DeviceCalValidate;
+			this.FireDeviceBusy(false);
+			return deviceCalValidate;
+		}
+
+		/// <summary>
+		/// The highest laser power level; 1 when the device does not report a count.
+		/// </summary>
+		public int GetLaserPwrLevels()
+		{
+			int num = 0;
+			return int.TryParse(this.Send("has laserpwrs").Response, out num) && num > 1 ? num : 1;
+		}
+
+		/// <summary>
+		/// The integration time set on the device, the first number of the int_time reply; 0 when
+		/// there is none.
+		/// </summary>
+		public double GetIntTime()
+		{
+			string response = this.Send("int_time").Response;
+			string number = new string(response.SkipWhile(c => !char.IsDigit(c)).TakeWhile(c => char.IsDigit(c) || c == '.').ToArray());
+			return this.FloatParse(number);
+		}
+
+		public bool CalibrateScreen()
+		{
+			return !this.Send("screen cal").Error.IsAnError;
+		}
+
+		public ERR YCalTune()
+		{
+			return this.Send("ycal tune").Error;
+		}
+
+		public ERR YCalTuneSave()
+		{
+			return this.Send("ycal tune save").Error;
+		}
+
+		public ERR YCalStore()
+		{
+			return this.Send("ycal store").Error;
+		}
+
+		/// <summary>
+		/// The Y calibration ratios as the device prints them.
+		/// </summary>
+		public string YCalRatios()
+		{
+			return this.Send("ycal ratios").Response;
+		}
+
+		public StringResponse ReadBarcode()
+		{
+			return this.Send("barcode");
 		}
 	}
 }
