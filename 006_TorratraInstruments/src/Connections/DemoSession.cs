@@ -44,8 +44,9 @@ namespace Torratra.Instruments.Connections
             }
         }
         /// <summary>
-        /// Keys must match the command text exactly, including the trailing carriage return. A key
-        /// ending in "*" stands for any last word, so one key answers a setting with every value.
+        /// Keys must match the command text exactly, including the trailing carriage return. A "*"
+        /// at the end of a key stands for any one word, so one key answers a setting with every
+        /// value.
         /// Any other command, even one differing only in spacing, falls through to
         /// InvalidCommmand.
         /// </summary>
@@ -112,7 +113,15 @@ namespace Torratra.Instruments.Connections
             {"int_time auto  *\r","\r\n\r\n>" },
             {"int_time  *\r","\r\n\r\n>" },
             {"averages  *\r","\r\n\r\n>" },
-            {"start op *\r","LastAcquisition.json\r\n\r\n>" }
+            {"start op *\r","LastAcquisition.json\r\n\r\n>" },
+            {"profiler int_time *\r","\r\n\r\n>" },
+            {"profiler gimbal *\r","\r\n\r\n>" },
+            {"profiler laserpwr *\r","\r\n\r\n>" },
+            {"profiler threshold *\r","\r\n\r\n>" },
+            {"correlate *\r","LastAcquisition.json\r\n\r\n>" },
+            {"software transfer on\r","\r\n\r\n>" },
+            {"software transfer off\r","\r\n\r\n>" },
+            {"upload * *\r","\r\n\r\n>" }
         };
 
         /// <summary>
@@ -160,7 +169,8 @@ namespace Torratra.Instruments.Connections
         public ERR SendCommand(ERR err, string command) => err;
 
         /// <summary>
-        /// Looks the command up in the table, the "*" keys second; sync commands go to the store.
+        /// Looks the command up in the table, then with its last one or two words as "*"; sync
+        /// commands go to the store.
         /// A download command leaves the spectrum resource for SendAck.
         /// </summary>
         private bool Answer(string command, out string response)
@@ -170,11 +180,17 @@ namespace Torratra.Instruments.Connections
             {
                 return Sync(text.Split(' '), out response);
             }
-            var space = text.LastIndexOf(' ');
-            if (!_dictionary.TryGetValue(command, out response) &&
-                !(space > 0 && _dictionary.TryGetValue(text.Substring(0, space + 1) + "*\r", out response)))
+            var head = text;
+            var tail = "\r";
+            while (!_dictionary.TryGetValue(head + tail, out response))
             {
-                return false;
+                var space = head.LastIndexOf(' ');
+                if (space <= 0 || tail.Length == 5)
+                {
+                    return false;
+                }
+                head = head.Substring(0, space);
+                tail = " *" + tail;
             }
             if (text.StartsWith("download "))
             {
