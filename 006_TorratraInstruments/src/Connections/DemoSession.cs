@@ -97,7 +97,7 @@ namespace Torratra.Instruments.Connections
             {"start\r","LastAcquisition.json" },
             {"start match\r","LastAcquisition.json\r\n\r\n>" },
             {"download LastAcquisition.json\r","12345\r\n\r\n>" },
-            {"DateTime\r","\r\n"+System.DateTime.Now+"\r\n\r\n>" },
+            {"datetime\r","\r\n"+System.DateTime.Now+"\r\n\r\n>" },
             {"software wagonhound\r","\r\n1.00\r\n\r\n>" },
             {"a5kernelversion\r","\r\n4.1.15\r\n\r\n>" },
             {"status magsw\r","\r\nInterlock SAFE\r\n\r\n>" },
@@ -121,7 +121,10 @@ namespace Torratra.Instruments.Connections
             {"correlate *\r","LastAcquisition.json\r\n\r\n>" },
             {"software transfer on\r","\r\n\r\n>" },
             {"software transfer off\r","\r\n\r\n>" },
-            {"upload * *\r","\r\n\r\n>" }
+            {"upload * *\r","\r\n\r\n>" },
+            {"tip\r","\r\n0\r\n\r\n>" },
+            {"params\r","\r\n785.0 400 2300\r\n\r\n>" },
+            {"status\r","\r\nStatus\r\nSave OFF\r\nFactory mode OFF\r\nDelay 0\r\nCorrelation threshold: 0.85\r\n\r\n>" }
         };
 
         /// <summary>
