@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using NUnit.Framework;
+using Torratra.DataTypes;
+using Torratra.DataTypes.DeviceFactoryInformation;
+using Torratra.DataTypes.UserSettings;
+using Torratra.Instruments.Controller;
+using Torratra.Instruments.Devices;
+
+namespace MiraCal.Tests
+{
+    /// <summary>
+    /// The instrument jobs on the program's own demo device, opened by the port name "Demo".
+    /// </summary>
+    [TestFixture]
+    public class InstrumentsTests
+    {
+        private Spectrometer _spectrometer;
+
+        [SetUp]
+        public async Task Connect()
+        {
+            _spectrometer = new Spectrometer { ComPort = Spectrometer.DemoPort };
+            var err = await _spectrometer.Connect(new SpecializedDevicesSettings(), false);
+            Assert.IsFalse(err.IsAnError, err.ErrorMessage);
+        }
+
+        [TearDown]
+        public async Task Disconnect()
+        {
+            await _spectrometer.Disconnect(true);
+            Assert.IsFalse(_spectrometer.IsConnected);
+            _spectrometer.Dispose();
+        }
+
+        [Test]
+        public void ConnectReadsTheIdentity()
+        {
+            Assert.IsTrue(_spectrometer.IsConnected);
+            Assert.AreEqual("Demo Spectrometer", _spectrometer.DeviceModelName);
+            Assert.AreEqual("FakeSerialNumber", _spectrometer.DeviceSerialNumber);
+            Assert.AreEqual(new Version(2, 29), _spectrometer.MqxVersion);
+            Assert.IsInstanceOf<Linux>(_spectrometer._iAcquisition);
+        }
+
+        [Test]
+        public void ServicePortalLoadsTheDeviceInformation()
+        {
+            var information = SpectrometerController.Current.LoadInformation();
+
+            Assert.AreEqual("FakeSerialNumber", information.SerialNumber);
+            Assert.AreEqual(new Version(0, 40), information.A5Version);
+            Assert.AreEqual("3B", information.LaserClass);
+            Assert.AreEqual(2300, information.UpperRange);
+            Assert.AreEqual("0.85", information.CorrThreshold);
+        }
+
+        [TestCase(false)]
+        [TestCase(true)]
+        public async Task AcquisitionReturnsTheDeviceSpectrum(bool matching)
+        {
+            var err = await _spectrometer.InitiateAcquisition(new ERR(false), 1, "Off", true, true, false, false, 1, 0, 0.2, 5);
+            err = await _spectrometer.StartAcquisition(err, matching);
+
+            Assert.IsFalse(err.IsAnError, err.ErrorMessage);
+            CollectionAssert.AreEqual(ResourceIntensities(), _spectrometer.LastStoredAcquisition.Intensities);
+        }
+
+        [Test]
+        public void SyncAddGetDeleteRoundTrip()
+        {
+            var northFork = ((Linux)_spectrometer._iAcquisition).NorthFork;
+            var payload = "{\"Name\":\"Op A\",\"Version\":3}";
+
+            Assert.IsFalse(northFork.SyncAdd(SyncCommandType.OperatingProcedures, "a1b2", payload).IsAnError);
+            var listing = JsonConvert.DeserializeObject<SyncFile>(northFork.SyncGet(SyncCommandType.OperatingProcedures).Response);
+            Assert.AreEqual(SyncCommandType.OperatingProcedures, listing.FileType);
+            Assert.AreEqual("a1b2", listing.SyncNames.Single().Name);
+            Assert.AreEqual("3", listing.SyncNames.Single().Version);
+            Assert.AreEqual(payload, Encoding.UTF8.GetString(northFork.SyncGet(SyncCommandType.OperatingProcedures, "a1b2").Data));
+
+            Assert.IsFalse(northFork.SyncDelete(SyncCommandType.OperatingProcedures, "a1b2").IsAnError);
+            listing = JsonConvert.DeserializeObject<SyncFile>(northFork.SyncGet(SyncCommandType.OperatingProcedures).Response);
+            Assert.IsEmpty(listing.SyncNames);
+            Assert.IsTrue(northFork.SyncGet(SyncCommandType.OperatingProcedures, "a1b2").Error.IsAnError);
+        }
+
+        [Test]
+        public async Task UnknownCommandGivesInvalidCommand()
+        {
+            var err = await _spectrometer.SendGenericCommand("no such command");
+
+            Assert.AreEqual(ErrorCodeEnum.InvalidCommmand, err.ErrorCode);
+        }
+
+        private static float[] ResourceIntensities()
+        {
+            using (var stream = typeof(Spectrometer).Assembly.GetManifestResourceStream("Torratra.Instruments.Devices.JSON.txt"))
+            using (var reader = new StreamReader(stream))
+            {
+                return JArray.Parse(reader.ReadToEnd())[0]["Intensities"].Select(v => (float)v).ToArray();
+            }
+        }
+    }
+}
