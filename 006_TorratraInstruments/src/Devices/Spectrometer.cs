@@ -178,11 +178,6 @@ namespace Torratra.Instruments.Devices
             DeviceEng = HasFlag("has eng");
             LaserClass3B = _device.DeviceLaserPower.Response.Contains("3B");
             DualStepperAcquisition = DeviceRaster == 2 ? new DualStepper(_session) : null;
-            var linux = _device as Linux;
-            if (linux != null)
-            {
-                linux.IsDrs = DeviceDrs;
-            }
             return err;
         }
 
@@ -325,7 +320,7 @@ namespace Torratra.Instruments.Devices
         public Task<ERR> InterlockStatus(ERR err) => _iAcquisition.InterlockStatus(err);
 
         /// <summary>
-        /// drs switches the Linux device's DRS configuration for this acquisition.
+        /// drs has a Linux device send its DRS configuration with this acquisition.
         /// </summary>
         public async Task<ERR> InitiateAcquisition(ERR err, int laserPower, string rasterPower, bool referencing, bool calibrated, bool baselined,
             bool autoIntegration, int averages, int methodNumber, double integrationTime, double maxAutoIntegrationTime, bool drs = false)
