@@ -84,9 +84,11 @@ namespace Torratra.Instruments.Devices
             try
             {
                 _specializedDevicesSettings = specializedDevicesSettings ?? new SpecializedDevicesSettings();
-                _session = ComPort == DemoPort ? (IComPortSession)new DemoSession() : new PInvokePort();
+                // A serial port comes as the caption VComSelector lists, " Mira M-2 (COM3)".
+                var demo = ComPort == DemoPort;
+                _session = demo ? (IComPortSession)new DemoSession() : new PInvokePort();
                 _session.UsbDisconnected += Session_UsbDisconnected;
-                err = await _session.InitSession(err, ComPort);
+                err = await _session.InitSession(err, demo ? ComPort : VComSelector.ParseComString(ComPort));
                 if (!err.IsAnError)
                 {
                     await Task.Run(() => { err = Identify(err); });
