@@ -38,6 +38,20 @@ namespace WpfComponents.UserControls.OperatingProcedures
             }
         }
 
+        /// <summary>
+        /// A row's Sync box was clicked: the grid's command (its Tag) marks that procedure for
+        /// sync with the value just set.
+        /// </summary>
+        private void DataRecordPresenter_SyncClick(object sender, RoutedEventArgs e)
+        {
+            var record = (sender as DataRecordPresenter)?.Record as DataRecord;
+            var command = OperatingProcedureManagerUc_OpDataGrid.Tag as ICommand;
+            if (record != null && command != null)
+            {
+                command.Execute(record.DataItem);
+            }
+        }
+
     }
 
 }
