@@ -19,6 +19,7 @@ using Torratra.DataTypes;
 using Torratra.DataTypes.Library;
 using Torratra.DataTypes.OperatingProcedures;
 using Torratra.Records;
+using Torratra.Records.Resources;
 using WpfComponents;
 using WpfComponents.UserControls.Login;
 

@@ -4,8 +4,6 @@ using Torratra.DataTypes;
 using Torratra.Helpers;
 using Torratra.Instruments.Controller;
 using WpfComponents.BaseWpfDecorators;
-using WpfComponents.DeviceWpfDecorators;
-using WpfComponents.DeviceWpfDecorators.GroupWpfDecorators;
 
 namespace Torratra.ViewModels
 {

@@ -8,6 +8,7 @@ namespace Torratra.ViewModels
     using System.Windows.Media.Imaging;
     using Torratra.DataTypes;
     using Torratra.Helpers;
+    using WpfComponents.BaseWpfDecorators;
     using Infragistics.Windows.DataPresenter;
 
     public class MainWindowViewModel : ViewModelBase

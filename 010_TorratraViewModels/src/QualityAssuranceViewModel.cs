@@ -53,7 +53,7 @@ namespace Torratra.ViewModels
         {
             //Services
             _spectrometerVm = spectrometerVm;
-            DataCollectionVm = new SpectrumViewModel(false, messageWindows);
+            DataCollectionVm = new SpectrumViewModel(false);
 
             // Function List
             FunctionList = new List<string> { "Calibration", "Report", "Data Collection" };
@@ -240,13 +240,12 @@ namespace Torratra.ViewModels
                 CalStdRoutineMessage = "Analyzing Data...";  
                 List<double> foundPeaks = null;
                 List<double> foundWavenumbers = null;
-                // foundPeaks and foundWavenumbers start null and are filled through ref. If
-                // foundPeaks comes back null, the report stays disabled because
-                // CanGenerateCalibrationReport checks CalStdFoundPeaks.
-                SpectralConvert.PeakFind(_spectrometerVm.Spectrometer.LastStoredAcquisition.Intensities, ref foundWavenumbers, 400, 500, 10);
+                // foundPeaks and foundWavenumbers are filled through out. The report is enabled
+                // once CanGenerateCalibrationReport finds CalStdFoundPeaks set.
+                SpectralConvert.PeakFind(_spectrometerVm.Spectrometer.LastStoredAcquisition.Intensities, out foundWavenumbers, 400, 500, 10);
                 // The six listed positions choose which of the found wavenumbers become the
                 // calibration peaks, and the report prints that same list.
-                SpectralConvert.RegionalPeakFind(new List<double> { 448.6, 810, 1001, 1449, 1729, 2240 }, foundWavenumbers, ref foundPeaks, 10);
+                SpectralConvert.RegionalPeakFind(new List<double> { 448.6, 810, 1001, 1449, 1729, 2240 }, foundWavenumbers, out foundPeaks, 10);
                 CalStdFoundPeaks = foundPeaks;
 
                 errTemp = await _spectrometerVm.Spectrometer.CalTypeAbs(errTemp);

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ComplianceWpf.UserControls;
 using ComplianceWpf.ViewModels;
 using ComplianceWpf.WpfObjects;
 using GalaSoft.MvvmLight.Ioc;
@@ -23,13 +22,12 @@ using Torratra.Helpers;
 using Torratra.Instruments.Controller;
 using Torratra.Instruments.Devices;
 using Torratra.Records;
+using Torratra.Records.Resources;
 using WpfComponents;
 using WpfComponents.BaseWpfDecorators;
 using WpfComponents.Menus;
 using WpfComponents.UserControls;
 using WpfComponents.UserControls.Login;
-using WpfComponents.UserControls.Samples;
-using WpfComponents.UserControls.StructuralAlerts;
 
 namespace Torratra.ViewModels
 {

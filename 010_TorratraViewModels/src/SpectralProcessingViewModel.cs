@@ -4,6 +4,7 @@ using System.Windows;
 using Torratra.Common;
 using Torratra.DataTypes;
 using Torratra.Helpers;
+using WpfComponents.BaseWpfDecorators;
 using Torratra.Processing;
 
 namespace Torratra.ViewModels
@@ -136,7 +137,7 @@ namespace Torratra.ViewModels
                     AcquisitionDataChart != null)
                 {
                     AcquisitionDataChart.ClearAllSeries();
-                    AcquisitionDataChart.AddSeries(CurrentItem, XaxisTitles.Wavenumber, false, 1);
+                    AcquisitionDataChart.AddSeries(CurrentItem, XaxisTitles.Wavenumbers, false, 1);
                 }
             }
             catch (Exception exception)
@@ -184,7 +185,7 @@ namespace Torratra.ViewModels
                 ProcessedItem.FirstWavenumber = CurrentItem.FirstWavenumber;
 
                     AcquisitionDataChart.ClearAllSeries();
-                    AcquisitionDataChart.AddSeries(ProcessedItem, XaxisTitles.Wavenumber, false, 1);
+                    AcquisitionDataChart.AddSeries(ProcessedItem, XaxisTitles.Wavenumbers, false, 1);
                 
             }
         }
@@ -224,8 +225,8 @@ namespace Torratra.ViewModels
                         if (OverlayOriginal)
                         {
                             AcquisitionDataChart.ClearAllSeries();
-                            AcquisitionDataChart.AddSeries(CurrentItem, XaxisTitles.Wavenumber, false, 1);
-                            AcquisitionDataChart.AddSeries(CurrentBaselinedItem, XaxisTitles.Wavenumber, false, 1);
+                            AcquisitionDataChart.AddSeries(CurrentItem, XaxisTitles.Wavenumbers, false, 1);
+                            AcquisitionDataChart.AddSeries(CurrentBaselinedItem, XaxisTitles.Wavenumbers, false, 1);
 
                             // The baseline overlay is only drawn when the original is overlaid
                             // too; with OverlayOriginal off, OverlayBaseline has no effect.
@@ -239,14 +240,14 @@ namespace Torratra.ViewModels
                                     FirstWavenumber = CurrentBaselinedItem.FirstWavenumber,
                                     Name = "BASELINE"
                                 };
-                                AcquisitionDataChart.AddSeries(ProcessedItem, XaxisTitles.Wavenumber, false, 1);
+                                AcquisitionDataChart.AddSeries(ProcessedItem, XaxisTitles.Wavenumbers, false, 1);
 
                             }
                         }
                         else
                         {
                             AcquisitionDataChart.ClearAllSeries();
-                            AcquisitionDataChart.AddSeries(CurrentBaselinedItem, XaxisTitles.Wavenumber, false, 1);
+                            AcquisitionDataChart.AddSeries(CurrentBaselinedItem, XaxisTitles.Wavenumbers, false, 1);
 
                         }
                     }

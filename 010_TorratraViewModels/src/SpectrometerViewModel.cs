@@ -12,6 +12,7 @@ using Torratra.Common;
 using Torratra.DataTypes;
 using Torratra.DataTypes.UserSettings;
 using Torratra.Helpers;
+using WpfComponents.BaseWpfDecorators;
 using Torratra.Instruments.Devices;
 using Torratra.Processing;
 using Torratra.Records;
@@ -205,6 +206,28 @@ namespace Torratra.ViewModels
         #region [ Properties ]
 
         public bool SpecialEngineering { get; set; } //special Engineering is enabling a production mode
+
+        /// <summary>
+        /// True when the engineering configuration file was found at start; the compliance views
+        /// then offer the engineering functions.
+        /// </summary>
+        public bool EngJsonAvailable { get; set; }
+
+        /// <summary>
+        /// The samples screen, which the compliance view model fills with the procedures the
+        /// device holds.
+        /// </summary>
+        public SamplesViewModel SamplesViewModel { get; set; }
+
+        /// <summary>
+        /// The tip fitted to the device, as last read before a procedure acquisition.
+        /// </summary>
+        public SmartTip SmartTip { get; set; }
+
+        /// <summary>
+        /// Raised after each connect and disconnect.
+        /// </summary>
+        public EventSource DeviceConnectionEvent { get; } = new EventSource();
 
         public int AcquisitionAutoSaveCount { get; set; }
 
@@ -799,6 +822,20 @@ namespace Torratra.ViewModels
         #endregion
 
         #region [ Device Methods ]
+
+        /// <summary>
+        /// Checks the interlock before the laser fires; an error means it is open. Callers wait on
+        /// Result on the UI thread, so the device is asked on the thread pool.
+        /// </summary>
+        public Task<ERR> CheckLaserSafety()
+        {
+            return Task.Run(async () =>
+            {
+                var err = await Spectrometer.InterlockStatus(new ERR(false));
+                SafetyInterlock = err.IsAnError;
+                return err;
+            });
+        }
 
         public async Task TerminalExecuteMethod(TerminalMethods enumMethod)
         {
@@ -1457,6 +1494,7 @@ namespace Torratra.ViewModels
             // the pane would always collapse after connecting.
             AcquisitionPaneExpanded = _settings.AcquisitionSettings.AcquisitionPaneExpanded && CanStartAcquisition(new object());
             CommandManager.InvalidateRequerySuggested();
+            DeviceConnectionEvent.Raise();
         }
 
         public void Spectrometer_UsbDisconnected(object sender, EventArgs e)
@@ -1520,6 +1558,7 @@ namespace Torratra.ViewModels
                 IsDeviceBusy = false;
                 IsConnected = false;
                 CommandManager.InvalidateRequerySuggested();
+                DeviceConnectionEvent.Raise();
             }
         }
 
@@ -1692,7 +1731,7 @@ namespace Torratra.ViewModels
                     {
                         SafetyInterlock = true;
                         AcquisitionDataChart.ClearAllSeries();
-                        AcquisitionDataChart.AddSeries(_interlockFlatLine, XaxisTitles.WaveNumbers);
+                        AcquisitionDataChart.AddSeries(_interlockFlatLine, XaxisTitles.Wavenumbers);
                         MaxAmplitude = 1;
                         // Outside multi mode an interlock ends the run at once. In multi mode the
                         // error is cleared and the loop retries without counting the pass.
@@ -1767,7 +1806,7 @@ namespace Torratra.ViewModels
                         // one.
                         MaxAmplitude = resultSpectrumItem.Intensities.Max();
                         AcquisitionDataChart.ClearAllSeries();
-                        AcquisitionDataChart.AddSeries(resultSpectrumItem, XaxisTitles.WaveNumbers);
+                        AcquisitionDataChart.AddSeries(resultSpectrumItem, XaxisTitles.Wavenumbers);
                             
                             // The count advances only after a spectrum is shown, so interlock
                             // passes do not move the displayed count or the autosave numbering.
@@ -1866,7 +1905,7 @@ namespace Torratra.ViewModels
                         // position subtracts when ReferenceOnce is set.
                         referenceSpectrumItem = new SpectrumItem(Spectrometer.LastStoredAcquisition);
                         AcquisitionDataChart.ClearAllSeries();
-                        AcquisitionDataChart.AddSeries(referenceSpectrumItem, XaxisTitles.WaveNumbers);
+                        AcquisitionDataChart.AddSeries(referenceSpectrumItem, XaxisTitles.Wavenumbers);
                     }
                     for (var i = 0; i < loopCount; i++)
                     {
@@ -1934,7 +1973,7 @@ namespace Torratra.ViewModels
                                 currentExp.Positions[i].Gimbal);
                             group.AddChild(spectrum);
                             AcquisitionDataChart.ClearAllSeries();
-                            AcquisitionDataChart.AddSeries(spectrum, XaxisTitles.WaveNumbers);
+                            AcquisitionDataChart.AddSeries(spectrum, XaxisTitles.Wavenumbers);
 
                             if (_settings.AutoSaveSettings.AutoSaveOn)
                             {
@@ -2045,7 +2084,7 @@ namespace Torratra.ViewModels
                                         resultSpectrumItem.FirstWavenumber = group.Spectra[0].FirstWavenumber;
                                         group.AddChild(resultSpectrumItem);
                                         AcquisitionDataChart.ClearAllSeries();
-                                        AcquisitionDataChart.AddSeries(resultSpectrumItem, XaxisTitles.WaveNumbers);
+                                        AcquisitionDataChart.AddSeries(resultSpectrumItem, XaxisTitles.Wavenumbers);
                                     }
                                 }
                             else
@@ -2074,7 +2113,7 @@ namespace Torratra.ViewModels
                     {
                         SafetyInterlock = true;
                         AcquisitionDataChart.ClearAllSeries();
-                        AcquisitionDataChart.AddSeries(_interlockFlatLine, XaxisTitles.WaveNumbers);
+                        AcquisitionDataChart.AddSeries(_interlockFlatLine, XaxisTitles.Wavenumbers);
 
                         if (MultiMode)
                         {
@@ -2271,7 +2310,7 @@ namespace Torratra.ViewModels
                         {
                             SafetyInterlock = true;
                             AcquisitionDataChart.ClearAllSeries();
-                            AcquisitionDataChart.AddSeries(_interlockFlatLine, XaxisTitles.WaveNumbers);
+                            AcquisitionDataChart.AddSeries(_interlockFlatLine, XaxisTitles.Wavenumbers);
                             MaxAmplitude = 1;
                         }
                         else
@@ -2350,7 +2389,7 @@ namespace Torratra.ViewModels
 
                         group.AddChild(spectrum);
                         AcquisitionDataChart.ClearAllSeries();
-                        AcquisitionDataChart.AddSeries(spectrum, XaxisTitles.WaveNumbers);
+                        AcquisitionDataChart.AddSeries(spectrum, XaxisTitles.Wavenumbers);
 
                         if (_settings.AutoSaveSettings.AutoSaveOn)
                         {

@@ -10,6 +10,7 @@ using Infragistics.Windows.DataPresenter;
 using Torratra.Common;
 using Torratra.DataTypes;
 using Torratra.Helpers;
+using WpfComponents.BaseWpfDecorators;
 using Torratra.Processing;
 
 #endregion
@@ -204,13 +205,13 @@ namespace Torratra.ViewModels
                     {
                         foreach (SpectrumItem spectrumItem in selectedSpectrumItems)
                         {
-                            LibraryDataChart.AddSeries(spectrumItem, XaxisTitles.Wavenumber);
+                            LibraryDataChart.AddSeries(spectrumItem, XaxisTitles.Wavenumbers);
                         }
                     }
                     else
                     {
                         // Without overlay, only the last selected item is drawn.
-                        LibraryDataChart.AddSeries(selectedSpectrumItems.Last(), XaxisTitles.Wavenumber);
+                        LibraryDataChart.AddSeries(selectedSpectrumItems.Last(), XaxisTitles.Wavenumbers);
 
                     }
 
@@ -222,7 +223,7 @@ namespace Torratra.ViewModels
                         // overlay series a name of its own.
                         var v = new SpectrumItem(CurrentSpectrumItems.Last());
                         v.Name = v.Name + "_CorrelationItem";
-                        LibraryDataChart.AddSeries(v, XaxisTitles.Wavenumber);
+                        LibraryDataChart.AddSeries(v, XaxisTitles.Wavenumbers);
                     }
                 }
             }
@@ -283,7 +284,7 @@ namespace Torratra.ViewModels
             // Exactly two selected spectra are assumed. CanSubtractSpectra, which this command
             // shares, requires exactly two selected cells. The result goes into the first
             // spectrum's group.
-            List<SpectrumItem> si = SelectedItemsConverter.GetSpectrumItems(param);
+            List<SpectrumItem> si = ConvertViewItems.SelectedSpectrumItemsConverter(param);
             SpectrumGroup group = si[0].Parent;
             SpectrumItem temp = ProfilerAlgorithms.AddSpectra(si[0], si[1]);
             temp.Name = si[0].Name + "_plus_" + si[1].Name;
@@ -292,7 +293,7 @@ namespace Torratra.ViewModels
 
         public void SubtractSpectra(object param)
         {
-            List<SpectrumItem> si = SelectedItemsConverter.GetSpectrumItems(param);
+            List<SpectrumItem> si = ConvertViewItems.SelectedSpectrumItemsConverter(param);
             SpectrumGroup group = si[0].Parent;
             SpectrumItem temp = ProfilerAlgorithms.SubractSpectra(si[0], si[1]);
             temp.Name = si[0].Name + "_minus_" + si[1].Name;
@@ -301,7 +302,7 @@ namespace Torratra.ViewModels
 
         public void NormalizeSubtract(object param)
         {
-            List<SpectrumItem> si = SelectedItemsConverter.GetSpectrumItems(param);
+            List<SpectrumItem> si = ConvertViewItems.SelectedSpectrumItemsConverter(param);
             SpectrumGroup group = si[0].Parent;
             // The arguments are passed in reverse order compared with SubtractSpectra, with si[1]
             // first. The name, however, still reads first_minus_second.
@@ -692,7 +693,7 @@ namespace Torratra.ViewModels
             {
                 q.FirstWavenumber = p.FirstWavenumber;
             }
-            AcquisitionDataChart.AddSeries(q, XaxisTitles.Wavenumber);
+            AcquisitionDataChart.AddSeries(q, XaxisTitles.Wavenumbers);
         }
 
         #endregion

@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Torratra.Controllers;
-using Torratra.DataTypes.Cal;
+using Controllers;
 using Torratra.DataTypes.Library;
-using Torratra.DataTypes.Verification;
 using Torratra.Helpers;
 using Infragistics.Windows.DataPresenter;
-using Infragistics.Windows.Editors.Events;
 using MvvmDialogs;
 using WpfComponents;
 using GalaSoft.MvvmLight.Ioc;
 using Torratra.ViewModels.Manager;
-using Torratra.WpfComponents.UserControls.Libraries;
+using WpfComponents.UserControls.Libraries;
 using System.Collections.ObjectModel;
 using WpfComponents.WpfStrings;
 

@@ -23,6 +23,8 @@ namespace Torratra.ViewModels
         private  SettingsWindow _settingsWindow;
         private SpecializedDevicesWindow _specializedDevicesWindow;
         private LineScan _lineScanWindow;
+        private ConnectionWindow _connectionWindow;
+        private RenameWindow _renameWindow;
 
         /// <summary>
         /// Builds the main window once, choosing the window type by the flag. MessageWindows is
@@ -119,6 +121,58 @@ namespace Torratra.ViewModels
         {
             _directoryWindow.Close();
             _directoryWindow = null;
+        }
+
+        /// <summary>
+        /// The connection view model refreshes the window's port list, so it gets the box.
+        /// </summary>
+        public void CreateConnectionWindow(AlphaViewModel alphaViewModel)
+        {
+            _connectionWindow = new ConnectionWindow
+            {
+                Owner = Application.Current.MainWindow,
+                DataContext = alphaViewModel
+            };
+            _connectionWindow.Resources = Application.Current.Resources;
+            alphaViewModel.ConnectionVm.ComListComboBox = _connectionWindow.ComListComboBox;
+        }
+
+        public void ShowConnectionWindow()
+        {
+            _connectionWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            _connectionWindow.ShowDialog();
+        }
+
+        public void CloseConnectionWindow()
+        {
+            _connectionWindow.Close();
+            _connectionWindow = null;
+        }
+
+        /// <summary>
+        /// The rename view model fills and focuses the window's text box, so it gets the box.
+        /// </summary>
+        public void CreateRenameWindow(AlphaViewModel alphaViewModel)
+        {
+            _renameWindow = new RenameWindow
+            {
+                Owner = Application.Current.MainWindow,
+                DataContext = alphaViewModel
+            };
+            _renameWindow.Resources = Application.Current.Resources;
+            alphaViewModel.RenameVm.RenameTextBox = _renameWindow.RenameTextBox;
+        }
+
+        public void ShowRenameWindow()
+        {
+            _renameWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            _renameWindow.ShowDialog();
+        }
+
+        public void CloseRenameWindow()
+        {
+            _renameWindow.Close();
+            _renameWindow = null;
         }
 
         public void CreateSpectralInfoWindow(AlphaViewModel alphaViewModel)

@@ -10,18 +10,16 @@ using Torratra.ViewModels;
 
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.Editors;
-using Infragistics.Windows.Helpers;
-using Infragistics.Windows.DataPresenter.Events;
-namespace Peak
+using WpfComponents.UserControls.SoftwareInfo;
+namespace Torratra.ViewModels
 
 {
-	public class CommandController
+	public partial class AlphaViewModel
 	{
         #region PrivateVariables
-        private const string _logger = "Peak.CommandController";
+        private const string _logger = "Torratra.ViewModels.AlphaViewModel";
         private MetroMesssageBox _messageBox;
-        private readonly WindowManager _windowManager;
-        private readonly CanExecuteFunctions _canExecuteFunctions;
+        private CanExecuteFunctions _canExecuteFunctions;
         private XamDataGrid _currentDataGrid;
         #endregion
         #region ViewModels
@@ -38,7 +36,7 @@ namespace Peak
         public RenameWindowViewModel RenameVm { get; private set; }
         public DiagnosticsViewModel DiagnosticsVm { get; private set; }
         public SpectralInfoViewModel SpectralInfoVm { get; private set; }
-        public QualityControlViewModel QualityControlVm { get; private set; }
+        public QualityAssuranceViewModel QualityControlVm { get; private set; }
         public HelpViewModel HelpVm { get; private set; }
         public UserSettings UserSettings { get; set; }
         public EngineeringConfiguration EngineeringConfiguration { get; private set; }
@@ -52,7 +50,7 @@ namespace Peak
         /// which takes it, and SpectrometerVm must exist before the diagnostics, quality-control,
         /// service-portal and help view models that take it.
         /// </summary>
-        public CommandController(WindowManager windowManager, UserSettings userSettings, EngineeringConfiguration engineeringConfiguration, SpecializedDevicesSettings specializedDevicesSettings)
+        public void Initialize(WindowController windowManager, UserSettings userSettings, EngineeringConfiguration engineeringConfiguration, SpecializedDevicesSettings specializedDevicesSettings)
         {
             _canExecuteFunctions = new CanExecuteFunctions();
 
@@ -79,7 +77,7 @@ namespace Peak
             RenameVm = new RenameWindowViewModel();
             DiagnosticsVm = new DiagnosticsViewModel(SpectrometerVm);
             SpectralInfoVm = new SpectralInfoViewModel();
-            QualityControlVm = new QualityControlViewModel(SpectrometerVm);
+            QualityControlVm = new QualityAssuranceViewModel(SpectrometerVm, windowManager.MessageWindows);
             ServicePortalVm = new ServicePortalViewModel(SpectrometerVm);
             HelpVm = new HelpViewModel(SpectrometerVm);
             SpectralProcessingVm = new SpectralProcessingViewModel();
@@ -414,7 +412,7 @@ namespace Peak
         }
         private async void TerminalSend(object param)
         {
-            string sRetVal = await SpectrometerVm.TerminalSendText(param as string);
+            string sRetVal = await SpectrometerVm.TerminalSendText(param as string, 0);
             // An empty or null reply is treated as no response and not written to the terminal
             // view.
             if (!string.IsNullOrEmpty(sRetVal))
@@ -523,7 +521,7 @@ namespace Peak
                         }
                         else
                         {
-                            MainWindowVm.AcquisitionDataChart.AddSeries(spectrumitem, XaxisTitles.Wavenumber, false);
+                            MainWindowVm.AcquisitionDataChart.AddSeries(spectrumitem, XaxisTitles.Wavenumbers, false);
                             addedToChart++;
                         }
                     }
@@ -589,7 +587,7 @@ namespace Peak
                         SpectralInfoVm.UpdateProperties(spectrumItem);
 
                         MainWindowVm.AcquisitionDataChart.ClearAllSeries();
-                        MainWindowVm.AcquisitionDataChart.AddSeries(spectrumItem, XaxisTitles.Wavenumber, false);
+                        MainWindowVm.AcquisitionDataChart.AddSeries(spectrumItem, XaxisTitles.Wavenumbers, false);
                     }
                     else
                     {
@@ -606,7 +604,7 @@ namespace Peak
                             if (correlationItem.Parent != null)
                             {
                                 MainWindowVm.AcquisitionDataChart.ClearAllSeries();
-                                MainWindowVm.AcquisitionDataChart.AddSeries(correlationItem.Parent, correlationItem, XaxisTitles.Wavenumber);
+                                MainWindowVm.AcquisitionDataChart.AddSeries(correlationItem.Parent, correlationItem, XaxisTitles.Wavenumbers);
                             }
                         }
                     }
@@ -650,7 +648,7 @@ namespace Peak
                             var currentitem = selectedCells[i].Record.DataItem as SpectrumItem;
                             if (currentitem != null && counter < itemsToDisplay + 1)
                             {
-                                MainWindowVm.AcquisitionDataChart.AddSeries(currentitem, XaxisTitles.Wavenumber, MainWindowVm.EnableNormalize,maxAmplitude);
+                                MainWindowVm.AcquisitionDataChart.AddSeries(currentitem, XaxisTitles.Wavenumbers, MainWindowVm.EnableNormalize,maxAmplitude);
                                 MainWindowVm.LastSelectedSpectrumItem = currentitem;
                                 counter++;
                             }
@@ -669,7 +667,7 @@ namespace Peak
                             SpectralInfoVm.UpdateProperties(spectrumItem);
 
                             MainWindowVm.AcquisitionDataChart.ClearAllSeries();
-                            MainWindowVm.AcquisitionDataChart.AddSeries(spectrumItem, XaxisTitles.Wavenumber, false);
+                            MainWindowVm.AcquisitionDataChart.AddSeries(spectrumItem, XaxisTitles.Wavenumbers, false);
                         }
                         else if (correlationItem != null)
                         {
@@ -679,7 +677,7 @@ namespace Peak
                             if (correlationItem.Parent != null)
                             {
                                 MainWindowVm.AcquisitionDataChart.ClearAllSeries();
-                                MainWindowVm.AcquisitionDataChart.AddSeries(correlationItem.Parent, correlationItem, XaxisTitles.Wavenumber);
+                                MainWindowVm.AcquisitionDataChart.AddSeries(correlationItem.Parent, correlationItem, XaxisTitles.Wavenumbers);
                             }
                         }
                     }
@@ -700,7 +698,7 @@ namespace Peak
         }
         private void DownloadSpectra(object param)
         {
-            SpectrometerVm.DownLoadLibrarySpectra( LocalLibraryVm,param as SpectrumGroup);
+            SpectrometerVm.DownLoadLibrarySpectra( LocalLibraryVm,param as SpectrumGroup, false);
         }
 
         #endregion
@@ -747,7 +745,7 @@ namespace Peak
                     var currentitem = selectedCells[i].Record.DataItem as SpectrumItem; 
                     if (currentitem != null)
                     {
-                        MainWindowVm.AcquisitionDataChart.AddSeries(currentitem, XaxisTitles.Wavenumber, MainWindowVm.EnableNormalize,maxAmplitude);
+                        MainWindowVm.AcquisitionDataChart.AddSeries(currentitem, XaxisTitles.Wavenumbers, MainWindowVm.EnableNormalize,maxAmplitude);
                         MainWindowVm.LastSelectedSpectrumItem = currentitem;
                     }
                 }
@@ -764,7 +762,7 @@ namespace Peak
             {
                 return;
             }
-            MainWindowVm.AcquisitionDataChart.AddSeries(MainWindowVm.LastSelectedSpectrumItem, XaxisTitles.Wavenumber,false);
+            MainWindowVm.AcquisitionDataChart.AddSeries(MainWindowVm.LastSelectedSpectrumItem, XaxisTitles.Wavenumbers,false);
         }
         #endregion
 
@@ -979,7 +977,15 @@ namespace Peak
         public RelayCommand<object> SaveUserSettingsCommand{ get; set; }
         private void OpenSoftwareInfo(object param)
         {
-            _windowManager.CreateSoftwareInfoWindow(this);
+            var versions = new VersionData
+            {
+                MqxFoxCreekVersion = SpectrometerVm.MqxVersion,
+                VcommNorthForkVersion = SpectrometerVm.VcommVersion,
+                WagonHoundVersion = SpectrometerVm.Spectrometer?.WagonHoundVersion.ToString() ?? string.Empty,
+                KernelVersion = SpectrometerVm.KernelVersion
+            };
+            _windowManager.CreateSoftwareInfoWindow(new SoftwareViewModel(versions, SpectrometerVm.Model,
+                SpectrometerVm.SerialNumber, SpectrometerVm.StjLibraryVersion));
             _windowManager.ShowSoftwareInfoWindow();
         }
         #endregion

@@ -1,0 +1,77 @@
+using Controllers;
+using GalaSoft.MvvmLight.Ioc;
+using MvvmDialogs;
+using Torratra.Common;
+using Torratra.ViewModels.MainArea;
+using WpfComponents.Menus;
+
+namespace Torratra.ViewModels
+{
+    /// <summary>
+    /// The compliance screens of the root view model. CommandControllerFactory runs Initialize
+    /// (CommandController.cs) and then InitializeCompliance; App calls InitializeEvents next.
+    /// </summary>
+    public partial class AlphaViewModel
+    {
+        /// <summary>
+        /// Opens the main window and the sub windows; set by Initialize.
+        /// </summary>
+        public WindowController _windowManager;
+
+        public ComplianceViewModel ComplianceVm { get; private set; }
+        public SamplesViewModel SamplesVm { get; private set; }
+        public OperatingProceduresViewModel OpVm { get; private set; }
+        public ComplianceMainAreaViewModel MainAreaVm { get; private set; }
+
+        /// <summary>
+        /// The view models are built by CommandControllerFactory.InitializeApplication.
+        /// </summary>
+        public AlphaViewModel()
+        {
+        }
+
+        /// <summary>
+        /// Builds the samples, compliance and operating procedure view models on the spectrometer
+        /// view model. SpectrometerVm.EngJsonAvailable must be set first: the library managers
+        /// take their engineering mode from it.
+        /// </summary>
+        public void InitializeCompliance()
+        {
+            var dialogService = SimpleIoc.Default.GetInstance<IDialogService>();
+            var messageWindows = _windowManager.MessageWindows;
+
+            SpectrometerVm.IsVelvivel = GlobalParams.IsVelvivel;
+            SamplesVm = new SamplesViewModel(_windowManager._mainWindow, messageWindows, SpectrometerVm,
+                new ProgressStatus(), dialogService);
+            SpectrometerVm.SamplesViewModel = SamplesVm;
+            ComplianceVm = new ComplianceViewModel(ComplianceController.Singleton(), messageWindows, SpectrometerVm,
+                dialogService);
+            OpVm = new OperatingProceduresViewModel(_windowManager._mainWindow, messageWindows, dialogService);
+        }
+
+        /// <summary>
+        /// Builds the main area view model on the screens and lets it follow login, logout, sync
+        /// and the audit trail.
+        /// </summary>
+        public void InitializeEvents()
+        {
+            MainAreaVm = new ComplianceMainAreaViewModel(SimpleIoc.Default.GetInstance<IDialogService>())
+            {
+                SamplesUc = SamplesVm.Content,
+                LibManagerUc = ComplianceVm.LibraryManagerVm.ManagerUc,
+                LibViewerUc = ComplianceVm.LibraryManagerVm.ViewerUc,
+                TrainingSetManagerUc = ComplianceVm.TrainingSetManagerVm.ManagerUc,
+                TrainingSetViewerUc = ComplianceVm.TrainingSetManagerVm.ViewerUc,
+                OpManagerUc = OpVm.OpManagerUc,
+                OpViewerUc = OpVm.OpViewerUc,
+                SyncSummaryUc = ComplianceVm.SyncSummaryVm.SyncSummaryUc,
+                AuditTrailUc = ComplianceVm.EventViewerVm.EventViewerUc
+            };
+            MainAreaVm.InitializeEvents();
+            MainAreaVm.SyncListener(ComplianceVm.SyncEvent);
+            MainAreaVm.SyncFinishListener(ComplianceVm.SyncSummaryVm.SyncFinishEvent);
+            MainAreaVm.OpenAuditTrailListener(ComplianceVm.OpenAuditTrailEvent);
+            MainAreaVm.LeaveAuditTrailListener(ComplianceVm.EventViewerVm.LeaveAuditTrailEvent);
+        }
+    }
+}

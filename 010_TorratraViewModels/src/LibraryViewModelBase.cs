@@ -1,0 +1,341 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+using Infragistics.Windows.DataPresenter;
+using MvvmDialogs;
+using Torratra.Compliance;
+using Torratra.DataTypes;
+using Torratra.DataTypes.Library;
+using Torratra.Helpers;
+using WpfComponents;
+using WpfComponents.BaseWpfControls;
+using WpfComponents.BaseWpfDecorators;
+using WpfComponents.WpfStrings;
+
+namespace Torratra.ViewModels
+{
+    /// <summary>
+    /// The select and edit screens of libraries and training sets: the derived class gives the
+    /// controller, the messages and the screen changes.
+    /// </summary>
+    public abstract class LibraryViewModelBase : ViewModelBase
+    {
+        private const string _logger = "Torratra.ViewModels.LibraryViewModelBase";
+        private readonly IDialogService _dialogService;
+        private ObservableCollection<LibraryAdapter> _dataGridLibraries;
+        private LibraryAdapter _currentLibrary;
+        protected List<LibrarySample> _currentSamples = new List<LibrarySample>();
+        protected LibrarySample _currentSample;
+
+        /// <summary>
+        /// Used by the IoC container; leaves every member unset.
+        /// </summary>
+        protected LibraryViewModelBase()
+        {
+        }
+
+        protected LibraryViewModelBase(MessageWindows messageWindows, IDialogService dialogService)
+        {
+            MessageWindows = messageWindows;
+            _dialogService = dialogService;
+            Libraries = new ObservableCollection<LibraryAdapter>();
+            DataGridLibraries = new ObservableCollection<LibraryAdapter>();
+
+            NewLibraryCommand = new RelayCommand<object>(NewLibrary);
+            EditViewLibraryCommand = new RelayCommand<object>(EditViewLibrary);
+            DeleteLibraryCommand = new RelayCommand<object>(DeleteLibrary);
+            ImportLibraryDataCommand = new RelayCommand<object>(ImportLibraryData);
+            ExportLibraryCommand = new RelayCommand<object>(ExportLibrary);
+            DeleteLibrarySampleCommand = new RelayCommand<object>(DeleteLibrarySample);
+            SaveCurrentLibraryCommand = new RelayCommand<object>(SaveCurrentLibrary);
+            CloseCommand = new RelayCommand<object>(Close);
+        }
+
+        #region Properties
+        protected abstract ILibraryController Controller { get; }
+
+        public MessageWindows MessageWindows { get; }
+
+        public ObservableCollection<LibraryAdapter> Libraries { get; }
+
+        public ObservableCollection<LibraryAdapter> DataGridLibraries
+        {
+            get { return _dataGridLibraries; }
+            set
+            {
+                _dataGridLibraries = value;
+                OnPropertyChanged(nameof(DataGridLibraries));
+            }
+        }
+
+        /// <summary>
+        /// The library chosen on the select screen, and the one the edit screen shows.
+        /// </summary>
+        public LibraryAdapter CurrentLibrary
+        {
+            get { return _currentLibrary; }
+            set
+            {
+                _currentLibrary = value;
+                OnPropertyChanged(nameof(CurrentLibrary));
+                OnNamedPropertyChanged(nameof(EditViewLibraryEnabled));
+            }
+        }
+
+        public XamDataGrid LibrarySampleDataGrid { get; set; }
+        public DataChartsUc LibrarySampleDataChart { get; set; }
+        public UserControl ManagerUc { get; set; }
+        public UserControl ViewerUc { get; set; }
+
+        /// <summary>
+        /// Set when samples are added or removed, or a model is stored, and cleared on save.
+        /// </summary>
+        public bool IsDirty { get; set; }
+
+        public bool BaselineData { get; set; }
+
+        /// <summary>
+        /// The fewest samples the derived class accepts before saving.
+        /// </summary>
+        public int MinLibraryCount { get; set; }
+
+        /// <summary>
+        /// With the engineering configuration present, import and export are not protected.
+        /// </summary>
+        public bool EngineeringMode { get; set; }
+
+        public bool EditViewLibraryEnabled => CurrentLibrary != null;
+
+        public bool DeleteSelectedEnabled => _currentSamples.Any();
+
+        public RelayCommand<object> NewLibraryCommand { get; }
+        public RelayCommand<object> EditViewLibraryCommand { get; }
+        public RelayCommand<object> DeleteLibraryCommand { get; }
+        public RelayCommand<object> ImportLibraryDataCommand { get; }
+        public RelayCommand<object> ExportLibraryCommand { get; }
+        public RelayCommand<object> DeleteLibrarySampleCommand { get; }
+        public RelayCommand<object> SaveCurrentLibraryCommand { get; }
+        public RelayCommand<object> CloseCommand { get; }
+        #endregion
+
+        #region Data
+        /// <summary>
+        /// Loads the stored libraries into Libraries and DataGridLibraries.
+        /// </summary>
+        public abstract void InitiateData();
+
+        public abstract void SetActiveToFirst();
+
+        public abstract void SetActiveToId(Guid id);
+
+        public void ClearData()
+        {
+            Libraries.Clear();
+            DataGridLibraries = new ObservableCollection<LibraryAdapter>();
+            _currentSamples.Clear();
+            _currentSample = null;
+            OnNamedPropertyChanged(nameof(DeleteSelectedEnabled));
+        }
+
+        /// <summary>
+        /// Draws the selected samples of the current library.
+        /// </summary>
+        public bool UpdateChart()
+        {
+            LibrarySampleDataChart.ViewModel.ClearAllSeries();
+            LibrarySampleDataChart.ViewModel.AddSeries(_currentSamples);
+            return true;
+        }
+
+        /// <summary>
+        /// Saves the current library as a new one or as the next version of a stored one. The name
+        /// must be valid and not taken by another library; otherwise FailedSaveMessage shows and
+        /// nothing is saved.
+        /// </summary>
+        public bool SaveCurrentLib()
+        {
+            if (CurrentLibrary == null)
+            {
+                return false;
+            }
+
+            var library = CurrentLibrary.Library;
+            if (!Rules.ValidateGenericName(library.Name)
+                || Libraries.Any(l => l.Library.Id != library.Id && l.Name == library.Name))
+            {
+                FailedSaveMessage();
+                return false;
+            }
+
+            if (!PreSaveSteps())
+            {
+                return false;
+            }
+
+            var saved = Controller.LibraryExists(library.Id)
+                ? !IsDirty || Controller.Update(library, EventAction.OBJECT_UPDATED)
+                : Controller.Create(library, EventAction.OBJECT_CREATED);
+            if (saved)
+            {
+                IsDirty = false;
+                InitiateData();
+            }
+            return saved;
+        }
+
+        /// <summary>
+        /// True when the edit screen may be left: nothing changed, or the user discards the
+        /// changes, which reloads the stored libraries.
+        /// </summary>
+        public bool Close()
+        {
+            if (!IsDirty)
+            {
+                return true;
+            }
+
+            if (!DiscardChanges())
+            {
+                return false;
+            }
+
+            IsDirty = false;
+            InitiateData();
+            return true;
+        }
+        #endregion
+
+        #region Commands
+        internal virtual void NewLibrary(object param)
+        {
+            CurrentLibrary = new LibraryAdapter(new Library(), null, null);
+            IsDirty = false;
+            _currentSamples.Clear();
+            UpdateChart();
+            OnNamedPropertyChanged(nameof(DeleteSelectedEnabled));
+        }
+
+        protected virtual void EditViewLibrary(object param)
+        {
+            IsDirty = false;
+            _currentSamples.Clear();
+            UpdateChart();
+            OnNamedPropertyChanged(nameof(DeleteSelectedEnabled));
+        }
+
+        protected abstract void Close(object param);
+
+        protected abstract void SaveCurrentLibrary(object param);
+
+        private void DeleteLibrary(object param)
+        {
+            var selected = ConvertViewItems.SelectedLibraryConverter(param).ToList();
+            if (selected.Any() && QuestionDelete(selected))
+            {
+                foreach (var library in selected)
+                {
+                    Controller.Delete(library.Library);
+                }
+                InitiateData();
+            }
+        }
+
+        private void ExportLibrary(object param)
+        {
+            var selected = ConvertViewItems.SelectedLibraryConverter(param).ToList();
+            if (!selected.Any() || !Controller.Export(selected, !EngineeringMode))
+            {
+                MessageWindows.CymenexMessageOkay(ViewModelStrings.EXPORT, ViewModelStrings.EXPORT_FAILED);
+            }
+        }
+
+        /// <summary>
+        /// Reads the chosen files on a worker thread, then stores them with a progress message
+        /// open.
+        /// </summary>
+        private async void ImportLibraryData(object param)
+        {
+            var libraries = await Task.Run(() => Controller.Import(!EngineeringMode));
+
+            if (libraries.Item1.Count > 0)
+            {
+                var messageViewModel = new MessageWindowViewModel
+                {
+                    IsIndeterminate = true,
+                    TitleDecorator = new WpfTextDecorator { Text = ViewModelStrings.IMPORT },
+                    MessageDecorator = new WpfTextDecorator { Text = ViewModelStrings.Import_PleaseWait },
+                    AffirmativeVisibility = false,
+                    ProgressVisible = true
+                };
+                _dialogService.Show(this, messageViewModel);
+                libraries = await Task.Run(() => Controller.InsertLibraries(libraries));
+                messageViewModel.CloseDialog();
+            }
+
+            if (libraries.Item2.IsAnError)
+            {
+                MessageWindows.CymenexMessageOkay(ViewModelStrings.IMPORT,
+                    $"{ViewModelStrings.IMPORT_FAILED}: {libraries.Item2.ErrorMessage}");
+            }
+            InitiateData();
+        }
+
+        private void DeleteLibrarySample(object param)
+        {
+            if (CurrentLibrary == null || !_currentSamples.Any() || !DeleteSampleQuestion())
+            {
+                return;
+            }
+
+            foreach (var sample in _currentSamples)
+            {
+                IsDirty |= Controller.RemoveSample(CurrentLibrary.Library, sample.SampleId);
+            }
+            _currentSamples.Clear();
+            UpdateChart();
+            // The library holds a new sample list, so the grid reads it again.
+            OnNamedPropertyChanged(nameof(CurrentLibrary));
+            OnNamedPropertyChanged(nameof(DeleteSelectedEnabled));
+        }
+        #endregion
+
+        #region Questions
+        protected virtual bool PreSaveSteps()
+        {
+            return true;
+        }
+
+        protected virtual void FailedSaveMessage()
+        {
+            MessageWindows.CymenexMessageOkay(ViewModelStrings.SAVE_FAILURE, ViewModelStrings.INVALID_NAME);
+        }
+
+        protected virtual bool DiscardChanges()
+        {
+            return MessageWindows.CymenexMessageOkayCancel(ViewModelStrings.LIBRARIES, WpfDialogStrings.DiscardChanges);
+        }
+
+        /// <summary>
+        /// Signed libraries are not deleted.
+        /// </summary>
+        protected virtual bool QuestionDelete(List<LibraryAdapter> libraryAdapters)
+        {
+            if (libraryAdapters.All(x => x.LevelOneIdStrings.Count == 0 && x.LevelTwoIdStrings.Count == 0))
+            {
+                return MessageWindows.CymenexMessageOkayCancel(ViewModelStrings.LIBRARIES, WpfDialogStrings.CanAffectOp);
+            }
+
+            MessageWindows.CymenexMessageOkay(ViewModelStrings.LIBRARIES, ViewModelStrings.LIBRARY_CANNOTDELETE_SIGNATURESPRESENT);
+            return false;
+        }
+
+        protected virtual bool DeleteSampleQuestion()
+        {
+            return MessageWindows.CymenexMessageOkayCancel(ViewModelStrings.SAMPLE_DELETE, ViewModelStrings.SAMPLE_DELETE_QUESTION);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,44 @@
+using System.Collections.ObjectModel;
+using Torratra.Helpers;
+
+namespace Torratra.ViewModels
+{
+    /// <summary>
+    /// The service portal terminal: the device's last reply and the commands sent.
+    /// </summary>
+    public class ServicePortalViewModel : ViewModelBase, IServicePortal
+    {
+        private string _deviceResponseString;
+
+        public ServicePortalViewModel(SpectrometerViewModel spectrometerVm)
+        {
+            LastCommands = new ObservableCollection<string>();
+            DeviceResponseString = string.Empty;
+            spectrometerVm.ServicePortalInterface = this;
+        }
+
+        public ObservableCollection<string> LastCommands { get; set; }
+
+        public string DeviceResponseString
+        {
+            get { return _deviceResponseString; }
+            set
+            {
+                _deviceResponseString = value;
+                OnPropertyChanged(nameof(DeviceResponseString));
+            }
+        }
+
+        public int LastCommandIndex { get; set; }
+
+        public int SaveIndex { get; set; }
+
+        /// <summary>
+        /// Shows the device's reply to the command just sent.
+        /// </summary>
+        public void TerminalSendSuccessful(string response)
+        {
+            DeviceResponseString = response;
+        }
+    }
+}
