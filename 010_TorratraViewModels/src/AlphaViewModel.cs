@@ -1,3 +1,4 @@
+using System.Windows;
 using Controllers;
 using GalaSoft.MvvmLight.Ioc;
 using MvvmDialogs;
@@ -50,8 +51,8 @@ namespace Torratra.ViewModels
         }
 
         /// <summary>
-        /// Builds the main area view model on the screens and lets it follow login, logout, sync
-        /// and the audit trail.
+        /// Builds the main area view model on the screens, lets it follow login, logout, sync and
+        /// the audit trail, and makes it the data context of the main window's main area.
         /// </summary>
         public void InitializeEvents()
         {
@@ -68,10 +69,24 @@ namespace Torratra.ViewModels
                 AuditTrailUc = ComplianceVm.EventViewerVm.EventViewerUc
             };
             MainAreaVm.InitializeEvents();
+            // The login screen is built each time the login opens.
+            ComplianceVm.PropertyChanged += (sender, args) =>
+            {
+                if (args.PropertyName == nameof(ComplianceViewModel.LoginTabContent))
+                {
+                    MainAreaVm.LoginUc = ComplianceVm.LoginTabContent;
+                    MainAreaVm.RaisePropertyChanged(nameof(ComplianceMainAreaViewModel.LoginUc));
+                }
+            };
             MainAreaVm.SyncListener(ComplianceVm.SyncEvent);
             MainAreaVm.SyncFinishListener(ComplianceVm.SyncSummaryVm.SyncFinishEvent);
             MainAreaVm.OpenAuditTrailListener(ComplianceVm.OpenAuditTrailEvent);
             MainAreaVm.LeaveAuditTrailListener(ComplianceVm.EventViewerVm.LeaveAuditTrailEvent);
+
+            if (_windowManager._mainWindow.FindName("MainAreaCompliance") is FrameworkElement mainArea)
+            {
+                mainArea.DataContext = MainAreaVm;
+            }
         }
     }
 }
