@@ -91,7 +91,8 @@ namespace Torratra.ViewModels
         public UserControl ViewerUc { get; set; }
 
         /// <summary>
-        /// Set when samples are added or removed, or a model is stored, and cleared on save.
+        /// Set when samples are removed or a model is stored, and cleared on save; leaving the edit
+        /// screen then asks first.
         /// </summary>
         public bool IsDirty { get; set; }
 
@@ -176,7 +177,7 @@ namespace Torratra.ViewModels
             }
 
             var saved = Controller.LibraryExists(library.Id)
-                ? !IsDirty || Controller.Update(library, EventAction.OBJECT_UPDATED)
+                ? Controller.Update(library, EventAction.OBJECT_UPDATED)
                 : Controller.Create(library, EventAction.OBJECT_CREATED);
             if (saved)
             {
@@ -203,6 +204,7 @@ namespace Torratra.ViewModels
             }
 
             IsDirty = false;
+            CurrentLibrary = null;
             InitiateData();
             return true;
         }
