@@ -164,7 +164,7 @@ namespace ComplianceWpf.ViewModels
         // The save dialog stores the chosen path in LastSaveFilePath, so that is the file the
         // report is written to.
         gen.PDFAuditTrailArchive(RecordHandler.LastSaveFilePath, eventLists);
-        if (!shouldClear)
+        if (shouldClear)
         {
           _eventController.ClearEvents();
           GetEvents();
