@@ -31,7 +31,7 @@ namespace Torratra.DataTypes
         ArgumentException = 123,
         InvalidOperationException = 124,
         INSTRUMENT_HARDWARE_ERROR = 125,
-        DEVICE_INTERLOCK_SAFETY_SWITCH_OPEN = 126,
+        DEVICE_INTERLOCK_SAFETY_SWITCH_OPEN = InterlocksTripped,
         ExceptionDisconnect = 127,
         DisableDataCollectionAlreadyOn = 128,
 
