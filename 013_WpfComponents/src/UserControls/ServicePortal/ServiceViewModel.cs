@@ -12,7 +12,6 @@ using Torratra.Instruments.Controller;
 using Torratra.DataTypes;
 using Torratra.Instruments.Connections;
 using Torratra.Instruments.Devices;
-using WpfComponents.Properties;
 using System.Text;
 using Torratra.Records;
 
@@ -110,7 +109,7 @@ namespace WpfComponents.UserControls.ServicePortal
                 InstrumentParameters.Configure(device);
                 if (voltages != null)
                 {
-                    InstrumentGauges.Configure(voltages, device.Type);
+                    InstrumentGauges.Configure(voltages, device.Model.GetSpectrometerType());
                 }
                 
                 var status = new StringResponse(new ERR(), "Unknown");
