@@ -224,7 +224,7 @@ namespace ComplianceWpf.ViewModels
                     Calibrated = _currentAdapter.Sample.OperatingProcedure.AcquisitionMethod.Calibrated,
                     FirstWavenumber = _currentAdapter.Sample.FirstWavenumber
                 };
-                dataChart.AddSeries(reference, XaxisTitles.CM1, false);
+                dataChart.AddSeries(reference, XaxisTitles.Wavenumbers, false);
                 dataChart.Chart.Visibility = Visibility.Visible;
                 _sampleInfoUc.SampleInfoUc_ReferenceTabItem.Content = referenceUc;
             }
