@@ -182,6 +182,15 @@ namespace Controllers
             return result;
         }
 
+        /// <summary>
+        /// Saves a sample as the acquisition and the device download do: a sample not stored yet
+        /// as new, a stored one as an edit. ESignedOptions.None is the only signing option.
+        /// </summary>
+        public bool Save(Sample sample, bool existingSample, ESignedOptions signAction)
+        {
+            return existingSample ? EditSample(sample) : Save(sample);
+        }
+
         public DbSample LoadDbSample(Guid sampleId)
         {
             return _sampleQuery.Get(sampleId);
@@ -521,6 +530,8 @@ namespace Controllers
                                     dbSample.SignatureLevel = 2;
                                 }
                             }
+
+                            _sampleQuery.SaveFlush(dbSample);
                         }
                     }
 

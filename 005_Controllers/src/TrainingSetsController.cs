@@ -1,7 +1,5 @@
-using Controllers.Properties;
 using VelvivelPredictionFramework.DataTypes;
 using Microsoft.Win32;
-using Torratra.Processing.ValidationCheckControllers;
 using Torratra.Compliance.Sql;
 using Torratra.Common;
 using Torratra.Compliance.ORM;
@@ -15,7 +13,6 @@ using Torratra.DataTypes.VirtualObjects;
 using Torratra.DataTypes.VirtualObjects.Signatures;
 using Torratra.Processing.PValuePredictionModel;
 using Torratra.Records;
-using Torratra.Processing.StabilityModel;
 using System;
 using System.Collections.Generic;
 using System.IO;
