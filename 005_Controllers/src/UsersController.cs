@@ -58,7 +58,7 @@ namespace Controllers
         public ThreadedEvent<EventArgs> SuccessfulLogin { get; } = new ThreadedEvent<EventArgs>();
 
         /// <summary>
-        /// Dispatcher of the UI thread; the automatic log out runs on it when set.
+        /// Dispatcher of the UI thread; sessions open and close on it when set.
         /// </summary>
         public Dispatcher UiDispatcher { get; set; }
 
@@ -306,32 +306,47 @@ namespace Controllers
                 new GlobalDateTime(true).UnixTime - user.PasswordChanged > (long)policy.PasswordExpirationTimeSpan.TotalSeconds);
         }
 
+        /// <summary>
+        /// Opens the session on the UI thread, so the controllers made for the user raise their
+        /// events there.
+        /// </summary>
         private void StartSession()
         {
-            RoutineUser = CurrentUser;
-            LabManager = CurrentUser.GroupId <= (int)Users.GroupValue.LabManager ? new LabManagerController { CurrentUser = CurrentUser } : null;
-            Admin = CurrentUser.GroupId == (int)Users.GroupValue.Admin ? new AdminController(_complianceController) : null;
-            _complianceController.CurrentUserChanged();
-            _complianceController.SystemConfigurationController.StartTimer(InactivityTimeUp);
-            LoginEvent.Raise();
+            OnUiThread(() =>
+            {
+                RoutineUser = CurrentUser;
+                LabManager = CurrentUser.GroupId <= (int)Users.GroupValue.LabManager ? new LabManagerController { CurrentUser = CurrentUser } : null;
+                Admin = CurrentUser.GroupId == (int)Users.GroupValue.Admin ? new AdminController(_complianceController) : null;
+                _complianceController.CurrentUserChanged();
+                _complianceController.SystemConfigurationController.StartTimer(InactivityTimeUp);
+                LoginEvent.Raise();
+            });
         }
 
         private void InactivityTimeUp(object sender, ElapsedEventArgs e)
         {
             try
             {
-                if (UiDispatcher != null)
-                {
-                    UiDispatcher.BeginInvoke(new Action(() => Logoff(true, false)));
-                }
-                else
-                {
-                    Logoff(true, false);
-                }
+                OnUiThread(() => Logoff(true, false));
             }
             catch (Exception ex)
             {
                 SystemLogger.Exception(_logger, "Automatic log out", ex);
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on the thread of UiDispatcher when it is set, else on this thread.
+        /// </summary>
+        private void OnUiThread(Action action)
+        {
+            if (UiDispatcher == null || UiDispatcher.CheckAccess())
+            {
+                action();
+            }
+            else
+            {
+                UiDispatcher.Invoke((Delegate)action);
             }
         }
     }
