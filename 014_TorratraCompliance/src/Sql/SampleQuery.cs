@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Torratra.Compliance.ORM.VirtualObjects;
 using Torratra.DataTypes.VirtualObjects;
 using Torratra.DataTypes.VirtualObjects.Signatures;
@@ -9,39 +8,11 @@ namespace Torratra.Compliance.Sql
     /// <summary>
     /// Samples: the current version of each, and the archive of every saved version.
     /// </summary>
-    public class SampleQuery
+    public class SampleQuery : VersionedQuery<DbSample, DbSampleLevelOneSignature, DbSampleLevelTwoSignature, DbArchiveSample>
     {
-        private readonly SignedTable<DbSample, DbSampleLevelOneSignature, DbSampleLevelTwoSignature> _samples;
-        private readonly Table<DbArchiveSample> _archive;
-
         internal SampleQuery(DatabaseManager db, SignedTable<DbSample, DbSampleLevelOneSignature, DbSampleLevelTwoSignature> samples)
+            : base(db, samples, "SampleArchive", "SampleId")
         {
-            _samples = samples;
-            _archive = new Table<DbArchiveSample>(db, "SampleArchive");
-        }
-
-        /// <summary>
-        /// The current version of the sample with its signatures, or null.
-        /// </summary>
-        public DbSample Get(Guid sampleId)
-        {
-            return _samples.Get(sampleId);
-        }
-
-        /// <summary>
-        /// The current version of every sample, with signatures.
-        /// </summary>
-        public List<DbSample> GetAll()
-        {
-            return _samples.Select("1 = 1");
-        }
-
-        /// <summary>
-        /// Saves the current version of a sample.
-        /// </summary>
-        public bool Add(DbSample sample)
-        {
-            return _samples.Save(sample);
         }
 
         /// <summary>
@@ -49,15 +20,7 @@ namespace Torratra.Compliance.Sql
         /// </summary>
         public bool Insert(DbSample sample)
         {
-            return _samples.Save(sample);
-        }
-
-        /// <summary>
-        /// Saves the changed current version, with its signatures.
-        /// </summary>
-        public bool SaveFlush(DbSample sample)
-        {
-            return _samples.Save(sample);
+            return Rows.Save(sample);
         }
 
         /// <summary>
@@ -65,7 +28,7 @@ namespace Torratra.Compliance.Sql
         /// </summary>
         public bool Delete(DbSample sample)
         {
-            return sample != null && _samples.Delete(sample.SampleId);
+            return sample != null && Rows.Delete(sample.SampleId);
         }
 
         /// <summary>
@@ -73,23 +36,7 @@ namespace Torratra.Compliance.Sql
         /// </summary>
         public void ArchiveSample(DbSample sample, Guid eventId, string comment)
         {
-            _archive.Insert(new DbArchiveSample { SampleId = sample.SampleId, Name = sample.Name, Version = sample.Version, Json = sample.Json, EventId = eventId, Comment = comment });
-        }
-
-        /// <summary>
-        /// Every archived version of every sample.
-        /// </summary>
-        public IEnumerable<DbArchiveSample> GetAllArchived()
-        {
-            return _archive.Select("1 = 1");
-        }
-
-        /// <summary>
-        /// Every archived version of one sample.
-        /// </summary>
-        public IEnumerable<DbArchiveSample> GetAllArchivedById(Guid sampleId)
-        {
-            return _archive.Select("SampleId = @p0", sampleId);
+            Archive.Insert(new DbArchiveSample { SampleId = sample.SampleId, Name = sample.Name, Version = sample.Version, Json = sample.Json, EventId = eventId, Comment = comment });
         }
     }
 }
