@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using Torratra.DataTypes;
 using Torratra.DataTypes.Library;
 
 namespace WpfComponents
@@ -15,5 +16,45 @@ namespace WpfComponents
         /// Loads every stored library with its samples and signatures.
         /// </summary>
         List<LibraryAdapter> LoadAll();
+
+        /// <summary>
+        /// Whether a library with this id is stored.
+        /// </summary>
+        bool LibraryExists(Guid libraryGuid);
+
+        /// <summary>
+        /// Stores a new library, or a new version of one, with its audit event.
+        /// </summary>
+        bool Create(Library library, EventAction action, int oldVersion = 0);
+
+        /// <summary>
+        /// Stores the changed library with its audit event.
+        /// </summary>
+        bool Update(Library library, EventAction action);
+
+        /// <summary>
+        /// Deletes the library.
+        /// </summary>
+        bool Delete(Library library);
+
+        /// <summary>
+        /// Removes one sample from the library.
+        /// </summary>
+        bool RemoveSample(Library library, Guid sample);
+
+        /// <summary>
+        /// Exports the libraries to files the user chooses.
+        /// </summary>
+        bool Export(List<LibraryAdapter> libraries, bool compliance);
+
+        /// <summary>
+        /// Reads libraries from files the user chooses.
+        /// </summary>
+        Tuple<List<Library>, ERR> Import(bool compliance);
+
+        /// <summary>
+        /// Stores the imported libraries that are not stored yet.
+        /// </summary>
+        Tuple<List<Library>, ERR> InsertLibraries(Tuple<List<Library>, ERR> results);
     }
 }
