@@ -3,16 +3,23 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows;
 using System.Windows.Controls;
+using ComplianceWpf.ViewModels;
+using ComplianceWpf.WpfObjects;
+using Controllers;
 using Infragistics.Windows.DataPresenter;
 using MvvmDialogs;
 using Torratra.Compliance;
 using Torratra.DataTypes;
 using Torratra.DataTypes.Library;
+using Torratra.DataTypes.Sample;
 using Torratra.Helpers;
 using WpfComponents;
 using WpfComponents.BaseWpfControls;
 using WpfComponents.BaseWpfDecorators;
+using WpfComponents.SubWindows;
+using WpfComponents.UserControls.Libraries;
 using WpfComponents.WpfStrings;
 
 namespace Torratra.ViewModels
@@ -29,6 +36,9 @@ namespace Torratra.ViewModels
         private LibraryAdapter _currentLibrary;
         protected List<LibrarySample> _currentSamples = new List<LibrarySample>();
         protected LibrarySample _currentSample;
+        private GenericPopupWindow _samplesWindow;
+        private List<SampleAdapter> _samplesToAdd = new List<SampleAdapter>();
+        private bool _canAdd;
 
         /// <summary>
         /// Used by the IoC container; leaves every member unset.
@@ -52,6 +62,14 @@ namespace Torratra.ViewModels
             DeleteLibrarySampleCommand = new RelayCommand<object>(DeleteLibrarySample);
             SaveCurrentLibraryCommand = new RelayCommand<object>(SaveCurrentLibrary);
             CloseCommand = new RelayCommand<object>(Close);
+            AddSampleFromDatabaseCommand = new RelayCommand<object>(AddSampleFromDatabase);
+            AddSelectedSamplesCommand = new RelayCommand<object>(AddSelectedSamples);
+            SelectedSamplesChangedCommand = new RelayCommand<object>(SelectedSamplesChanged);
+            WindowClosedCommand = new RelayCommand<object>(WindowClosed);
+            SignLibraryLevelOneCommand = new RelayCommand<object>(SignLibraryLevelOne);
+            SignLibraryLevelTwoCommand = new RelayCommand<object>(SignLibraryLevelTwo);
+            WithdrawLibrarySignaturesCommand = new RelayCommand<object>(WithdrawLibrarySignatures);
+            ViewLibrarySignaturesCommand = new RelayCommand<object>(ViewLibrarySignatures);
         }
 
         #region Properties
@@ -82,6 +100,7 @@ namespace Torratra.ViewModels
                 _currentLibrary = value;
                 OnPropertyChanged(nameof(CurrentLibrary));
                 OnNamedPropertyChanged(nameof(EditViewLibraryEnabled));
+                OnNamedPropertyChanged(nameof(SignaturesEnabled));
             }
         }
 
@@ -112,6 +131,29 @@ namespace Torratra.ViewModels
 
         public bool DeleteSelectedEnabled => _currentSamples.Any();
 
+        /// <summary>
+        /// Only a stored library is signed, or has signatures to withdraw or view.
+        /// </summary>
+        public bool SignaturesEnabled => CurrentLibrary != null && Controller.LibraryExists(CurrentLibrary.Library.Id);
+
+        /// <summary>
+        /// The stored samples offered by the sample list window.
+        /// </summary>
+        public List<SampleAdapter> SamplesAvailableList { get; private set; }
+
+        /// <summary>
+        /// True while samples are picked in the sample list window.
+        /// </summary>
+        public bool CanAdd
+        {
+            get { return _canAdd; }
+            set
+            {
+                _canAdd = value;
+                OnPropertyChanged(nameof(CanAdd));
+            }
+        }
+
         public RelayCommand<object> NewLibraryCommand { get; }
         public RelayCommand<object> EditViewLibraryCommand { get; }
         public RelayCommand<object> DeleteLibraryCommand { get; }
@@ -120,6 +162,14 @@ namespace Torratra.ViewModels
         public RelayCommand<object> DeleteLibrarySampleCommand { get; }
         public RelayCommand<object> SaveCurrentLibraryCommand { get; }
         public RelayCommand<object> CloseCommand { get; }
+        public RelayCommand<object> AddSampleFromDatabaseCommand { get; }
+        public RelayCommand<object> AddSelectedSamplesCommand { get; }
+        public RelayCommand<object> SelectedSamplesChangedCommand { get; }
+        public RelayCommand<object> WindowClosedCommand { get; }
+        public RelayCommand<object> SignLibraryLevelOneCommand { get; }
+        public RelayCommand<object> SignLibraryLevelTwoCommand { get; }
+        public RelayCommand<object> WithdrawLibrarySignaturesCommand { get; }
+        public RelayCommand<object> ViewLibrarySignaturesCommand { get; }
         #endregion
 
         #region Data
@@ -301,6 +351,144 @@ namespace Torratra.ViewModels
             // The library holds a new sample list, so the grid reads it again.
             OnNamedPropertyChanged(nameof(CurrentLibrary));
             OnNamedPropertyChanged(nameof(DeleteSelectedEnabled));
+        }
+
+        /// <summary>
+        /// Opens the list of stored samples; the picked ones are added to the current library.
+        /// </summary>
+        private void AddSampleFromDatabase(object param)
+        {
+            if (CurrentLibrary == null)
+            {
+                return;
+            }
+
+            SamplesAvailableList = ComplianceController.Singleton().SampleController.GetAll();
+            _samplesToAdd.Clear();
+            CanAdd = false;
+
+            _samplesWindow = new GenericPopupWindow(this)
+            {
+                Owner = Application.Current.MainWindow,
+                Width = 540,
+                Height = 500,
+                MinWidth = 540,
+                MinHeight = 500,
+                Title = ViewModelStrings.DATABASE_SAMPLES,
+                IsMinButtonEnabled = false,
+                IsCloseButtonEnabled = true,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                DataContext = this,
+                Resources = Application.Current.Resources
+            };
+            var control = new SamplesListUc { DataContext = this };
+            ComplianceController.Singleton().ResetTimerListener(control.Event);
+            _samplesWindow.Content = control;
+
+            _samplesWindow.ShowDialog();
+        }
+
+        private void SelectedSamplesChanged(object param)
+        {
+            if (param != null)
+            {
+                _samplesToAdd = ConvertViewItems.SelectedSampleAdaptersConverter(param);
+                CanAdd = _samplesToAdd.Any();
+            }
+        }
+
+        /// <summary>
+        /// Samples the library holds already are skipped.
+        /// </summary>
+        private void AddSelectedSamples(object param)
+        {
+            foreach (var sample in _samplesToAdd)
+            {
+                IsDirty |= Controller.AddSample(CurrentLibrary.Library, sample.Sample) != null;
+            }
+            // A new sample list, so the grid reads it again.
+            CurrentLibrary.Library.Samples = CurrentLibrary.Library.Samples.ToList();
+            OnNamedPropertyChanged(nameof(CurrentLibrary));
+            _samplesWindow.Close();
+        }
+
+        private void WindowClosed(object param)
+        {
+            _samplesWindow.Close();
+        }
+
+        private void SignLibraryLevelOne(object param)
+        {
+            SignLibrary(ESignatureLevel.Level1);
+        }
+
+        private void SignLibraryLevelTwo(object param)
+        {
+            SignLibrary(ESignatureLevel.Level2);
+        }
+
+        /// <summary>
+        /// Signs the stored version of the current library; the list is read again afterwards.
+        /// </summary>
+        private void SignLibrary(int level)
+        {
+            if (!SignaturesEnabled)
+            {
+                return;
+            }
+
+            var window = new SignatureWindow(level)
+            {
+                Height = 330,
+                Width = 220,
+                Owner = Application.Current.MainWindow,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner
+            };
+            if (window.ShowSignatureWindow())
+            {
+                var vm = (SignatureViewModel)window.DataContext;
+                Controller.ApplySignature(vm.UserNameDecorator.Text, vm.Reason, vm.CommentTextBoxDecorator.Text,
+                    CurrentLibrary.Library.Id, vm.PasswordDecorator.PasswordBox.SecurePassword, level, MessageWindows);
+                InitiateData();
+            }
+        }
+
+        private void WithdrawLibrarySignatures(object param)
+        {
+            if (!SignaturesEnabled)
+            {
+                return;
+            }
+
+            var window = new SignatureWindow(ESignatureLevel.None)
+            {
+                Height = 330,
+                Width = 220,
+                Owner = Application.Current.MainWindow,
+                WindowStartupLocation = WindowStartupLocation.CenterOwner
+            };
+            if (window.ShowSignatureWindow())
+            {
+                var vm = (SignatureViewModel)window.DataContext;
+                Controller.WithdrawSignatures(vm.UserNameDecorator.Text, vm.Reason, vm.CommentTextBoxDecorator.Text,
+                    CurrentLibrary.Library.Id, vm.PasswordDecorator.PasswordBox.SecurePassword, MessageWindows);
+                InitiateData();
+            }
+        }
+
+        private void ViewLibrarySignatures(object param)
+        {
+            if (!SignaturesEnabled)
+            {
+                return;
+            }
+
+            var viewer = new SignatureViewerWindow(
+                Controller.GetAllSignatures(CurrentLibrary.Library.Id)
+                    .Select(signature => new SignatureAdapter(signature.Level, signature.Created, signature.User,
+                        signature.UserName, signature.Reason, signature.Comment))
+                    .ToList());
+            viewer.ShowDialog();
         }
         #endregion
 

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Security;
 
 using Torratra.DataTypes;
 using Torratra.DataTypes.Library;
+using Torratra.DataTypes.Sample;
+using Torratra.DataTypes.VirtualObjects;
 
 namespace WpfComponents
 {
@@ -38,6 +41,11 @@ namespace WpfComponents
         bool Delete(Library library);
 
         /// <summary>
+        /// Adds a stored sample to the library, baselined; null when the library holds it already.
+        /// </summary>
+        LibrarySample AddSample(Library library, Sample sample);
+
+        /// <summary>
         /// Removes one sample from the library.
         /// </summary>
         bool RemoveSample(Library library, Guid sample);
@@ -56,5 +64,21 @@ namespace WpfComponents
         /// Stores the imported libraries that are not stored yet.
         /// </summary>
         Tuple<List<Library>, ERR> InsertLibraries(Tuple<List<Library>, ERR> results);
+
+        /// <summary>
+        /// Signs the stored library at the level once the user and password check out; otherwise
+        /// the reason shows in a message.
+        /// </summary>
+        void ApplySignature(string userName, string reason, string comment, Guid libGuid, SecureString password, int level, MessageWindows messageWindows);
+
+        /// <summary>
+        /// Withdraws every signature of the stored library once the user and password check out.
+        /// </summary>
+        void WithdrawSignatures(string userName, string reason, string comment, Guid libGuid, SecureString password, MessageWindows messageWindows);
+
+        /// <summary>
+        /// The level one and level two signatures of the stored library.
+        /// </summary>
+        List<DbBaseSignature> GetAllSignatures(Guid libGuid);
     }
 }
