@@ -389,11 +389,16 @@ namespace Torratra.ViewModels
         {
             if (_complianceController.SystemConfigurationController != null)
             {
-                var fdaWindow = new FdaConfiguration(_complianceController.SystemConfigurationController);
+                var systemConfiguration = _complianceController.SystemConfigurationController;
+                var passwordConfigurationVm = new PasswordConfigurationViewModel(systemConfiguration, systemConfiguration.PasswordConfiguration);
+                var fdaWindow = new FdaConfiguration(systemConfiguration) { DataContext = passwordConfigurationVm };
                 _complianceController.ResetTimerListener(fdaWindow.Event);
                 fdaWindow.Owner = Application.Current.MainWindow;
                 fdaWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                fdaWindow.ShowDialog();
+                if (fdaWindow.ShowDialog() == true)
+                {
+                    passwordConfigurationVm.SavePasswordConfiguration();
+                }
             }
         }
 
