@@ -19,6 +19,7 @@ using Torratra.DataTypes;
 using Torratra.DataTypes.Library;
 using Torratra.DataTypes.OperatingProcedures;
 using Torratra.Records;
+using Torratra.Records.Resources;
 using WpfComponents;
 using WpfComponents.UserControls.Login;
 
@@ -388,11 +389,16 @@ namespace Torratra.ViewModels
         {
             if (_complianceController.SystemConfigurationController != null)
             {
-                var fdaWindow = new FdaConfiguration(_complianceController.SystemConfigurationController);
+                var systemConfiguration = _complianceController.SystemConfigurationController;
+                var passwordConfigurationVm = new PasswordConfigurationViewModel(systemConfiguration, systemConfiguration.PasswordConfiguration);
+                var fdaWindow = new FdaConfiguration(systemConfiguration) { DataContext = passwordConfigurationVm };
                 _complianceController.ResetTimerListener(fdaWindow.Event);
                 fdaWindow.Owner = Application.Current.MainWindow;
                 fdaWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                fdaWindow.ShowDialog();
+                if (fdaWindow.ShowDialog() == true)
+                {
+                    passwordConfigurationVm.SavePasswordConfiguration();
+                }
             }
         }
 
