@@ -4,6 +4,7 @@ using GalaSoft.MvvmLight.Ioc;
 using MvvmDialogs;
 using Torratra.Common;
 using Torratra.ViewModels.MainArea;
+using WpfComponents.UserControls.ServicePortal;
 using WpfComponents.Menus;
 
 namespace Torratra.ViewModels
@@ -66,7 +67,8 @@ namespace Torratra.ViewModels
                 OpManagerUc = OpVm.OpManagerUc,
                 OpViewerUc = OpVm.OpViewerUc,
                 SyncSummaryUc = ComplianceVm.SyncSummaryVm.SyncSummaryUc,
-                AuditTrailUc = ComplianceVm.EventViewerVm.EventViewerUc
+                AuditTrailUc = ComplianceVm.EventViewerVm.EventViewerUc,
+                ServicePortalUc = new Terminal { DataContext = this }
             };
             MainAreaVm.InitializeEvents();
             // The login screen is built each time the login opens.
@@ -83,6 +85,11 @@ namespace Torratra.ViewModels
             MainAreaVm.OpenAuditTrailListener(ComplianceVm.OpenAuditTrailEvent);
             MainAreaVm.LeaveAuditTrailListener(ComplianceVm.EventViewerVm.LeaveAuditTrailEvent);
 
+            // The menu and the rest of the main window work on this view model.
+            if (_windowManager._mainWindow.FindName("MainGrid") is FrameworkElement mainGrid)
+            {
+                mainGrid.DataContext = this;
+            }
             if (_windowManager._mainWindow.FindName("MainAreaCompliance") is FrameworkElement mainArea)
             {
                 mainArea.DataContext = MainAreaVm;

@@ -302,8 +302,11 @@ namespace Torratra.ViewModels
         }
         private void OpenConnection(object param)
         {
-            //Set Laser button status
-            MainWindowVm.ArmLaserButton.IsChecked = false;
+            //Set Laser button status (the compliance window has none)
+            if (MainWindowVm.ArmLaserButton != null)
+            {
+                MainWindowVm.ArmLaserButton.IsChecked = false;
+            }
             _windowManager.CreateConnectionWindow(this);
             _windowManager.ShowConnectionWindow();
         }

@@ -45,7 +45,8 @@ namespace Torratra.ViewModels
         #region CONNECTION PROPERTIES
 
         /// <summary>
-        ///     Property for ComboBox in connection window control.
+        ///     Property for ComboBox in connection window control: the valid ports, then the demo
+        ///     device.
         /// </summary>
         public List<string> ComList
         {
@@ -55,6 +56,7 @@ namespace Torratra.ViewModels
             {
                 List<string> comList;
                 VComSelector.GetValidComList(out comList);
+                comList.Add(Spectrometer.DemoPort);
                 return comList;
             }
         }
