@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Torratra.Common;
 using Torratra.DataTypes.UserSettings;
 using Torratra.Helpers;
@@ -69,12 +70,31 @@ namespace Torratra.ViewModels
         }
 
         /// <summary>
+        /// The saved experiments, for the user to choose the current one.
+        /// </summary>
+        public List<ProfilerExperiment> Experiments => new List<ProfilerExperiment>(_settings.Experiments);
+
+        /// <summary>
+        /// The experiment that Delete Experiment removes.
+        /// </summary>
+        public ProfilerExperiment CurrentExperiment
+        {
+            get { return _settings.CurrentExperiment; }
+            set
+            {
+                _settings.CurrentExperiment = value;
+                OnPropertyChanged(nameof(CurrentExperiment));
+            }
+        }
+
+        /// <summary>
         /// Deletes the current experiment; the first remaining one becomes current.
         /// </summary>
         public void DeleteExperiment(object param)
         {
             _settings.Experiments.Remove(_settings.CurrentExperiment);
-            _settings.CurrentExperiment = _settings.Experiments.Count > 0 ? _settings.Experiments[0] : null;
+            CurrentExperiment = _settings.Experiments.Count > 0 ? _settings.Experiments[0] : null;
+            OnPropertyChanged(nameof(Experiments));
         }
     }
 }
