@@ -373,6 +373,7 @@ namespace Torratra.ViewModels
 
             var userWindow = new UserConfiguration();
             _complianceController.ResetTimerListener(userWindow.Event);
+            userWindow.AutoLogoutListener(_complianceController.UsersController.AutoLogoutEvent);
 
             userWindow.DataContext = UserConfigurationVm;
             userWindow.Owner = Application.Current.MainWindow;
@@ -393,6 +394,7 @@ namespace Torratra.ViewModels
                 var passwordConfigurationVm = new PasswordConfigurationViewModel(systemConfiguration, systemConfiguration.PasswordConfiguration);
                 var fdaWindow = new FdaConfiguration(systemConfiguration) { DataContext = passwordConfigurationVm };
                 _complianceController.ResetTimerListener(fdaWindow.Event);
+                fdaWindow.AutoLogoutListener(_complianceController.UsersController.AutoLogoutEvent);
                 fdaWindow.Owner = Application.Current.MainWindow;
                 fdaWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 if (fdaWindow.ShowDialog() == true)

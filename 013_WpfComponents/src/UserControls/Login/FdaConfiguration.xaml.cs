@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Input;
 using MahApps.Metro.Controls;
@@ -46,6 +47,23 @@ namespace WpfComponents.UserControls.Login
         private void FdaConfiguration_OnMouseMove(object sender, MouseEventArgs e)
         {
             Event?.Raise();
+        }
+
+        /// <summary>
+        /// A weak handler lets the logout source be collected or outlive this window without being kept
+        /// alive by it.
+        /// </summary>
+        public void AutoLogoutListener(ThreadedEvent<EventArgs> source)
+        {
+            WeakEventManager<ThreadedEvent<EventArgs>, EventArgs>.AddHandler(source, nameof(source.Event), AutoLogoutHandler);
+        }
+
+        /// <summary>
+        /// Closes this window when the auto-logout event fires.
+        /// </summary>
+        private void AutoLogoutHandler(object sender, EventArgs e)
+        {
+            Close();
         }
     }
 }
