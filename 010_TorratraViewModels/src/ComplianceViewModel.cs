@@ -357,6 +357,12 @@ namespace Torratra.ViewModels
             LoginVm.SuccessfulLogin += window.CloseLoginWindow;
             _complianceController.ResetTimerListener(window.Event);
             window.ShowDialog();
+            // A cancelled forced change logged the user off and left the login screen waiting on
+            // that log in: a new login screen takes the next one.
+            if (passwordExpired && _complianceController.CurrentUser == null)
+            {
+                OpenLoginWindow(null);
+            }
         }
 
         private void Logout(object param)
