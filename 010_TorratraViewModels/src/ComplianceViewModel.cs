@@ -357,6 +357,12 @@ namespace Torratra.ViewModels
             LoginVm.SuccessfulLogin += window.CloseLoginWindow;
             _complianceController.ResetTimerListener(window.Event);
             window.ShowDialog();
+            // A cancelled forced change logged the user off and left the login screen waiting on
+            // that log in: a new login screen takes the next one.
+            if (passwordExpired && _complianceController.CurrentUser == null)
+            {
+                OpenLoginWindow(null);
+            }
         }
 
         private void Logout(object param)
@@ -373,6 +379,7 @@ namespace Torratra.ViewModels
 
             var userWindow = new UserConfiguration();
             _complianceController.ResetTimerListener(userWindow.Event);
+            userWindow.AutoLogoutListener(_complianceController.UsersController.AutoLogoutEvent);
 
             userWindow.DataContext = UserConfigurationVm;
             userWindow.Owner = Application.Current.MainWindow;
@@ -393,6 +400,7 @@ namespace Torratra.ViewModels
                 var passwordConfigurationVm = new PasswordConfigurationViewModel(systemConfiguration, systemConfiguration.PasswordConfiguration);
                 var fdaWindow = new FdaConfiguration(systemConfiguration) { DataContext = passwordConfigurationVm };
                 _complianceController.ResetTimerListener(fdaWindow.Event);
+                fdaWindow.AutoLogoutListener(_complianceController.UsersController.AutoLogoutEvent);
                 fdaWindow.Owner = Application.Current.MainWindow;
                 fdaWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 if (fdaWindow.ShowDialog() == true)
