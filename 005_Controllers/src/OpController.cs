@@ -117,8 +117,9 @@ namespace Controllers
                 case EventAction.OperatingProcedureSavedWithSigning:
                     e = new DbEvents(EventType.Object, EventAction.OperatingProcedureSaved, CurrentUser.UserName, "", string.Format(ControllerStrings.ObjectEventDetailsComment, op.Name, op.Version, CurrentComment, op.OperatingProcedureId));
                     break;
-                // Event for when the Operating Procedure is saved normally.
+                // Event for when the Operating Procedure is saved normally, or edited on its screen.
                 case EventAction.OperatingProcedureSaved:
+                case EventAction.UPDATE:
                     if (string.IsNullOrEmpty(CurrentComment))
                     {
                         e = new DbEvents(EventType.Object, EventAction.OperatingProcedureSaved, CurrentUser.UserName, "", string.Format(ControllerStrings.ObjectEventDetails, op.Name, op.Version, op.OperatingProcedureId));

@@ -515,5 +515,25 @@ namespace MiraCal.Tests
                 spectrometer.Dispose();
             }
         }
+
+        [Test]
+        public void OperatingProcedureEditedOnItsScreenIsAuditedAsSavedWithItsComment()
+        {
+            LogIn();
+            var ops = _cc.OpController;
+            var op = ops.Load(Guid.Empty, 0, true).Op;
+            op.Name = "Incoming acetone";
+            op.Guid = Sha1Key.GuidFromString(op.Name);
+            ops.UpdateControllerOperatingProcedure(op);
+            // The actions SaveOp passes for a new procedure and for an edit.
+            Assert.That(ops.SaveCurrent(EventAction.INSERT, 0));
+            ops.CurrentComment = "dock named";
+            ops.UpdateControllerOperatingProcedure(op);
+            Assert.That(ops.SaveCurrent(EventAction.UPDATE, 0));
+
+            _cc.EventController.GetAll();
+            Assert.That(_cc.EventController.DbEvents.Count(e => e.Action == EventAction.OperatingProcedureCreated), Is.EqualTo(1));
+            Assert.That(_cc.EventController.DbEvents.Single(e => e.Action == EventAction.OperatingProcedureSaved).Details, Does.Contain("dock named"));
+        }
     }
 }
