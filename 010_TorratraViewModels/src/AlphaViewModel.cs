@@ -48,7 +48,20 @@ namespace Torratra.ViewModels
             SpectrometerVm.SamplesViewModel = SamplesVm;
             ComplianceVm = new ComplianceViewModel(ComplianceController.Singleton(), messageWindows, SpectrometerVm,
                 dialogService);
-            OpVm = new OperatingProceduresViewModel(_windowManager._mainWindow, messageWindows, dialogService);
+            OpVm = new OperatingProceduresViewModel(_windowManager._mainWindow, messageWindows, dialogService)
+            {
+                EngineeringMode = SpectrometerVm.EngJsonAvailable,
+                // The managers' lists are refilled in place at each log in and after a revert.
+                IdentificationSetsAvailableList = ComplianceVm.LibraryManagerVm.Libraries,
+                TrainingSetsAvailableList = ComplianceVm.TrainingSetManagerVm.Libraries
+            };
+
+            // A revert in the archive viewer shows the reverted version on these screens.
+            var controller = ComplianceController.Singleton();
+            OpVm.RefreshItemsListerner(controller.OpController.RefreshEvent);
+            SamplesVm.RefreshItemsListerner(controller.SampleController.RefreshEvent);
+            ComplianceVm.LibraryManagerVm.RefreshItemsListener(controller.LibraryController.RefreshEvent);
+            ComplianceVm.TrainingSetManagerVm.RefreshItemsListener(controller.TrainingSetsController.RefreshEvent);
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using ComplianceWpf.WpfObjects;
 using Controllers;
 using Infragistics.Windows.DataPresenter;
 using MvvmDialogs;
+using Torratra.Common;
 using Torratra.Compliance;
 using Torratra.DataTypes;
 using Torratra.DataTypes.Library;
@@ -189,6 +190,20 @@ namespace Torratra.ViewModels
             _currentSamples.Clear();
             _currentSample = null;
             OnNamedPropertyChanged(nameof(DeleteSelectedEnabled));
+        }
+
+        /// <summary>
+        /// Reloads the stored libraries when the source is raised (a revert in the archive viewer).
+        /// Weak subscription, so the controller's event does not keep this view model alive.
+        /// </summary>
+        public void RefreshItemsListener(ThreadedEvent<EventArgs> source)
+        {
+            WeakEventManager<ThreadedEvent<EventArgs>, EventArgs>.AddHandler(source, "Event", RefreshItemsHandler);
+        }
+
+        private void RefreshItemsHandler(object sender, EventArgs args)
+        {
+            InitiateData();
         }
 
         /// <summary>
