@@ -155,6 +155,7 @@ namespace Controllers
 													"", string.Format(ControllerStrings.LIBRARY_SAMPLE_ADDED, sample.Name, sample.SampleId, library.Name, library.Version+1)));				
 				}
 
+                library.Version = GetHighestVersion(library.Id) + 1;
                 dbLib = dbLib.SyncLibrary(library);
 			    DbEvents updateEvent;
 			    switch (action)

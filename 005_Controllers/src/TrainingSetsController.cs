@@ -146,6 +146,7 @@ namespace Controllers
                     sampleEvents.Add(new DbEvents(EventType.Library, EventAction.Information_TrainingLibrarySampleAdded, _currentUser.UserName, "", string.Format(ControllerStrings.TRAINING_SAMPLE_ADDED, library.Name, library.Version + 1, sampleAdded.Name, sampleAdded.SampleId.ToString())));
                 }
 
+                library.Version = GetHighestVersion(library.Id) + 1;
                 entry.ModelJson = library.TrainingSetModel;
                 entry = entry.SyncLibrary(library);
 

@@ -31,7 +31,7 @@ namespace WpfComponents
         bool Create(Library library, EventAction action, int oldVersion = 0);
 
         /// <summary>
-        /// Stores the changed library with its audit event.
+        /// Stores the changed library as its next version, with its audit event.
         /// </summary>
         bool Update(Library library, EventAction action);
 

@@ -515,5 +515,36 @@ namespace MiraCal.Tests
                 spectrometer.Dispose();
             }
         }
+
+        [Test]
+        public void LibrarySavedTwiceIsVersionThreeWithArchiveVersionsOneTwoThree()
+        {
+            LogIn();
+            var libraries = _cc.LibraryController;
+            var library = new Library { Name = "Solvents" };
+            Assert.That(libraries.Create(library, EventAction.OBJECT_CREATED));
+            // Saved as the edit screen saves it: the version it was loaded with.
+            Assert.That(libraries.Update(libraries.Load(library.Id).Library, EventAction.OBJECT_UPDATED));
+            Assert.That(libraries.Update(libraries.Load(library.Id).Library, EventAction.OBJECT_UPDATED));
+
+            Assert.That(libraries.Load(library.Id).Library.Version, Is.EqualTo(3));
+            Assert.That(libraries.GetAllArchived().Select(a => a.Version).OrderBy(v => v), Is.EqualTo(new[] { 1, 2, 3 }));
+        }
+
+        [Test]
+        public void NewTrainingSetIsAuditedAsCreatedAndItsSaveAsUpdatedVersionTwo()
+        {
+            LogIn();
+            var trainingSets = _cc.TrainingSetsController;
+            var training = new Library { Name = "Ethanol training" };
+            // The actions the training set screen passes for a new set and for a save.
+            Assert.That(trainingSets.Create(training, EventAction.Information_TrainingLibraryCreated));
+            Assert.That(trainingSets.Update(trainingSets.Load(training.Id).Library, EventAction.Information_TrainingLibraryUpdated));
+
+            Assert.That(trainingSets.Load(training.Id).Library.Version, Is.EqualTo(2));
+            _cc.EventController.GetAll();
+            Assert.That(_cc.EventController.DbEvents.Where(e => e.Details.Contains(training.Id.ToString())).Select(e => e.Action),
+                Is.SupersetOf(new[] { EventAction.Information_TrainingLibraryCreated, EventAction.Information_TrainingLibraryUpdated }));
+        }
     }
 }
