@@ -101,6 +101,7 @@ namespace Torratra.ViewModels
                 OnPropertyChanged(nameof(CurrentLibrary));
                 OnNamedPropertyChanged(nameof(EditViewLibraryEnabled));
                 OnNamedPropertyChanged(nameof(SignaturesEnabled));
+                OnNamedPropertyChanged(nameof(IsReadOnly));
             }
         }
 
@@ -129,12 +130,25 @@ namespace Torratra.ViewModels
 
         public bool EditViewLibraryEnabled => CurrentLibrary != null;
 
-        public bool DeleteSelectedEnabled => _currentSamples.Any();
+        public bool DeleteSelectedEnabled => _currentSamples.Any() && !IsReadOnly;
 
         /// <summary>
         /// Only a stored library is signed, or has signatures to withdraw or view.
         /// </summary>
         public bool SignaturesEnabled => CurrentLibrary != null && Controller.LibraryExists(CurrentLibrary.Library.Id);
+
+        /// <summary>
+        /// A signed library opens read-only, as a signed procedure does: nothing in it is changed
+        /// or saved until its signatures are withdrawn.
+        /// </summary>
+        public bool IsReadOnly => SignaturesEnabled && Controller.GetAllSignatures(CurrentLibrary.Library.Id).Any();
+
+        /// <summary>
+        /// The audit actions the controller handles for a new library and for its next version.
+        /// </summary>
+        protected virtual EventAction CreatedAction => EventAction.OBJECT_CREATED;
+
+        protected virtual EventAction UpdatedAction => EventAction.OBJECT_UPDATED;
 
         /// <summary>
         /// The stored samples offered by the sample list window.
@@ -204,11 +218,11 @@ namespace Torratra.ViewModels
         /// <summary>
         /// Saves the current library as a new one or as the next version of a stored one. The name
         /// must be valid and not taken by another library; otherwise FailedSaveMessage shows and
-        /// nothing is saved.
+        /// nothing is saved. A signed library is not saved.
         /// </summary>
         public bool SaveCurrentLib()
         {
-            if (CurrentLibrary == null)
+            if (CurrentLibrary == null || IsReadOnly)
             {
                 return false;
             }
@@ -227,8 +241,8 @@ namespace Torratra.ViewModels
             }
 
             var saved = Controller.LibraryExists(library.Id)
-                ? Controller.Update(library, EventAction.OBJECT_UPDATED)
-                : Controller.Create(library, EventAction.OBJECT_CREATED);
+                ? Controller.Update(library, UpdatedAction)
+                : Controller.Create(library, CreatedAction);
             if (saved)
             {
                 IsDirty = false;
@@ -450,6 +464,7 @@ namespace Torratra.ViewModels
                 Controller.ApplySignature(vm.UserNameDecorator.Text, vm.Reason, vm.CommentTextBoxDecorator.Text,
                     CurrentLibrary.Library.Id, vm.PasswordDecorator.PasswordBox.SecurePassword, level, MessageWindows);
                 InitiateData();
+                OnNamedPropertyChanged(nameof(IsReadOnly));
             }
         }
 
@@ -473,6 +488,7 @@ namespace Torratra.ViewModels
                 Controller.WithdrawSignatures(vm.UserNameDecorator.Text, vm.Reason, vm.CommentTextBoxDecorator.Text,
                     CurrentLibrary.Library.Id, vm.PasswordDecorator.PasswordBox.SecurePassword, MessageWindows);
                 InitiateData();
+                OnNamedPropertyChanged(nameof(IsReadOnly));
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Controllers;
+using Torratra.DataTypes;
 using Torratra.DataTypes.Library;
 using Torratra.Helpers;
 using Infragistics.Windows.DataPresenter;
@@ -122,6 +123,10 @@ namespace Torratra.ViewModels
             get { return Controller as TrainingSetsController; }
         }
 
+        protected override EventAction CreatedAction => EventAction.Information_TrainingLibraryCreated;
+
+        protected override EventAction UpdatedAction => EventAction.Information_TrainingLibraryUpdated;
+
         public override void InitiateData()
         {
             ClearData();
@@ -156,9 +161,9 @@ namespace Torratra.ViewModels
         protected override bool QuestionDelete(List<LibraryAdapter> libraryAdapters)
         {
             Boolean deleteStatus;
-            // If any selected set has no level one and no level two id strings, the user is asked
+            // If every selected set has no level one and no level two id strings, the user is asked
             // to confirm; otherwise deletion is refused with a message and nothing is deleted.
-            if (libraryAdapters.Any(x => x.LevelOneIdStrings.Count == 0 && x.LevelTwoIdStrings.Count == 0))
+            if (libraryAdapters.All(x => x.LevelOneIdStrings.Count == 0 && x.LevelTwoIdStrings.Count == 0))
             {
                 deleteStatus = MessageWindows.CymenexMessageOkayCancel(WpfComponents.WpfStrings.WpfDialogStrings.TraingingDelete, WpfComponents.WpfStrings.WpfDialogStrings.TrainingDeleteQuestion + "\n\n" + WpfComponents.WpfStrings.WpfDialogStrings.CanAffectOp, "");
             }

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
 using WpfComponents.BaseWpfControls;
 
@@ -19,5 +20,19 @@ namespace WpfComponents.UserControls.Libraries
 
         public DataChartsUc DataChart { get; }
         public XamDataGrid DataGrid { get; }
+
+        /// <summary>
+        /// Right-clicking a row selects it and makes it active, so the right-click command gets
+        /// that sample.
+        /// </summary>
+        private void DataRecordPresenter_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            var record = sender as DataRecordPresenter;
+            if (record != null)
+            {
+                record.Record.IsSelected = true;
+                record.Record.IsActive = true;
+            }
+        }
     }
 }
