@@ -98,6 +98,48 @@ namespace MiraCal.Tests
             Assert.AreEqual(ErrorCodeEnum.InvalidCommmand, err.ErrorCode);
         }
 
+        [Test]
+        public void ServicePortalSetsSerialAndLaserClassThatTheDeviceThenReports()
+        {
+            var controller = SpectrometerController.Current;
+
+            Assert.IsTrue(controller.SetSerialNumber("0042"));
+            Assert.IsTrue(controller.SetLaserClass(1));
+            var information = controller.LoadInformation();
+
+            Assert.AreEqual("0042", information.SerialNumber);
+            Assert.AreEqual("1", information.LaserClass);
+        }
+
+        [Test]
+        public void ServicePortalVerifiesTheCalibrationOnNinePeaks()
+        {
+            var calibration = SpectrometerController.Current.VerifyCalibration();
+
+            Assert.AreEqual(9, calibration.Peaks.Count);
+            Assert.AreEqual(1001.6f, calibration.Peaks[2].Found, 0.001f);
+            Assert.AreEqual(0.2f, calibration.Peaks[2].Delta, 0.001f);
+        }
+
+        [Test]
+        public async Task DownloadLogFilesWritesTheDeviceLogAndAnswersTrueOnFailure()
+        {
+            var file = Path.GetTempFileName();
+            try
+            {
+                Assert.IsFalse(await _spectrometer.DownloadLogFiles(file));
+                StringAssert.Contains("software serial", File.ReadAllText(file));
+
+                // The demo answers no "downloadsha1", so no log can be read.
+                ((Linux)_spectrometer._iAcquisition).UseSha1 = true;
+                Assert.IsTrue(await _spectrometer.DownloadLogFiles(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         private static float[] ResourceIntensities()
         {
             using (var stream = typeof(Spectrometer).Assembly.GetManifestResourceStream("Torratra.Instruments.Devices.JSON.txt"))

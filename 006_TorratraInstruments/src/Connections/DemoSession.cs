@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -100,7 +101,7 @@ namespace Torratra.Instruments.Connections
             {"datetime\r","\r\n"+System.DateTime.Now+"\r\n\r\n>" },
             {"software wagonhound\r","\r\n1.00\r\n\r\n>" },
             {"a5kernelversion\r","\r\n4.1.15\r\n\r\n>" },
-            {"status magsw\r","\r\nInterlock SAFE\r\n\r\n>" },
+            {"status magsw\r","\r\nInterlock 1 SAFE\r\nInterlock 2 SAFE\r\n\r\n>" },
             {"method *\r","\r\n\r\n>" },
             {"laserpwr on\r","\r\n\r\n>" },
             {"laserpwr off\r","\r\n\r\n>" },
@@ -182,6 +183,10 @@ namespace Torratra.Instruments.Connections
             if (text.StartsWith("sync "))
             {
                 return Sync(text.Split(' '), out response);
+            }
+            if (Service(text, out response))
+            {
+                return true;
             }
             var head = text;
             var tail = "\r";
@@ -271,6 +276,113 @@ namespace Torratra.Instruments.Connections
             }
             return entry;
         }
+
+        #region service portal
+
+        /// <summary>
+        /// The factory EEPROM that "eeprom factory" puts back.
+        /// </summary>
+        private static readonly byte[] FactoryEeprom = Encoding.UTF8.GetBytes("Demo Spectrometer factory EEPROM");
+
+        /// <summary>
+        /// The device log: every command the session was sent, one line each with LF endings.
+        /// </summary>
+        private readonly StringBuilder _log = new StringBuilder();
+
+        private byte[] _eeprom = FactoryEeprom;
+
+        private bool _laserOn;
+
+        private string _yCalRatios = "0.16    0.66    0.30    1.00    0.24    0.20    0.15    0.69";
+
+        /// <summary>
+        /// Logs the command, then answers the service portal's commands from the session's state:
+        /// "serialnum set" and "laserpwr class" change what "software serial" and "laserpwr" answer,
+        /// "laserpwr on/off" the laser line of "voltages", "ycal store" the ratios, and "eeprom"
+        /// get/set/factory the EEPROM. False for a command it does not answer.
+        /// </summary>
+        private bool Service(string text, out string response)
+        {
+            _log.AppendFormat("{0:yyyy-MM-dd HH:mm:ss} {1}\n", DateTime.Now, text);
+            var words = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var command = text.ToLowerInvariant();
+            string reply = null;
+            if (command == "laserpwr on" || command == "laserpwr off")
+            {
+                _laserOn = command == "laserpwr on";
+            }
+            else if (command.StartsWith("laserpwr class ") && words.Length == 3)
+            {
+                _dictionary["laserpwr\r"] = string.Format("\r\nCLASS {0}\r\n\r\n>", words[2] == "3" ? "3B" : words[2]);
+                reply = string.Empty;
+            }
+            else if (command.StartsWith("serialnum set ") && words.Length >= 3)
+            {
+                _dictionary["software serial\r"] = string.Format("\r\n{0}\r\n\r\n>", words[words.Length - 1]);
+                reply = string.Empty;
+            }
+            else if (command == "voltages")
+            {
+                reply = string.Format("Voltages\r\n3V3 3.30\r\n1V8 1.80\r\n2V5 2.50\r\n26V 26.00\r\n6V 5.80\r\n1V5 1.50\r\nMAIN 2.50\r\nLD 1.20\r\nLASER {0}",
+                    _laserOn ? "3.10" : "0.10");
+            }
+            else if (command == "temps")
+            {
+                reply = "Temps\r\nLASER 31.5\r\nAMBIENT 24.0";
+            }
+            else if (command == "ad_read")
+            {
+                var millivolts = new[] { 1500, 3300, 1800, 2500, 5000, 5800, 6000, 900, 1200, 0, 0, 0, 2200, 0, 12000 };
+                reply = string.Join("\r\n", millivolts.Select((mv, i) => string.Format("AD{0} = {1} mV", i, mv)));
+            }
+            else if (command == "itemp")
+            {
+                reply = "ITemp = -5.0 C";
+            }
+            else if (command == "cal validate")
+            {
+                var ideal = new[] { 448.0, 620.9, 1001.4, 1031.8, 1155.3, 1450.5, 1583.1, 1602.3, 2240.0 };
+                var delta = new[] { 0.4, -0.3, 0.2, 0.5, -0.6, 0.3, -0.2, 0.4, 0.7 };
+                reply = "Calibration validation\r\n" + string.Join("\r\n", ideal.Select((peak, i) => string.Format(CultureInfo.InvariantCulture,
+                    "Peak {0}: {1:0.0} ideal {2:0.0} (delta {3:0.0})", i + 1, peak + delta[i], peak, delta[i]))) + "\r\nChi squared: 1.02";
+            }
+            else if (command == "barcode")
+            {
+                reply = "DEMO-0001";
+            }
+            else if (command == "power on" || command == "power off" || command == "screen cal" || command == "ycal tune" || command == "ycal tune save")
+            {
+                reply = string.Empty;
+            }
+            else if (command == "ycal store")
+            {
+                _yCalRatios = "0.17    0.65    0.31    1.00    0.25    0.21    0.16    0.70";
+                reply = string.Empty;
+            }
+            else if (command == "ycal ratios")
+            {
+                reply = "YCal Factory Ratios:     " + _yCalRatios;
+            }
+            else if (command == "eeprom factory")
+            {
+                _eeprom = FactoryEeprom;
+                reply = string.Empty;
+            }
+            else if (command.StartsWith("eeprom set ") && words.Length == 3)
+            {
+                _upload = data => _eeprom = data;
+                reply = string.Empty;
+            }
+            else if (command == "eeprom get" || command == "download /torratra/vcomm_processorcpp.log")
+            {
+                _download = command == "eeprom get" ? _eeprom : Encoding.UTF8.GetBytes(_log.ToString());
+                reply = _download.Length.ToString();
+            }
+            response = reply == null ? null : string.Format("\r\n{0}\r\n\r\n>", reply);
+            return reply != null;
+        }
+
+        #endregion
 
         public bool UseSha1 { get; set; }
         public bool UseOldEncoding { get; set; }

@@ -703,21 +703,23 @@ namespace Torratra.Instruments.Devices
         }
 
         /// <summary>
-        /// Reads the device logs and writes them to filePath unless it is null. True when the logs
-        /// were read.
+        /// Reads the device logs and writes them to filePath; for null, to a new file in the
+        /// diagnostics folder. True when the logs could not be read.
         /// </summary>
         public async Task<bool> DownloadLogFiles(string filePath)
         {
             var err = await Busy(() => _ios.DownloadLogFiles(new ERR(false)));
             if (err.IsAnError)
             {
-                return false;
+                return true;
             }
-            if (filePath != null)
+            if (filePath == null)
             {
-                File.WriteAllText(filePath, _ios.CombinedLogFiles.ToString().Replace("\n", "\r\n"));
+                Directory.CreateDirectory(DataLocations.Load().Diagnostics);
+                filePath = Path.Combine(DataLocations.Load().Diagnostics, string.Format("VCOMM_Log_File_{0}.txt", DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss")));
             }
-            return true;
+            File.WriteAllText(filePath, _ios.CombinedLogFiles.ToString().Replace("\n", "\r\n"));
+            return false;
         }
 
         #endregion
