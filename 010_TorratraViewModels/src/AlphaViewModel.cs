@@ -1,8 +1,10 @@
+using System.Threading.Tasks;
 using System.Windows;
 using Controllers;
 using GalaSoft.MvvmLight.Ioc;
 using MvvmDialogs;
 using Torratra.Common;
+using Torratra.Instruments.Controller;
 using Torratra.ViewModels.MainArea;
 using WpfComponents.UserControls.ServicePortal;
 using WpfComponents.Menus;
@@ -68,7 +70,7 @@ namespace Torratra.ViewModels
                 OpViewerUc = OpVm.OpViewerUc,
                 SyncSummaryUc = ComplianceVm.SyncSummaryVm.SyncSummaryUc,
                 AuditTrailUc = ComplianceVm.EventViewerVm.EventViewerUc,
-                ServicePortalUc = new Terminal { DataContext = this }
+                ServicePortalUc = new ServiceView { DataContext = this }
             };
             MainAreaVm.InitializeEvents();
             // The login screen is built each time the login opens.
@@ -84,6 +86,7 @@ namespace Torratra.ViewModels
             MainAreaVm.SyncFinishListener(ComplianceVm.SyncSummaryVm.SyncFinishEvent);
             MainAreaVm.OpenAuditTrailListener(ComplianceVm.OpenAuditTrailEvent);
             MainAreaVm.LeaveAuditTrailListener(ComplianceVm.EventViewerVm.LeaveAuditTrailEvent);
+            MainAreaVm.ServicePortalListener(ComplianceVm.ServicePortalEvent);
 
             // The menu and the rest of the main window work on this view model.
             if (_windowManager._mainWindow.FindName("MainGrid") is FrameworkElement mainGrid)
@@ -93,6 +96,31 @@ namespace Torratra.ViewModels
             if (_windowManager._mainWindow.FindName("MainAreaCompliance") is FrameworkElement mainArea)
             {
                 mainArea.DataContext = MainAreaVm;
+            }
+        }
+
+        /// <summary>
+        /// Run as the service portal opens: builds its service view model for the logged-in user
+        /// and the spectrometer of now, and fills it from the device when one is connected. Its
+        /// exit goes back to the samples screen.
+        /// </summary>
+        public async void OpenServicePortal()
+        {
+            var complianceController = ComplianceController.Singleton();
+            var serviceVm = new ServiceViewModel(o => MainAreaVm.Navigator.SamplesTab.IsChecked = true, SpectrometerVm.Spectrometer,
+                complianceController.EventController.Add, complianceController.CurrentUser.UserName);
+            ServicePortalVm.ServiceVm = serviceVm;
+            var controller = SpectrometerController.Current;
+            if (SpectrometerVm.IsConnected && controller != null)
+            {
+                DeviceInformation device = null;
+                DeviceVoltages voltages = null;
+                await Task.Run(() =>
+                {
+                    device = controller.LoadInformation();
+                    voltages = controller.LoadVoltages();
+                });
+                serviceVm.Initialize(device, voltages);
             }
         }
     }

@@ -415,6 +415,7 @@ namespace Torratra.ViewModels
         }
         private async void TerminalSend(object param)
         {
+            ServicePortalVm.LastCommands.Add(param as string);
             string sRetVal = await SpectrometerVm.TerminalSendText(param as string, 0);
             // An empty or null reply is treated as no response and not written to the terminal
             // view.

@@ -106,6 +106,7 @@ namespace Torratra.ViewModels
             OnNamedPropertyChanged("SamplesVisibility");
             OnNamedPropertyChanged("AdminRightsVisibility");
             OnNamedPropertyChanged("LabManagerRightsVisibility");
+            ServicePortalEvent.RaiseInvoked(new TypedEventArgs<object>(AdminRightsVisibility));
 
             // A null current user means nobody is logged in. The device is disconnected so that no
             // acquisition runs without a user.
@@ -309,6 +310,12 @@ namespace Torratra.ViewModels
 
         public EventSource SyncEvent = new EventSource();
         public EventSource OpenAuditTrailEvent = new EventSource();
+
+        /// <summary>
+        /// Raised at log in and log out with true when the user has administrator rights, which
+        /// shows the service portal.
+        /// </summary>
+        public TypedEventSource ServicePortalEvent = new TypedEventSource();
         
 
         private void Sync(object param)

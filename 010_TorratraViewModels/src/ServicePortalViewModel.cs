@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using Torratra.Helpers;
+using WpfComponents.UserControls.ServicePortal;
 
 namespace Torratra.ViewModels
 {
@@ -9,6 +10,7 @@ namespace Torratra.ViewModels
     public class ServicePortalViewModel : ViewModelBase, IServicePortal
     {
         private string _deviceResponseString;
+        private ServiceViewModel _serviceVm;
 
         public ServicePortalViewModel(SpectrometerViewModel spectrometerVm)
         {
@@ -26,6 +28,20 @@ namespace Torratra.ViewModels
             {
                 _deviceResponseString = value;
                 OnPropertyChanged(nameof(DeviceResponseString));
+            }
+        }
+
+        /// <summary>
+        /// The service commands shown beside the terminal, built each time the service portal
+        /// opens.
+        /// </summary>
+        public ServiceViewModel ServiceVm
+        {
+            get { return _serviceVm; }
+            set
+            {
+                _serviceVm = value;
+                OnPropertyChanged(nameof(ServiceVm));
             }
         }
 

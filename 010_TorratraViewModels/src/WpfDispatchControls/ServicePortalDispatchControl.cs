@@ -13,7 +13,7 @@ namespace Torratra.ViewModels.WpfDispatchControls
 
         public override bool BeforeLaunch()
         {
-            // alles prima? Dann Ok;
+            ((AlphaViewModel)_dataContext).OpenServicePortal();
             return true;
         }
 
