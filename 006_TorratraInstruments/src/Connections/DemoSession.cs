@@ -174,7 +174,7 @@ namespace Torratra.Instruments.Connections
 
         /// <summary>
         /// Looks the command up in the table, then with its last one or two words as "*"; sync
-        /// commands go to the store.
+        /// commands go to the store, and the service portal's commands are answered by Service first.
         /// A download command leaves the spectrum resource for SendAck.
         /// </summary>
         private bool Answer(string command, out string response)
