@@ -106,5 +106,20 @@ namespace MiraCal.Tests
                 return JArray.Parse(reader.ReadToEnd())[0]["Intensities"].Select(v => (float)v).ToArray();
             }
         }
+
+        [Test]
+        public async Task RecentAcquisitionIsListedDownloadedAndDeletedOnOneFolder()
+        {
+            var err = await _spectrometer.ListUserLibraryContents(new ERR(false), "Imported_From_Instrument");
+            var file = _spectrometer.CurrentUserLibraryContents.Single();
+            err = await _spectrometer.DownloadUserSpectra(err, "Imported_From_Instrument", file);
+            Assert.IsFalse(err.IsAnError, err.ErrorMessage);
+            CollectionAssert.AreEqual(ResourceIntensities(), _spectrometer.LastDownloadedSpectraList.Single().Intensities);
+
+            err = await _spectrometer.DeleteLibrary(err, ".recent");
+            err = await _spectrometer.ListUserLibraryContents(err, "Imported_From_Instrument");
+            Assert.IsFalse(err.IsAnError, err.ErrorMessage);
+            Assert.IsEmpty(_spectrometer.CurrentUserLibraryContents);
+        }
     }
 }

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Torratra.DataTypes;
@@ -122,6 +124,7 @@ namespace Torratra.Instruments.Connections
             {"software transfer on\r","\r\n\r\n>" },
             {"software transfer off\r","\r\n\r\n>" },
             {"upload * *\r","\r\n\r\n>" },
+            {"reboot\r","\r\n\r\n>" },
             {"tip\r","\r\n0\r\n\r\n>" },
             {"params\r","\r\n785.0 400 2300\r\n\r\n>" },
             {"status\r","\r\nStatus\r\nSave OFF\r\nFactory mode OFF\r\nDelay 0\r\nCorrelation threshold: 0.85\r\n\r\n>" }
@@ -141,6 +144,17 @@ namespace Torratra.Instruments.Connections
         /// Where the bytes of the next SendBytes go, set by a sync add command.
         /// </summary>
         private Action<byte[]> _upload;
+
+        /// <summary>
+        /// Folder of the acquisitions made on the instrument.
+        /// </summary>
+        private const string RecentFolder = "/torratra/userspectra/.recent";
+
+        /// <summary>
+        /// Files in RecentFolder: one acquisition made on the instrument until the folder is
+        /// deleted.
+        /// </summary>
+        private readonly List<string> _recent = new List<string> { "Acquisition1.json" };
 
         #endregion
 
@@ -173,7 +187,7 @@ namespace Torratra.Instruments.Connections
 
         /// <summary>
         /// Looks the command up in the table, then with its last one or two words as "*"; sync
-        /// commands go to the store.
+        /// commands go to the store, commands on RecentFolder to its list.
         /// A download command leaves the spectrum resource for SendAck.
         /// </summary>
         private bool Answer(string command, out string response)
@@ -182,6 +196,10 @@ namespace Torratra.Instruments.Connections
             if (text.StartsWith("sync "))
             {
                 return Sync(text.Split(' '), out response);
+            }
+            if (text.Contains(RecentFolder))
+            {
+                return Recent(text, out response);
             }
             var head = text;
             var tail = "\r";
@@ -254,7 +272,8 @@ namespace Torratra.Instruments.Connections
         }
 
         /// <summary>
-        /// A listing entry; a JSON file with a Version gives its version and Name its description.
+        /// A listing entry; a JSON file with a Version, or an XML file (a library) with a Version
+        /// element, gives its version and Name its description.
         /// </summary>
         private static SyncName SyncEntry(string name, byte[] data)
         {
@@ -267,9 +286,43 @@ namespace Torratra.Instruments.Connections
             }
             catch (JsonException)
             {
-                // not a JSON object: the entry keeps version 0
+                try
+                {
+                    var xml = XDocument.Load(new MemoryStream(data)).Root;
+                    entry.Version = (string)xml.Element("Version") ?? entry.Version;
+                    entry.Description = (string)xml.Element("Name") ?? entry.Description;
+                }
+                catch (XmlException)
+                {
+                    // neither JSON nor XML: the entry keeps version 0
+                }
             }
             return entry;
+        }
+
+        /// <summary>
+        /// "ls" lists RecentFolder, "download" announces the stored spectrum for one of its files
+        /// and "del" empties it.
+        /// </summary>
+        private bool Recent(string text, out string response)
+        {
+            response = "\r\n\r\n>";
+            var file = text.Substring(text.IndexOf(RecentFolder) + RecentFolder.Length).TrimStart('/');
+            switch (text.Split(' ')[0])
+            {
+                case "ls":
+                    response = "\r\n" + string.Join("\r\n", _recent) + response;
+                    return true;
+                case "download" when _recent.Contains(file):
+                    _download = Encoding.UTF8.GetBytes(Json);
+                    response = string.Format("\r\n{0}\r\n\r\n>", _download.Length);
+                    return true;
+                case "del":
+                    _recent.Clear();
+                    return true;
+                default:
+                    return false;
+            }
         }
 
         public bool UseSha1 { get; set; }

@@ -560,12 +560,17 @@ namespace Torratra.Instruments.Devices
             Busy(() => _ios.EnableDisableUserLibrary(err, enableDisable, libraryName));
 
         /// <summary>
-        /// User libraries sit in the enabled or disabled folder; ".recent" holds the last
-        /// acquisitions.
+        /// Names of the folder ".recent", which holds the acquisitions made on the instrument: the
+        /// samples screen and the library screen import from it under their own group names.
+        /// </summary>
+        private static readonly string[] RecentNames = { ".recent", "Imported_From_Instrument", "Import_from_Instrument" };
+
+        /// <summary>
+        /// User libraries sit in the enabled or disabled folder; the RecentNames give ".recent".
         /// </summary>
         private static string UserLibraryPath(string library, bool enabled)
         {
-            return library == ".recent" ? library : string.Format("{0}/{1}", enabled ? "enabled" : "disabled", library);
+            return RecentNames.Contains(library) ? ".recent" : string.Format("{0}/{1}", enabled ? "enabled" : "disabled", library);
         }
 
         public Task<ERR> ListUserLibraryContents(ERR err, string library, bool enabled = true) =>
@@ -585,7 +590,7 @@ namespace Torratra.Instruments.Devices
         /// </summary>
         public Task<ERR> DeleteLibrary(ERR err, string library, bool enabled = true)
         {
-            var path = library == ".recent" ? library : UserLibraryPath(library, enabled) + "/";
+            var path = RecentNames.Contains(library) ? ".recent" : UserLibraryPath(library, enabled) + "/";
             return Busy(() => _ios.DeleteLibrary(err, path));
         }
 
