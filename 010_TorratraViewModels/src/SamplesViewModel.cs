@@ -188,6 +188,11 @@ namespace Torratra.ViewModels
             }
         }
 
+        /// <summary>
+        /// Progress of the Recent Acquisitions download, shown on the samples screen.
+        /// </summary>
+        public ProgressStatus ProgressStatusVm => _progressStatusMenuVm;
+
         public List<OpAdapter> OperatingProcedures
         {
             get => _operatingProcedures;
