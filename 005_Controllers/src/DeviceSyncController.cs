@@ -77,7 +77,8 @@ namespace Controllers
         /// </summary>
         /// <param name="isClass3"></param>
         /// <param name="DeviceSerialNumber"></param>
-        public async void MainSync(bool isClass3, string DeviceSerialNumber)
+        /// <returns>A task that ends when the sync has ended.</returns>
+        public async Task MainSync(bool isClass3, string DeviceSerialNumber)
         {
             //Adding event to audit trail for device syncronization started
             var eventToLog = new DbEvents(EventType.Audit, EventAction.SyncDevice, _complianceController.CurrentUser.UserName, DeviceSerialNumber);

@@ -66,13 +66,13 @@ namespace Torratra.ViewModels
             get { return _canLeaveSync; }
         }
 
-        public void Sync(bool LaserClass3B, string DeviceSerialNumber)
+        public async void Sync(bool LaserClass3B, string DeviceSerialNumber)
         {
             // CanLeaveSync is false only while MainSync runs; the flag raises no change
             // notification, so the view sees it only when it reads the property.
             _canLeaveSync = false;
-            _deviceSyncController.MainSync(LaserClass3B, DeviceSerialNumber);
-            // Clearing after MainSync returns empties the grid and texts for the next sync; the
+            await _deviceSyncController.MainSync(LaserClass3B, DeviceSerialNumber);
+            // Clearing after MainSync ends empties the grid and texts for the next sync; the
             // text fields are cleared without notification, so bound labels keep their old text
             // until the next event.
             ClearData();

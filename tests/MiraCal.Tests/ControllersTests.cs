@@ -515,5 +515,41 @@ namespace MiraCal.Tests
                 spectrometer.Dispose();
             }
         }
+
+        [Test]
+        public async Task SyncedLibraryIsListedWithItsNameAndVersionSoTheNextSyncDoesNotPushIt()
+        {
+            LogIn();
+            var library = new Library { Name = "Solvents", Version = 1 };
+            _cc.LibraryController.AddSample(library, Spectrum("Ethanol", 100, 180, 1));
+            Assert.That(_cc.LibraryController.Create(library, EventAction.OBJECT_CREATED));
+            var op = new OperatingProcedure { Name = "Incoming ethanol" };
+            op.Guid = Sha1Key.GuidFromString(op.Name);
+            op.Identification = new Identification { Libraries = new List<GuidVersion> { new GuidVersion { Id = library.Id, Version = 1, Name = library.Name } } };
+            _cc.OpController.UpdateControllerOperatingProcedure(op);
+            Assert.That(_cc.OpController.SaveCurrent(EventAction.OperatingProcedureCreated));
+
+            var spectrometer = new Spectrometer { ComPort = Spectrometer.DemoPort };
+            Assert.IsFalse((await spectrometer.Connect(new SpecializedDevicesSettings(), false)).IsAnError);
+            try
+            {
+                var northFork = ((Linux)spectrometer._iAcquisition).NorthFork;
+                var sync = new DeviceSyncController(_cc, null) { NorthFork = northFork };
+                await sync.MainSync(true, "SN-DEMO");
+                var listed = JsonConvert.DeserializeObject<SyncFile>(northFork.SyncGet(SyncCommandType.Libraries).Response).SyncNames.Single();
+                Assert.AreEqual("Solvents", listed.Description);
+                Assert.AreEqual("1", listed.Version);
+
+                var items = new List<string>();
+                sync.SyncItemChanged.Event += (s, e) => items.Add(e.SyncString);
+                await sync.MainSync(true, "SN-DEMO");
+                Assert.That(items.Where(i => i.StartsWith(ControllerStrings.SyncLibraryAdd) || i.StartsWith(ControllerStrings.SyncLibraryDelete)), Is.Empty);
+            }
+            finally
+            {
+                await spectrometer.Disconnect(true);
+                spectrometer.Dispose();
+            }
+        }
     }
 }
