@@ -71,11 +71,11 @@ namespace Torratra.ViewModels
             // CanLeaveSync is false only while MainSync runs; the flag raises no change
             // notification, so the view sees it only when it reads the property.
             _canLeaveSync = false;
-            await _deviceSyncController.MainSync(LaserClass3B, DeviceSerialNumber);
-            // Clearing after MainSync ends empties the grid and texts for the next sync; the
-            // text fields are cleared without notification, so bound labels keep their old text
-            // until the next event.
+            // Clearing before MainSync empties the grid and texts of the last sync, so the summary
+            // shows this sync's items when it ends; the text fields are cleared without
+            // notification, so bound labels keep their old text until the next event.
             ClearData();
+            await _deviceSyncController.MainSync(LaserClass3B, DeviceSerialNumber);
             _canLeaveSync = true; 
         }
 
