@@ -229,7 +229,7 @@ namespace ComplianceWpf.ViewModels
 
             // The dialog stores the chosen path in the static RecordHandler.LastSaveFilePath,
             // which the report calls below read, so it must run first.
-            recHand.SaveReportDialog(new ERR(false), filename);
+            if (recHand.SaveReportDialog(new ERR(false), filename).IsAnError) return;
 
             if (GlobalParams.IsVelvivel)
             {

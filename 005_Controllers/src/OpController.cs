@@ -848,7 +848,7 @@ namespace Controllers
             RecordHandler handler = new RecordHandler();
             // Prompt save dialog.
             var savePath = string.Format("{0}_{1}-{2}_{3}_{4}", op.Name, OPStrings.Version, op.Version, OPStrings.OperatingProcedure, DateTime.Now.ToString("MM-dd-yyyy_hh-mm-ss"));
-            handler.SaveReportDialog(new ERR(false), savePath);
+            if (handler.SaveReportDialog(new ERR(false), savePath).IsAnError) return;
             // Call pdf generator to save the pdf.
             generator.PdfOperatingProcedureReport(op, RecordHandler.LastSaveFilePath, new User() { UserName = ComplianceController.Singleton().CurrentUser.UserName, FullName = ComplianceController.Singleton().CurrentUser.FullName }, signatures);
         }

@@ -880,7 +880,7 @@ namespace Torratra.ViewModels
                 // The suggested report name carries a UTC timestamp in yy_MM_dd_HH_mm_ss form, so
                 // repeated reports get distinct names.
                 string start = $"{ReportStrings.SummaryReport}_{DateTime.UtcNow.ToString("yy_MM_dd_HH_mm_ss")}";
-                rH.SaveReportDialog(new ERR(false), start);
+                if (rH.SaveReportDialog(new ERR(false), start).IsAnError) return;
 
                 // The report lists the selected samples newest first and is written to the path
                 // chosen in the save dialog.

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NUnit.Framework;
+using PdfSharp.Pdf.Content;
+using PdfSharp.Pdf.Content.Objects;
 using PdfSharp.Pdf.IO;
 using Torratra.Common;
 using Torratra.DataTypes;
@@ -134,6 +136,12 @@ namespace MiraCal.Tests
             return PdfReader.Open(path, PdfDocumentOpenMode.Import).PageCount;
         }
 
+        private static string PageText(string path)
+        {
+            var page = PdfReader.Open(path, PdfDocumentOpenMode.Import).Pages[0];
+            return string.Join("|", ContentReader.ReadContent(page).OfType<COperator>().SelectMany(o => o.Operands.OfType<CString>()).Select(c => c.Value));
+        }
+
         [Test]
         public void AuditTrailArchiveOfManyEventsContinuesOnMorePages()
         {
@@ -150,12 +158,17 @@ namespace MiraCal.Tests
         {
             var path = Path.Combine(_folder, "op.pdf");
             var op = NewProcedure();
+            op.AcquisitionMethod.SmartTip = (int)AttachmentTipTypes.TipOne;
+            op.Verification = new Verification { TrainingSetName = "Ethanol set", Version = 1, ConfidenceInterval = 0.05 };
             var signatures = op.LevelOneSignatures.Concat(op.LevelTwoSignatures)
                 .Select(s => new SignatureAdapter(s.Level, s.Created, s.User, s.UserName, s.Reason, s.Comment)).ToList();
 
             new ReportGenerator().PdfOperatingProcedureReport(op, path, new User { UserName = "qa", FullName = "Quality Assurance" }, signatures);
 
             Assert.AreEqual(1, PageCount(path));
+            var text = PageText(path);
+            StringAssert.Contains("confidence 95 %", text);
+            StringAssert.Contains("Smart Tip|Tip 1", text);
         }
 
         [Test]

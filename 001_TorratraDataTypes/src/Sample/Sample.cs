@@ -110,6 +110,7 @@ namespace Torratra.DataTypes.Sample
             {
                 item.IntTime = method.IntegrationTime;
                 item.LaserPwr = method.LaserPower;
+                item.LaserPwrLevel = method.LaserPower;
                 item.Averages = method.InternalAverages;
                 item.AutoInt = method.AutoIntegration;
                 item.Calibrated = method.Calibrated;

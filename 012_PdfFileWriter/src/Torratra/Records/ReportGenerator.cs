@@ -309,13 +309,13 @@ namespace Torratra.Records
                 Row("Averages", method.InternalAverages.ToString()),
                 Row("Calibrated", method.Calibrated.ToString()),
                 Row("Reference", method.Reference.ToString()),
-                Row("Smart Tip", method.SmartTip.ToString()),
+                Row("Smart Tip", AttachmentTipTypesHelper.AsString((AttachmentTipTypes)method.SmartTip)),
                 Row("Baseline", (op.PostProcessing?.Baseline ?? false).ToString()),
                 Row("Smoothing", (op.PostProcessing?.Smooth ?? false).ToString()),
                 Row("Identification", op.Identification?.Libraries == null ? "None"
                     : String.Join(", ", op.Identification.Libraries.Select(l => l.Name + " (" + l.Version + ")")) + String.Format("; threshold {0:0.00}", op.Identification.Threshold)),
                 Row("Verification", op.Verification == null ? "None"
-                    : op.Verification.TrainingSetName + " (" + op.Verification.Version + ")" + String.Format("; confidence {0:0.00}", op.Verification.ConfidenceInterval)),
+                    : op.Verification.TrainingSetName + " (" + op.Verification.Version + ")" + String.Format("; confidence {0:0} %", (1.0 - Math.Round(op.Verification.ConfidenceInterval, 2)) * 100)),
                 Row("Report By", user == null ? "" : user.FullName + " (" + user.UserName + ")")
             };
             DrawTable(title, new[] { 1.5, 5.5 }, null, rows, TableFontSize);
