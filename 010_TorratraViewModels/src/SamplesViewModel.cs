@@ -312,7 +312,11 @@ namespace Torratra.ViewModels
 
         #region Methods
 
-        public void AddSample(SpectrumItem spectrumItem)
+        /// <summary>
+        /// Saves an acquired spectrum as a new sample; with a procedure, the sample keeps that
+        /// procedure's Guid, name and version.
+        /// </summary>
+        public void AddSample(SpectrumItem spectrumItem, OperatingProcedure op = null)
         {
             var user = SampleController?.CurrentUser;
             if (user == null)
@@ -335,6 +339,12 @@ namespace Torratra.ViewModels
                 sample.SampleVersionData.WagonHoundVersion = _spectrometerViewModel.Spectrometer.WagonHoundVersion.ToString();
                 
                 sample.SampleSpectrometerData.Model = _spectrometerViewModel.Model;
+                if (op != null)
+                {
+                    sample.OperatingProcedure.Guid = op.Guid;
+                    sample.OperatingProcedure.Name = op.Name;
+                    sample.OperatingProcedure.Version = op.Version;
+                }
 
                 // Saved as a new, unsigned sample. The grid and chart are refreshed only if the
                 // save succeeds.
@@ -511,7 +521,7 @@ namespace Torratra.ViewModels
                         // reset while this view model lives.
                         spec.LastStoredAcquisition.Name = $"{SelectedOperatingProcedure.Op.MetaData.Prefix}_{_acquireCounter}";
                         _svUc.DataChart.ViewModel.ClearAllSeries();
-                        AddSample(spec.LastStoredAcquisition);
+                        AddSample(spec.LastStoredAcquisition, SelectedOperatingProcedure.Op);
                     }
                 }
                 else

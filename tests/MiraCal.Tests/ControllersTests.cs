@@ -515,5 +515,37 @@ namespace MiraCal.Tests
                 spectrometer.Dispose();
             }
         }
+
+        [Test]
+        public void SampleEditedTwiceIsReadBackWithTheVersionOfItsRow()
+        {
+            LogIn();
+            var samples = _cc.SampleController;
+            var sample = Spectrum("Ethanol drum 1", 100, 180, 1);
+            Assert.That(samples.Save(sample));
+            Assert.That(samples.EditSample(samples.Load(sample.SampleId).Sample));
+            Assert.That(samples.EditSample(samples.Load(sample.SampleId).Sample));
+
+            Assert.That(samples.Load(sample.SampleId).Sample.Version, Is.EqualTo(3));
+            _cc.EventController.GetAll();
+            Assert.That(_cc.EventController.DbEvents.Any(e => e.Details == string.Format(ControllerStrings.ObjectEventDetails, sample.Name, 3, sample.SampleId)));
+        }
+
+        [Test]
+        public void SampleWithAPValuePassesUnlessItIsBelowTheConfidenceOfItsProcedure()
+        {
+            LogIn();
+            Func<double, bool?> passOf = pValue =>
+            {
+                var sample = Spectrum("Ethanol drum", 100, 180, 1);
+                sample.PValueResult = pValue;
+                sample.OperatingProcedure = new OperatingProcedure { Name = "Incoming ethanol", Verification = new Verification { ConfidenceInterval = 0.05 } };
+                Assert.That(_cc.SampleController.Save(sample));
+                return _cc.SampleController.Load(sample.SampleId).Pass;
+            };
+
+            Assert.That(passOf(0.05), Is.True);
+            Assert.That(passOf(0.04), Is.False);
+        }
     }
 }

@@ -46,6 +46,28 @@ namespace Torratra.DataTypes.Sample
         }
 
         /// <summary>
+        /// The sample's verification p-value; null when it has none.
+        /// </summary>
+        public double? PValue
+        {
+            get { return Sample.PValueResult; }
+        }
+
+        /// <summary>
+        /// Whether the p-value passes: not below the level of the sample's procedure
+        /// (Verification.ConfidenceInterval), as PValueModelController rules. Null without a
+        /// p-value or a verification level.
+        /// </summary>
+        public bool? Pass
+        {
+            get
+            {
+                var level = Sample.OperatingProcedure?.Verification?.ConfidenceInterval;
+                return Sample.PValueResult == null || level == null ? (bool?)null : Sample.PValueResult >= level;
+            }
+        }
+
+        /// <summary>
         /// 2 once signed at level two, 1 when signed at level one only, else
         /// SignatureTypes.NoSignifier.
         /// </summary>

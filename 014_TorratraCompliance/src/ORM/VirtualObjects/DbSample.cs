@@ -75,11 +75,14 @@ namespace Torratra.Compliance.ORM.VirtualObjects
         public List<DbSampleLevelTwoSignature> LevelTwoSignatures { get; set; } = new List<DbSampleLevelTwoSignature>();
 
         /// <summary>
-        /// The sample the row holds, so a row can stand where a Sample is expected.
+        /// The sample the row holds, with the row's version, so a row can stand where a Sample is
+        /// expected.
         /// </summary>
         public static implicit operator Sample(DbSample row)
         {
-            return JsonTools.Deserialize<Sample>(row.Json);
+            var sample = JsonTools.Deserialize<Sample>(row.Json);
+            sample.Version = row.Version;
+            return sample;
         }
     }
 }
