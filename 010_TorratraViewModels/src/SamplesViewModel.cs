@@ -317,7 +317,11 @@ namespace Torratra.ViewModels
 
         #region Methods
 
-        public void AddSample(SpectrumItem spectrumItem)
+        /// <summary>
+        /// Saves an acquired spectrum as a new sample; with a procedure, the sample keeps that
+        /// procedure's Guid, name and version.
+        /// </summary>
+        public void AddSample(SpectrumItem spectrumItem, OperatingProcedure op = null)
         {
             var user = SampleController?.CurrentUser;
             if (user == null)
@@ -340,6 +344,12 @@ namespace Torratra.ViewModels
                 sample.SampleVersionData.WagonHoundVersion = _spectrometerViewModel.Spectrometer.WagonHoundVersion.ToString();
                 
                 sample.SampleSpectrometerData.Model = _spectrometerViewModel.Model;
+                if (op != null)
+                {
+                    sample.OperatingProcedure.Guid = op.Guid;
+                    sample.OperatingProcedure.Name = op.Name;
+                    sample.OperatingProcedure.Version = op.Version;
+                }
 
                 // Saved as a new, unsigned sample. The grid and chart are refreshed only if the
                 // save succeeds.
@@ -516,7 +526,7 @@ namespace Torratra.ViewModels
                         // reset while this view model lives.
                         spec.LastStoredAcquisition.Name = $"{SelectedOperatingProcedure.Op.MetaData.Prefix}_{_acquireCounter}";
                         _svUc.DataChart.ViewModel.ClearAllSeries();
-                        AddSample(spec.LastStoredAcquisition);
+                        AddSample(spec.LastStoredAcquisition, SelectedOperatingProcedure.Op);
                     }
                 }
                 else
@@ -885,7 +895,10 @@ namespace Torratra.ViewModels
                 // The suggested report name carries a UTC timestamp in yy_MM_dd_HH_mm_ss form, so
                 // repeated reports get distinct names.
                 string start = $"{ReportStrings.SummaryReport}_{DateTime.UtcNow.ToString("yy_MM_dd_HH_mm_ss")}";
-                rH.SaveReportDialog(new ERR(false), start);
+                if (rH.SaveReportDialog(new ERR(false), start).IsAnError)
+                {
+                    return;
+                }
 
                 // The report lists the selected samples newest first and is written to the path
                 // chosen in the save dialog.
