@@ -1,3 +1,4 @@
+using System;
 using Torratra.Common;
 using Torratra.Compliance.ORM.VirtualObjects;
 using Torratra.Compliance.Sql;
@@ -120,8 +121,15 @@ namespace Controllers
         {
             OpController.CurrentUser = CurrentUser;
             SampleController.CurrentUser = CurrentUser;
-            LibraryController = new LibraryController(DatabaseManager, EventController, CurrentUser, SignaturesController);
-            TrainingSetsController = new TrainingSetsController(DatabaseManager, EventController, CurrentUser, SignaturesController);
+            // The screens listen to the refresh events, so the new controllers keep them.
+            LibraryController = new LibraryController(DatabaseManager, EventController, CurrentUser, SignaturesController)
+            {
+                RefreshEvent = LibraryController?.RefreshEvent ?? new ThreadedEvent<EventArgs>()
+            };
+            TrainingSetsController = new TrainingSetsController(DatabaseManager, EventController, CurrentUser, SignaturesController)
+            {
+                RefreshEvent = TrainingSetsController?.RefreshEvent ?? new ThreadedEvent<EventArgs>()
+            };
         }
     }
 }

@@ -1239,6 +1239,8 @@ namespace Torratra.ViewModels
 
         private void RefreshItemsHandler(object sender, EventArgs args)
         {
+            // The reloaded rows replace the selected ones, so a row is chosen again before Edit/View.
+            _selectedOperatingProcedures?.Clear();
             updateOpGuidItems();
         }
         private void SaveAsCurrentOp(object param)
@@ -1247,6 +1249,8 @@ namespace Torratra.ViewModels
             // copy of the source procedure. The new procedure built below therefore takes its
             // settings from those copied UI values when SaveOp runs.
             _isSaveAsOp = true;
+            // A Save As always stores a new procedure, also after an edit left without Cancel.
+            _editing = false;
             UpdateUi();
 
             var op = this.OpController.Load(System.Guid.NewGuid(), 1, true);

@@ -634,5 +634,20 @@ namespace MiraCal.Tests
             Assert.That(passOf(0.05), Is.True);
             Assert.That(passOf(0.04), Is.False);
         }
+
+        [Test]
+        public void LibraryScreensJoinedAtStartHearTheArchiveRevertAfterALogIn()
+        {
+            var heard = new CountdownEvent(2);
+            _cc.LibraryController.RefreshEvent.Event += (s, e) => heard.Signal();
+            _cc.TrainingSetsController.RefreshEvent.Event += (s, e) => heard.Signal();
+            // The login screen logs in off the UI thread.
+            Task.Run(() => LogIn()).Wait();
+
+            // As the archive viewer raises them after a revert.
+            _cc.LibraryController.RefreshEvent.Raise();
+            _cc.TrainingSetsController.RefreshEvent.Raise();
+            Assert.That(heard.Wait(5000));
+        }
     }
 }
