@@ -5,6 +5,7 @@ using GalaSoft.MvvmLight.Ioc;
 using MvvmDialogs;
 using Torratra.Common;
 using Torratra.Instruments.Controller;
+using Torratra.Instruments.Devices;
 using Torratra.ViewModels.MainArea;
 using WpfComponents.UserControls.ServicePortal;
 using WpfComponents.Menus;
@@ -120,7 +121,9 @@ namespace Torratra.ViewModels
         public async void OpenServicePortal()
         {
             var complianceController = ComplianceController.Singleton();
-            var serviceVm = new ServiceViewModel(o => MainAreaVm.Navigator.SamplesTab.IsChecked = true, SpectrometerVm.Spectrometer,
+            // Without a connected device it gets a spectrometer that is not connected, so its device
+            // commands stay disabled.
+            var serviceVm = new ServiceViewModel(o => MainAreaVm.Navigator.SamplesTab.IsChecked = true, SpectrometerVm.Spectrometer ?? new Spectrometer(),
                 complianceController.EventController.Add, complianceController.CurrentUser.UserName);
             ServicePortalVm.ServiceVm = serviceVm;
             var controller = SpectrometerController.Current;
@@ -128,11 +131,14 @@ namespace Torratra.ViewModels
             {
                 DeviceInformation device = null;
                 DeviceVoltages voltages = null;
+                // Busy until Initialize has given it the device, which its commands use.
+                serviceVm.IsDeviceBusy = true;
                 await Task.Run(() =>
                 {
                     device = controller.LoadInformation();
                     voltages = controller.LoadVoltages();
                 });
+                serviceVm.IsDeviceBusy = false;
                 serviceVm.Initialize(device, voltages);
             }
         }

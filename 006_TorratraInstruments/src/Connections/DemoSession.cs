@@ -56,6 +56,7 @@ namespace Torratra.Instruments.Connections
         private readonly Dictionary<string,string> _dictionary = new Dictionary<string, string>
         {
             {"int_time auto\r","\r\n05.00\r\n\r\n>" },
+            {"int_time\r","\r\n01.00\r\n\r\n>" },
             {"start auto\r",$"{Json}\r\n\r\n>" },
             {"has laserpwrs\r","\r\n01\r\n\r\n>" },
             {"has raster\r","\r\n01\r\n\r\n>" },
