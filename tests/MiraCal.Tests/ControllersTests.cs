@@ -494,7 +494,7 @@ namespace MiraCal.Tests
                 sync.SyncTypeChanged.Event += (s, e) => messages.Add(e.SyncString);
                 var complete = new ManualResetEventSlim();
                 sync.SyncComplete.Event += (s, e) => complete.Set();
-                sync.MainSync(true, "SN-DEMO");
+                await sync.MainSync(true, "SN-DEMO");
                 Assert.That(complete.Wait(20000), string.Join(" | ", messages));
 
                 Func<SyncCommandType, IEnumerable<string>> onDevice = kind => JsonConvert.DeserializeObject<SyncFile>(northFork.SyncGet(kind).Response).SyncNames.Select(n => n.Name);
@@ -508,6 +508,16 @@ namespace MiraCal.Tests
                 Assert.That(_cc.SampleController.GetAll().Select(a => a.Name), Is.EqualTo(new[] { "Drum7" }));
                 _cc.EventController.GetAll();
                 Assert.That(_cc.EventController.DbEvents.Any(e => e.EventId == audit.EventId && e.DeviceSerialNum == "SN-DEMO"));
+
+                // The library, sent as XML, is listed with its name and version, so the next sync
+                // does not push it again.
+                var listed = JsonConvert.DeserializeObject<SyncFile>(northFork.SyncGet(SyncCommandType.Libraries).Response).SyncNames.Single();
+                Assert.AreEqual(library.Name, listed.Description);
+                Assert.AreEqual("1", listed.Version);
+                var items = new List<string>();
+                sync.SyncItemChanged.Event += (s, e) => items.Add(e.SyncString);
+                await sync.MainSync(true, "SN-DEMO");
+                Assert.That(items.Where(i => i.StartsWith(ControllerStrings.SyncLibraryAdd) || i.StartsWith(ControllerStrings.SyncLibraryDelete)), Is.Empty);
             }
             finally
             {
@@ -565,42 +575,6 @@ namespace MiraCal.Tests
             _cc.EventController.GetAll();
             Assert.That(_cc.EventController.DbEvents.Where(e => e.Details.Contains(training.Id.ToString())).Select(e => e.Action),
                 Is.SupersetOf(new[] { EventAction.Information_TrainingLibraryCreated, EventAction.Information_TrainingLibraryUpdated }));
-        }
-
-        [Test]
-        public async Task SyncedLibraryIsListedWithItsNameAndVersionSoTheNextSyncDoesNotPushIt()
-        {
-            LogIn();
-            var library = new Library { Name = "Solvents", Version = 1 };
-            _cc.LibraryController.AddSample(library, Spectrum("Ethanol", 100, 180, 1));
-            Assert.That(_cc.LibraryController.Create(library, EventAction.OBJECT_CREATED));
-            var op = new OperatingProcedure { Name = "Incoming ethanol" };
-            op.Guid = Sha1Key.GuidFromString(op.Name);
-            op.Identification = new Identification { Libraries = new List<GuidVersion> { new GuidVersion { Id = library.Id, Version = 1, Name = library.Name } } };
-            _cc.OpController.UpdateControllerOperatingProcedure(op);
-            Assert.That(_cc.OpController.SaveCurrent(EventAction.OperatingProcedureCreated));
-
-            var spectrometer = new Spectrometer { ComPort = Spectrometer.DemoPort };
-            Assert.IsFalse((await spectrometer.Connect(new SpecializedDevicesSettings(), false)).IsAnError);
-            try
-            {
-                var northFork = ((Linux)spectrometer._iAcquisition).NorthFork;
-                var sync = new DeviceSyncController(_cc, null) { NorthFork = northFork };
-                await sync.MainSync(true, "SN-DEMO");
-                var listed = JsonConvert.DeserializeObject<SyncFile>(northFork.SyncGet(SyncCommandType.Libraries).Response).SyncNames.Single();
-                Assert.AreEqual("Solvents", listed.Description);
-                Assert.AreEqual("1", listed.Version);
-
-                var items = new List<string>();
-                sync.SyncItemChanged.Event += (s, e) => items.Add(e.SyncString);
-                await sync.MainSync(true, "SN-DEMO");
-                Assert.That(items.Where(i => i.StartsWith(ControllerStrings.SyncLibraryAdd) || i.StartsWith(ControllerStrings.SyncLibraryDelete)), Is.Empty);
-            }
-            finally
-            {
-                await spectrometer.Disconnect(true);
-                spectrometer.Dispose();
-            }
         }
 
         [Test]
