@@ -204,9 +204,10 @@ namespace Torratra.Helpers
         {
             try
             {
-                // The extra 0 keeps Max from throwing on an empty group, but it runs before the
-                // empty display lists are filled, so a spectrum with no display data yet throws
-                // here.
+                // The extra 0 keeps Max from throwing on an empty group; empty display lists are
+                // filled first so that each spectrum has display data to measure.
+                foreach (var emptyItem in spectrumGroup.Spectra.Where(s => !s.DisplayIntensities.Any()))
+                    emptyItem.DisplayIntensities = DeepClone.CloneObject(emptyItem.Intensities);
                 var max = spectrumGroup.Spectra.Select(spectrumItem => spectrumItem.DisplayIntensities.Max()).Concat(new[] {0f}).Max();
 
                 foreach (var spectrumItem in spectrumGroup.Spectra)
@@ -268,6 +269,8 @@ namespace Torratra.Helpers
 
                     if (Chart.Axes.Count < 2)
                     {
+                        XAxisMin = spectrumItem.FirstWavenumber;
+                        XAxisMax = spectrumItem.FirstWavenumber + spectrumItem.DisplayIntensities.Count - 1;
                         Chart.Axes.Add(series.XAxis);
                         Chart.Axes.Add(series.YAxis);
                     }
