@@ -34,20 +34,22 @@ namespace Torratra.Common
                 LogDirectory,
                 string.Format("{0}_{1}.txt", "errors", "{######}"));
 
-            // The configuration is built here but never assigned to LogManager.Configuration.
+            // The configuration is built here and assigned to LogManager.Configuration.
             LoggingConfiguration config = new LoggingConfiguration();
             Target errorTarget = BuildFileTarget();
             config.AddTarget("file", errorTarget);
             LoggingRule rule = BuildRule(errorTarget);
             config.LoggingRules.Add(rule);
+            LogManager.Configuration = config;
         }
 
         private static LoggingRule BuildRule(Target target)
         {
             LoggingRule errorRule = new LoggingRule("*", target);
-            // Enables only the Error level; Fatal, Warn and the others are not matched by this
+            // Enables the Error and Fatal levels; Warn and the others are not matched by this
             // rule.
             errorRule.EnableLoggingForLevel(LogLevel.Error);
+            errorRule.EnableLoggingForLevel(LogLevel.Fatal);
             return errorRule;
         }
 
@@ -83,7 +85,7 @@ namespace Torratra.Common
         }
         public static string MemberMessage(string message, [CallerMemberName] string memberName = null, [CallerLineNumber] int lineNumber = 0)
         {
-            return string.Format("{0} {1}", memberName, lineNumber);
+            return string.Format("{0} {1} {2}", memberName, lineNumber, message);
         }
 
         public static void Trace(string logger, string message)
