@@ -13,7 +13,7 @@ namespace Torratra.Common
 		/// <summary>
 		/// The context under which to invoke the event.
 		/// </summary>
-		private readonly SynchronizationContext _context = SynchronizationContext.Current;
+		private readonly SynchronizationContext _context = SynchronizationContext.Current ?? new SynchronizationContext();
 
 		/// <summary>
 		/// The standard event.
