@@ -174,8 +174,8 @@ namespace ComplianceWpf.ViewModels
         }
 
         /// <summary>
-        /// Validation hook for the bound numeric fields. An int's ToString is never empty, so these
-        /// checks never return OUT_OF_RANGE; a bad entry is rejected by the binding's conversion
+        /// Validation hook for the bound numeric fields. Zero or a negative value returns
+        /// OUT_OF_RANGE; a non-numeric entry is rejected by the binding's conversion
         /// instead.
         /// </summary>
         public string this[string propertyName]
@@ -186,7 +186,7 @@ namespace ComplianceWpf.ViewModels
 
                 if (propertyName == "PasswordExpiration")
                 {
-                    if (string.IsNullOrEmpty(PasswordExpiration.ToString()))
+                    if (PasswordExpiration <= 0)
                     {
                         result = ComplianceWpfStrings.OUT_OF_RANGE;
                     }
@@ -194,7 +194,7 @@ namespace ComplianceWpf.ViewModels
 
                 if (propertyName == "LoginAttempts")
                 {
-                    if (string.IsNullOrEmpty(LoginAttempts.ToString()))
+                    if (LoginAttempts <= 0)
                     {
                         result = ComplianceWpfStrings.OUT_OF_RANGE;
                     }
@@ -202,7 +202,7 @@ namespace ComplianceWpf.ViewModels
 
                 if (propertyName == "PasswordLength")
                 {
-                    if (string.IsNullOrEmpty(PasswordLength.ToString()))
+                    if (PasswordLength <= 0)
                     {
                         result = ComplianceWpfStrings.OUT_OF_RANGE;
                     }
@@ -210,7 +210,7 @@ namespace ComplianceWpf.ViewModels
 
                 if (propertyName == "AutomaticLogoffTime")
                 {
-                    if (string.IsNullOrEmpty(AutomaticLogoffTime.ToString()))
+                    if (AutomaticLogoffTime <= 0)
                     {
                         result = ComplianceWpfStrings.OUT_OF_RANGE;
                     }
