@@ -1380,14 +1380,13 @@ namespace ComplianceWpf.ViewModels
                 Model.Visibility = Visibility.Visible;
             }
             SerialNumber.Text = _sampleAdapter?.Sample?.SampleSpectrometerData?.SerialNumber;
-            // Unlike the lines above, this chain has no null-conditional operators, so a null
-            // adapter, Sample or SampleSpectrometerData throws NullReferenceException here.
-            // Everything above this line will already have been written when that happens, and
-            // everything below will keep its previous values.
-            LastCalibration.Text = new GlobalDateTime(_sampleAdapter.Sample.SampleSpectrometerData.LastCalibrationDateTime).ToString();
-            // Also dereferences without "?.", so SampleVersionData must be non-null for Update to
-            // finish. The four version rows that follow share this requirement.
-            FoxCreekVersionBox.Text = _sampleAdapter.Sample.SampleVersionData.MqxFoxCreekVersion;
+            // When the adapter, Sample or SampleSpectrometerData is missing, the last calibration
+            // text is set to null.
+            var spectrometerData = _sampleAdapter?.Sample?.SampleSpectrometerData;
+            LastCalibration.Text = spectrometerData == null ? null : new GlobalDateTime(spectrometerData.LastCalibrationDateTime).ToString();
+            // A missing SampleVersionData leaves this text null, which hides the row. The version
+            // rows that follow behave the same way.
+            FoxCreekVersionBox.Text = _sampleAdapter?.Sample?.SampleVersionData?.MqxFoxCreekVersion;
             // Each firmware and kernel version hides its label together with its value, so samples
             // from instruments that do not report that version show no empty row.
             if (FoxCreekVersionBox.Text.IsNullOrEmpty())
@@ -1400,7 +1399,7 @@ namespace ComplianceWpf.ViewModels
                 FoxCreekVersionBox.Visibility = Visibility.Visible;
                 FoxCreekVersionLabel.Visibility = Visibility.Visible;
             }
-            NorthForkVersionBox.Text = _sampleAdapter.Sample.SampleVersionData.VcommNorthForkVersion;
+            NorthForkVersionBox.Text = _sampleAdapter?.Sample?.SampleVersionData?.VcommNorthForkVersion;
             if (NorthForkVersionBox.Text.IsNullOrEmpty())
             {
                 NorthForkVersionBox.Visibility = Visibility.Collapsed;
@@ -1411,7 +1410,7 @@ namespace ComplianceWpf.ViewModels
                 NorthForkVersionBox.Visibility = Visibility.Visible;
                 NorthForkVersionLabel.Visibility = Visibility.Visible;
             }
-            WagonHoundVersionBox.Text = _sampleAdapter.Sample.SampleVersionData.WagonHoundVersion;
+            WagonHoundVersionBox.Text = _sampleAdapter?.Sample?.SampleVersionData?.WagonHoundVersion;
             if (WagonHoundVersionBox.Text.IsNullOrEmpty())
             {
                 WagonHoundVersionBox.Visibility = Visibility.Collapsed;
@@ -1422,7 +1421,7 @@ namespace ComplianceWpf.ViewModels
                 WagonHoundVersionBox.Visibility = Visibility.Visible;
                 WagonHoundVersionLabel.Visibility = Visibility.Visible;
             }
-            KernelVersionBox.Text = _sampleAdapter.Sample.SampleVersionData.KernelVersion;
+            KernelVersionBox.Text = _sampleAdapter?.Sample?.SampleVersionData?.KernelVersion;
             if (KernelVersionBox.Text.IsNullOrEmpty())
             {
                 KernelVersionBox.Visibility = Visibility.Collapsed;
@@ -1458,8 +1457,7 @@ namespace ComplianceWpf.ViewModels
             // for example 1234.5 is shown as "1,234.50" under en-US.
             IntegrationTime.Text = _sampleAdapter?.Sample?.OperatingProcedure?.AcquisitionMethod?.IntegrationTime.ToString("n2");
             // Starts with "_sampleAdapter." rather than "_sampleAdapter?.", so a null adapter
-            // would throw here. It cannot reach this line anyway, because line 1358 already throws
-            // in that case.
+            // would throw here.
             Calibrated.Text = _sampleAdapter.Sample?.OperatingProcedure?.AcquisitionMethod?.Calibrated.ToString();
             Referenced.Text = _sampleAdapter.Sample?.OperatingProcedure?.AcquisitionMethod?.Reference.ToString();
             // The baseline flag comes from PostProcessing, not AcquisitionMethod, so a procedure
