@@ -131,6 +131,7 @@ namespace ComplianceWpf.ViewModels
         {
             // The minimum size equals the starting size, so the window can grow but never shrink
             // below 600 x 615.
+            _sampleInfoUc = null;
             _infoWindow = new GenericPopupWindow(this)
             {
                 Owner = _mainWindow,   
@@ -150,7 +151,7 @@ namespace ComplianceWpf.ViewModels
 
         private void UpdateInfoWindow()
         {
-            // The tab control is built once and reused across samples; only its tab contents are
+            // The tab control is built once per window and reused across samples; only its tab contents are
             // replaced.
             if (_sampleInfoUc == null)
             {
