@@ -91,6 +91,8 @@ namespace Controllers
             // The event sources are therefore raised from that thread while sync is in progress.
             await Task.Run(() =>
             {
+                try
+                {
                 // Phases run strictly in order and the chain stops at the first error, so a failed
                 // pull from the device leaves everything on the device unchanged. Phase 1 must run
                 // before Phase 2, because the OP lists it builds decide which libraries and models
@@ -99,6 +101,13 @@ namespace Controllers
                     if (!(err = Phase1Sync(isClass3)).IsAnError)
                         if (!(err = Phase2Sync()).IsAnError)
                             err = Phase3Sync();
+                }
+                catch (Exception ex)
+                {
+                    SystemLogger.Exception(_logger, "Exception during device sync.", ex);
+                    err = new ERR();
+                    err.SetError(ErrorCodeEnum.INSTRUMENT_HARDWARE_ERROR, ex.Message);
+                }
             });
 
             // This runs back on the caller's context after the await. The final status message
@@ -635,7 +644,7 @@ namespace Controllers
                                 libVersionFromDevice.Where(
                                         lib =>
                                             !_allLibrary.Any(x => x.Id.Equals(lib.Id)) ||
-                                            !_allLibrary.Any(x => x.Version.Equals(lib.Version))
+                                            _allLibrary.Any(x => x.Id.Equals(lib.Id) && lib.Version < x.Version)
                                     ).ToList();
                             foreach (GuidVersion library in _librariesRemovedFromDevice)
                             {
@@ -722,8 +731,8 @@ namespace Controllers
                                 if (dbGuidVersion == null || dbGuidVersion.Version < model.Version)
                                 {
                                     // The model's Json is read as a Library only to get
-                                    // TrainingSetSampleName. In the upload-all branch below this
-                                    // field is not set.
+                                    // TrainingSetSampleName. The upload-all branch below sets this
+                                    // field the same way.
                                     var library = JsonTools.Deserialize<Library>(model.Json);
                                     _modelsToSync.Add(new TrainingSetPVModel()
                                     {
@@ -741,7 +750,7 @@ namespace Controllers
                             _modelsRemovedFromDevice =
                                 modelVersionFromDevice.Where(
                                         ts => !_allModels.Any(x => x.TrainingId.Equals(ts.Id))
-                                        || !_allModels.Any(x => x.Version.Equals(ts.Version))
+                                        || _allModels.Any(x => x.TrainingId.Equals(ts.Id) && ts.Version < x.Version)
                                     ).ToList();
                             foreach (GuidVersion model in _modelsRemovedFromDevice)
                             {
@@ -773,6 +782,7 @@ namespace Controllers
                                 Name = n.Name,
                                 Id = n.TrainingId,
                                 Version = n.Version,
+                                TrainingSetSampleName = JsonTools.Deserialize<Library>(n.Json).TrainingSetSampleName,
                                 JsonModel = n.ModelJson
                             });
                         }
@@ -848,9 +858,11 @@ namespace Controllers
                         $"{(int)((((float)count) / size) * 100)}%");
 
                     string json = JsonTools.SerializeNull(op);
-                    // Only the last add result is returned. A failure mid-list does not stop the
+                    // The first failed add result is kept. A failure mid-list does not stop the
                     // loop.
-                    err = NorthFork.SyncAdd(SyncCommandType.OperatingProcedures, op.Guid.ToString().Replace("-", ""), json);
+                    ERR addErr = NorthFork.SyncAdd(SyncCommandType.OperatingProcedures, op.Guid.ToString().Replace("-", ""), json);
+                    if (!err.IsAnError)
+                        err = addErr;
                 }
                 foreach (var op in _badReferenceOperatingProcedures)
                 {
@@ -864,7 +876,12 @@ namespace Controllers
                         $"{(int)((((float)count) / size) * 100)}%");
                 }
             }
-            catch (Exception ex) { SystemLogger.Exception(_logger, "Exception uploading Operating Procedures", ex); }
+            catch (Exception ex)
+            {
+                SystemLogger.Exception(_logger, "Exception uploading Operating Procedures", ex);
+                err = new ERR();
+                err.SetError(ErrorCodeEnum.INSTRUMENT_HARDWARE_ERROR, ControllerStrings.DEVICE_ERROR_SYNC_OP);
+            }
             return err;
         }
 
