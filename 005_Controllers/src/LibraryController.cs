@@ -326,6 +326,7 @@ namespace Controllers
 					{
                         var rErr = new ERR(false);
 						RecordHandler.LastSaveFilePath = sfd.FileName;
+						result = true;
 
 						foreach (var library in libraries)
 						{
@@ -344,7 +345,7 @@ namespace Controllers
 						                               string.Empty,
 						                               string.Format(ControllerStrings.ObjectEventDetails, library.Library.Name,
 						                                             library.Library.Version, library.Library.Id));
-						        result = (_eventController.Add(evt) && !rErr.IsAnError);
+						        result &= (_eventController.Add(evt) && !rErr.IsAnError);
 						    }
 						}
 					}
@@ -444,8 +445,9 @@ namespace Controllers
 							library.LevelOneSignatures.Clear();
 							library.LevelTwoSignatures.Clear();
 
-							results.Item2.IsAnError = !Create(library, EventAction.OBJECT_IMPORTED);
-							if (!results.Item2.IsAnError)
+							var created = Create(library, EventAction.OBJECT_IMPORTED);
+							results.Item2.IsAnError |= !created;
+							if (created)
 							{
 								var dbLib = _libraryQuery.Get(library.Id);
 
@@ -494,7 +496,7 @@ namespace Controllers
 								}
 
 								dbLib.ResultTable = library.Samples.Count.ToString();
-								results.Item2.IsAnError = !_libraryQuery.SaveFlush(dbLib);
+								results.Item2.IsAnError |= !_libraryQuery.SaveFlush(dbLib);
 							}
 						}
 					}
@@ -683,8 +685,8 @@ namespace Controllers
 				if (!dbLib.LevelOneSignatures.Any() && !dbLib.LevelTwoSignatures.Any())
 				{
 					library.Version = dbLib.Version + 1;
-					_libraryQuery.Delete(library.Id);
-					Create(library, EventAction.OBJECT_REVERT, archiveDbLib.Version);
+					result = _libraryQuery.Delete(library.Id)
+						&& Create(library, EventAction.OBJECT_REVERT, archiveDbLib.Version);
 				}
 				else
 				{
