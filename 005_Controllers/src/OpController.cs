@@ -571,6 +571,7 @@ namespace Controllers
                         ERR err = new ERR(false);
                         // Set last save file path manually.
                         RecordHandler.LastSaveFilePath = opSaveFileDialog.FileName;
+                        result = true;
                         // Iterate through all Ops.
                         foreach (OpAdapter op in ops)
                         {
@@ -587,7 +588,7 @@ namespace Controllers
                             if (err != null)
                             {
                                 DbEvents e = new DbEvents(EventType.Object, EventAction.OperatingProcedureExported, CurrentUser.UserName, string.Empty, string.Format(ControllerStrings.ObjectEventDetails, op.Name, op.Version, op.Op.Guid));
-                                result = _eventController.Add(e) && !err.IsAnError;
+                                result &= _eventController.Add(e) && !err.IsAnError;
                             }
                         }
                     }
@@ -713,10 +714,11 @@ namespace Controllers
                             // Create op.
                             DbOperatingProcedure dop = new DbOperatingProcedure(op.Guid, op.Version, op.Name, JsonConvert.SerializeObject(op));
                             // Add to database.
-                            results.Item2.IsAnError = !Add(dop, EventAction.OperatingProcedureImported, 0);
+                            bool added = Add(dop, EventAction.OperatingProcedureImported, 0);
+                            results.Item2.IsAnError |= !added;
 
                             // If the op is added, add Signatures.
-                            if (!results.Item2.IsAnError)
+                            if (added)
                             {
                                 // Add first level signatures.
                                 foreach (var sig in listOne)
@@ -763,7 +765,7 @@ namespace Controllers
                                     }
                                 }
                                 // Update database.
-                                results.Item2.IsAnError = !(_opQuery.SaveFlush(dop));
+                                results.Item2.IsAnError |= !(_opQuery.SaveFlush(dop));
                             }
                         }
                     }
@@ -819,7 +821,7 @@ namespace Controllers
                     // Update.
                     UpdateControllerOperatingProcedure(archiveOp);
                     // Save under a new event numver; this is to avoid having two events associated with one operating procedure objectID.
-                    SaveCurrent(EventAction.OperatingProcedureReverted, archiveDbOp.Version);
+                    sigChecking = SaveCurrent(EventAction.OperatingProcedureReverted, archiveDbOp.Version);
                 }
                 else
                 {
@@ -832,7 +834,7 @@ namespace Controllers
                 // Set different version
                 archiveOp.Version = GetHighestVersion(archiveOp.Guid) + 1;
                 UpdateControllerOperatingProcedure(archiveOp);
-                SaveCurrent(EventAction.OperatingProcedureReverted, archiveDbOp.Version);
+                sigChecking = SaveCurrent(EventAction.OperatingProcedureReverted, archiveDbOp.Version);
             }
             CurrentComment = string.Empty;
             return sigChecking;
