@@ -572,6 +572,7 @@ namespace Controllers
                     {
                         ERR err = new ERR(false);
                         RecordHandler.LastSaveFilePath = sfd.FileName;
+                        result = true;
                         foreach (var eachSample in samples)
                         {
                             if (GlobalParams.IsVelvivel)
@@ -587,12 +588,13 @@ namespace Controllers
                                         string.Format(ControllerStrings.ObjectEventDetails, eachSample.Name,
                                             eachSample.Sample.Version, eachSample.Sample.SampleId));
 
-                                    result = _eventController.Add(dbEvent) && (!err.IsAnError);
+                                    result &= _eventController.Add(dbEvent) && (!err.IsAnError);
                                 }
                             }
                             else
                             {
                                 err = _rh.SaveRmnFile(err, Path.Combine(Path.GetDirectoryName(sfd.FileName), $"{eachSample.Sample.Name}({eachSample.Sample.SampleId.ToString().Split('-').FirstOrDefault()})_Sample({eachSample.Sample.JsonVersion})_{DateTime.Now.ToString("MM-dd-yyyy_hh-mm-ss")}{Path.GetExtension(sfd.FileName)}"), new List<SpectrumItem>() { eachSample.Sample.ToSpectrumItem() });
+                                result = err != null && !err.IsAnError;
                             }
                         }
                     }
@@ -686,7 +688,7 @@ namespace Controllers
                 {
                     oldSample.Version = GetHighestVersion(sample.SampleId) + 1;
                     RemoveSample(oldSample);
-                    Save(oldSample, false, true, oldVersion);
+                    ret = Save(oldSample, false, true, oldVersion);
                 }
                 else
                 {
