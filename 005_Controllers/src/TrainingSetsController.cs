@@ -338,6 +338,7 @@ namespace Controllers
                     {
                         var err = new ERR(false);
                         RecordHandler.LastSaveFilePath = saveFileSdg.FileName;
+                        success = true;
                         foreach (var library in libraries)
                         {
                             var entry = _trainingQuery.Get(library.Library.Id);
@@ -348,7 +349,7 @@ namespace Controllers
                             if (err != null)
                             {
                                 var eventOfExport = new DbEvents(EventType.Library, EventAction.Exception_TrainingLibraryExport, _currentUser.UserName, string.Empty, string.Format(ControllerStrings.ObjectEventDetails, library.Library.Name, library.Library.Version, library.Library.Id));
-                                success = _eventController.Add(eventOfExport) && !err.IsAnError;
+                                success &= _eventController.Add(eventOfExport) && !err.IsAnError;
                             }
                         }
                     }
@@ -446,8 +447,9 @@ namespace Controllers
                             library.LevelOneSignatures.Clear();
                             library.LevelTwoSignatures.Clear();
 
-                            results.Item2.IsAnError = !Create(library, EventAction.Information_TrainingLibraryImported);
-                            if (!results.Item2.IsAnError)
+                            var created = Create(library, EventAction.Information_TrainingLibraryImported);
+                            results.Item2.IsAnError |= !created;
+                            if (created)
                             {
                                 var entry = _trainingQuery.Get(library.Id);
                                 foreach (var signature in levelOneSignatures)
@@ -494,7 +496,7 @@ namespace Controllers
                                     }
                                 }
 
-                                results.Item2.IsAnError = !_trainingQuery.SaveFlush(entry);
+                                results.Item2.IsAnError |= !_trainingQuery.SaveFlush(entry);
                             }
                         }
                     }
@@ -683,7 +685,12 @@ namespace Controllers
                 {
                     archiveLibrary.Version = existingTrainingSet.Version + 1;
                     _trainingQuery.Delete(archiveLibrary.Id);
-                    Create(archiveLibrary, EventAction.Information_TrainingLibraryReverted, archiveDbLib.Version);
+                    success = Create(archiveLibrary, EventAction.Information_TrainingLibraryReverted, archiveDbLib.Version);
+                    if (!success)
+                    {
+                        _trainingQuery.Add(existingTrainingSet);
+                        _dbManager.Flush();
+                    }
                 }
                 else
                 {
