@@ -82,12 +82,12 @@ namespace Torratra.Instruments.Connections
                                          FileShare.None,
                                          IntPtr.Zero,
                                          FileMode.Open, 0, IntPtr.Zero);
-                // CreateFile reports failure as INVALID_HANDLE_VALUE (-1), not zero, so this check
-                // does not catch that case.
-                if (_portHandle == IntPtr.Zero)
+                // CreateFile reports failure as INVALID_HANDLE_VALUE (-1), not zero, so both are
+                // checked.
+                if (_portHandle == IntPtr.Zero || _portHandle == new IntPtr(-1))
                 {
                     err.SetError(ErrorCodeEnum.ComOpenFailed, string.Format("Could not open {0}", comPort));
-                    
+                    _portHandle = IntPtr.Zero;
                 }
                 else
                 {
@@ -106,6 +106,9 @@ namespace Torratra.Instruments.Connections
                         dcb.fAbortOnError = 0;
                         dcb.fTXContinueOnXoff = 0;
                         dcb.fParity = 0;
+                        // Apply the same settings to the native bitfield word: fBinary, fParity,
+                        // fDtrControl, fTXContinueOnXoff, fRtsControl and fAbortOnError.
+                        dcb.Flags = (dcb.Flags & ~0x70B3u) | 0x1011u;
                         // In a DCB, StopBits 0 means one stop bit.
                         dcb.StopBits = 0;
                         if (SetCommState(_portHandle, ref dcb))
