@@ -616,13 +616,23 @@ namespace Torratra.Instruments.Controller
 
 		private bool CheckStatus(DeviceInformation device)
 		{
+			StringResponse deviceStatus = this._device.DeviceStatus;
+			if (deviceStatus.Error.IsAnError)
+			{
+				this.LastError = deviceStatus.Error;
+				return false;
+			}
 			List<string> list = (
-				from i in this._device.DeviceStatus.Response.Split(new char[] { '\r', '\n' }).ToList<string>()
+				from i in deviceStatus.Response.Split(new char[] { '\r', '\n' }).ToList<string>()
 				where !string.IsNullOrEmpty(i)
 				select i).ToList<string>();
 			// Status parsing uses fixed positions in non-empty lines: the threshold at columns 23
-			// to 26 of line four and factory mode at columns 13 and 14 of line two. This always
-			// returns true, but too short a reply throws.
+			// to 26 of line four and factory mode at columns 13 and 14 of line two. Too short a
+			// reply returns false.
+			if (list.Count < 5 || list[4].Length < 27 || list[2].Length < 15)
+			{
+				return false;
+			}
 			device.CorrThreshold = list[4].Substring(23, 4);
 			device.FactoryMode = (list[2].Substring(13, 2) == "ON" ? "ON" : "OFF");
 			return true;
@@ -677,7 +687,13 @@ namespace Torratra.Instruments.Controller
 					where !string.IsNullOrEmpty(i)
 					select i).ToList<string>();
 				// Indexes count only non-empty lines of the voltage reply, because empty entries
-				// from the CR/LF split are filtered out. Fewer than ten lines throws.
+				// from the CR/LF split are filtered out. Fewer than ten lines switches the laser
+				// off and returns false.
+				if (list.Count < 10)
+				{
+					StringResponse deviceLaserOff = this._device.DeviceLaserOff;
+					return false;
+				}
 				voltages.V1_5 = this.VoltageParse(list[6]);
 				voltages.V3_3 = this.VoltageParse(list[1]);
 				// On M2 units line five carries the 5.8 V rail and line seven the M2 main supply;
@@ -713,6 +729,10 @@ namespace Torratra.Instruments.Controller
 					select i).ToList<string>();
 				voltages.LaserTemperature = this.VoltageParse(list[1]);
 				voltages.AmbientTemperature = this.VoltageParse(list[2]);
+			}
+			else
+			{
+				StringResponse deviceLaserOff = this._device.DeviceLaserOff;
 			}
 			// A failing first voltage read skips everything else, and that error is recorded.
 			// Later reads in this method are not checked, so only the last response's error is
@@ -870,7 +890,7 @@ namespace Torratra.Instruments.Controller
 			StringResponse stringResponse = this._device.Session.StandardTerminated("cal reset", this._device.QuickTimeout);
 			StringResponse stringResponse1 = this._device.Session.StandardTerminated(string.Format("cal type {0}", calType), this._device.QuickTimeout);
 			this.FireDeviceBusy(false);
-			return (!stringResponse.Error.IsAnError ? true : !stringResponse1.Error.IsAnError);
+			return (stringResponse.Error.IsAnError || stringResponse1.Error.IsAnError ? false : true);
 		}
 
 		private bool ChangeLdTemp(double ldTemp)
