@@ -63,8 +63,8 @@ namespace Torratra.Instruments.Devices
             }
             catch (Exception ex)
             {
-                // An exception is logged only; err is returned as it stood, so a thrown send can
-                // come back looking successful.
+                // A thrown send is turned into SendCommandFailed so the caller sees it.
+                err.SetError(ErrorCodeEnum.SendCommandFailed, string.Format("Command [{0}] failed", commandToSend));
                 Common.SystemLogger.Exception(_logger, "BaseSendCommandGetStdTerminatedResponse", ex);
             }
 
