@@ -402,8 +402,8 @@ namespace Torratra.Instruments.Devices
             }
             catch (Exception ex)
             {
-                var err2 = new ERR(false);
-                err2.LogException(ex);
+                err.SetError(ActionAborted);
+                err.LogException(ex);
             }
             return err;
         }
