@@ -126,9 +126,8 @@ namespace Torratra.Instruments.Devices
             MaxAutoIntegrationTime = maxAutoIntegrationTime;
 
             err = await InterlockStatus(err);
-            // The laser is switched on before it is switched off or given a power level. With
-            // power 0 the final state is off; otherwise it is on again after the level is set.
-            err = await LaserPowerOn(err);
+            // With power 0 the laser is switched off; otherwise the level is set before it is
+            // switched on.
             // Checks the stored LaserPower field, which was set from laserPower just above.
             if (LaserPower == 0)
                 err = await LaserPowerOff(err);          
@@ -405,8 +404,8 @@ namespace Torratra.Instruments.Devices
             }
             catch (Exception ex)
             {
-                ERR err2 = new ERR(false);
-                err2.LogException(ex);
+                err.SetError(ErrorCodeEnum.ActionAborted);
+                err.LogException(ex);
             }
             return err;
         }
