@@ -106,6 +106,7 @@ namespace Torratra.ViewModels
             OnNamedPropertyChanged("SamplesVisibility");
             OnNamedPropertyChanged("AdminRightsVisibility");
             OnNamedPropertyChanged("LabManagerRightsVisibility");
+            OnNamedPropertyChanged("LibraryVisibility");
             ServicePortalEvent.RaiseInvoked(new TypedEventArgs<object>(AdminRightsVisibility));
 
             // A null current user means nobody is logged in. The device is disconnected so that no
@@ -454,7 +455,8 @@ namespace Torratra.ViewModels
             _spectrometerVm.SamplesViewModel.AvailableOperatingProcedures.Clear();
             foreach (OperatingProcedure op in SyncSummaryVm.DeviceSyncController.SyncedOperatingProcedures)
             {
-                _spectrometerVm.SamplesViewModel.OperatingProcedureAcquisitionListEnabled = false;
+                if (!_spectrometerVm.SamplesViewModel.AvailableOperatingProcedures.Any())
+                    _spectrometerVm.SamplesViewModel.OperatingProcedureAcquisitionListEnabled = false;
                 if (_spectrometerVm.SamplesViewModel.OperatingProcedures.Any(n => n.Op.Guid == op.Guid && op.Version == n.Op.Version))
                 {
                     _spectrometerVm.SamplesViewModel.AvailableOperatingProcedures.Add(_spectrometerVm.SamplesViewModel.OperatingProcedures.FirstOrDefault(n => n.Op.Guid == op.Guid && op.Version == n.Op.Version));
@@ -498,8 +500,10 @@ namespace Torratra.ViewModels
                 {
                     // The live database file is replaced by the chosen file. The restore event is
                     // then written into the restored database.
-                    File.Delete(Path.Combine(Compliance.SQL.SqlStrings.DatabaseLocation(), Compliance.SQL.SqlStrings.DatabaseFileName));
-                    File.Copy(restoreFile, Path.Combine(Compliance.SQL.SqlStrings.DatabaseLocation(), Compliance.SQL.SqlStrings.DatabaseFileName));
+                    string dbPath = Path.Combine(Compliance.SQL.SqlStrings.DatabaseLocation(), Compliance.SQL.SqlStrings.DatabaseFileName);
+                    File.Copy(restoreFile, dbPath + ".tmp", true);
+                    File.Delete(dbPath);
+                    File.Move(dbPath + ".tmp", dbPath);
 
                     DbEvents dbEventRestore = new DbEvents(EventType.DatabaseManager, EventAction.RestoreDatabase, _complianceController.CurrentUser.UserName, string.Empty, string.Format(ViewModelStrings.DbRestoredDetails, restoreFile));
                     _complianceController.EventController.Add(dbEventRestore);
