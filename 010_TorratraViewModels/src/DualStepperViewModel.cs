@@ -344,19 +344,21 @@ namespace Torratra.ViewModels
                 // spinning until the user clears it.
                 StepperTwoSpinDecorator.CheckBoxDecorator.Enabled = true;
                 StepperOneStepsEnabled = true;
-                DualStepperContinuousMode.CheckBoxDecorator.Visibility = Visibility.Collapsed;
-                DualStepperContinuousMode.TextDecorator.Visibility = Visibility.Collapsed;
-                // Clearing the hidden focus box keeps a collapsed, still-checked focus mode from
-                // being saved.
-                DualStepperContinuousMode.CheckBoxDecorator.IsChecked = false;
+                if (!JumpToModeDecorator.CheckBoxDecorator.IsChecked)
+                {
+                    DualStepperContinuousMode.CheckBoxDecorator.Visibility = Visibility.Collapsed;
+                    DualStepperContinuousMode.TextDecorator.Visibility = Visibility.Collapsed;
+                    // Clearing the hidden focus box keeps a collapsed, still-checked focus mode from
+                    // being saved.
+                    DualStepperContinuousMode.CheckBoxDecorator.IsChecked = false;
+                }
             }
         }
 
         /// <summary>
         /// Jump-to mode relabels the end field as a single target position and turns both spin
-        /// modes off. Clearing spin one here runs SpinOneCheckBoxChanged, which collapses focus
-        /// mode. The Visible assignments after it are what leave focus mode shown under jump-to
-        /// mode, so they must stay after the spin resets.
+        /// modes off. Clearing spin one here runs SpinOneCheckBoxChanged, which leaves focus mode
+        /// as it is while jump-to mode is checked.
         /// </summary>
         private void CheckBoxDecoratorOnPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs propertyChangedEventArgs)
         {
