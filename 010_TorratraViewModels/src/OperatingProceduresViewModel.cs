@@ -1678,10 +1678,11 @@ namespace Torratra.ViewModels
                 LaserPower = _currentOp.Op.AcquisitionMethod.LaserPower;
                 IntegrationTime = _currentOp.Op.AcquisitionMethod.IntegrationTime;
                 Averages = _currentOp.Op.AcquisitionMethod.InternalAverages;
-                // FirstOrDefault returns null for a tip code not in the list. SaveOp and
-                // isEditDirty then dereference SmartTipSelected.
+                // A tip code not in the list falls back to the None tip at index 0, so SaveOp and
+                // isEditDirty always have a selection.
                 SmartTipSelected =
-                    SmartTipAvailableList.FirstOrDefault(n => n.TipCode == _currentOp.Op.AcquisitionMethod.SmartTip);
+                    SmartTipAvailableList.FirstOrDefault(n => n.TipCode == _currentOp.Op.AcquisitionMethod.SmartTip)
+                    ?? SmartTipAvailableList[0];
                 AutoIntegrationEnabled = _currentOp.Op.AcquisitionMethod.AutoIntegration;
                 NameBox.Text = _currentOp.Op.Name;
                 DescriptionBox.Text = _currentOp.Op.Description;
