@@ -90,8 +90,6 @@ namespace Torratra.ViewModels
             // LOOP THROUGH OPENFILELIST
             foreach (string filePath in RecordHandler.OpenFileList)
             {
-                groupNames.Add(filePath);
-
                 // DETERMINE SUBMITTED FILE EXTENSION
                 string fileExt = Path.GetExtension(filePath);
 
@@ -116,6 +114,8 @@ namespace Torratra.ViewModels
                         err = await RecordHandler.LoadDotLib(err, filePath);
                         break;
                 }
+
+                if (RecordHandler.LoadedGroups.Count > groupNames.Count) groupNames.Add(filePath);
             }
 
             // ADD SPECTRUM GROUP TO SPECTRUM VM
@@ -131,7 +131,7 @@ namespace Torratra.ViewModels
 
             // DETERMINE WHETHER GROUP OR RECENT 
             if (RecordHandler.LoadedGroups.Count == 1)
-                singlesGroup.GroupName = Path.GetFileName(RecordHandler.OpenFileList[0]);
+                singlesGroup.GroupName = Path.GetFileName(groupNames[0]);
             else singlesGroup = new SpectrumGroup(-1,
                 "COMBINED_from_" + Path.GetDirectoryName(groupNames[0]),
                 Path.GetDirectoryName(groupNames[0]), true);
@@ -377,7 +377,7 @@ namespace Torratra.ViewModels
             {
                 List<string> checkDuplicatesList = new List<string>();
                 // GRAB GROUP
-                foreach (SpectrumItem item in paramCells.Cast<Cell>().Select(t => t.Record.DataItem as SpectrumItem))
+                foreach (SpectrumItem item in paramCells.Cast<Cell>().Select(t => t.Record.DataItem).OfType<SpectrumItem>())
                 {
                     // Names must be unique within a batch. The first duplicate shows a dialog and
                     // aborts before anything is saved.
