@@ -23,10 +23,11 @@ namespace Torratra.ViewModels
                 return;
             }
             RenameText = GroupToChange.GroupName;
+            OnPropertyChanged(nameof(RenameText));
             // FOCUS ON TEXTBOX
             RenameTextBox.Focus();
             // HIGHLIGHT CURRENT TEXT
-            RenameTextBox.SelectedText = RenameText;
+            RenameTextBox.SelectAll();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
