@@ -440,14 +440,20 @@ namespace Torratra.ViewModels
                             {
                                 foreach (var userSpectra in _spectrometerViewModel.Spectrometer.LastDownloadedSpectraList)
                                 {
-                                    // Downloaded spectra are shown in both collections immediately
-                                    // and saved as new, unsigned samples.
+                                    // Downloaded spectra are saved as new, unsigned samples and
+                                    // shown in both collections once saved.
                                     var samp = new SampleAdapter(userSpectra.ToSample());
                                     
-                                    Samples.Add(samp);
-                                    DataGridSamples.Add(samp);
-                                    SampleController.Save(samp.Sample, existingSample: false,
-                                        signAction: ESignedOptions.None);
+                                    if (SampleController.Save(samp.Sample, existingSample: false,
+                                        signAction: ESignedOptions.None))
+                                    {
+                                        Samples.Add(samp);
+                                        DataGridSamples.Add(samp);
+                                    }
+                                    else
+                                    {
+                                        _messageWindows.CymenexMessageOkay("Recent Acquisitions", "A downloaded spectrum could not be saved.");
+                                    }
 
                                     totalProgress += increment;
                                     _progressStatusMenuVm.UpdateProgress(totalProgress, "Downloading Recent Acquisitions");
@@ -846,6 +852,7 @@ namespace Torratra.ViewModels
                 {
                     recordsList.First().IsActive = true;
                     recordsList.First().IsSelected = true;
+                    SelectedSamples.Clear();
                     SelectedSamples.Add(recordsList.First().DataPresenter.SelectedDataItem as SampleAdapter);
                     _selectedSample = _selectedSamples.First();
                     _svUc.DataChart.ViewModel.AddSeries(SelectedSamples);
