@@ -281,9 +281,9 @@ namespace Torratra.ViewModels
             private void SetAcquisitionSettingsDefaults(object param)
             {
                 AcquisitionSettings.Copy(new AcquisitionSettings());
-                // This name matches no bound property, so individual fields are not told to
-                // refresh by this call.
-                OnPropertyChanged("SetAcquisitionSettingsDefaults");
+                // A null property name tells WPF that every property changed, so all bound fields
+                // re-read the defaults.
+                OnPropertyChanged(null);
             }
 
             #endregion COMMANDS
