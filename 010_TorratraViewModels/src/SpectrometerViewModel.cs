@@ -2101,11 +2101,16 @@ namespace Torratra.ViewModels
                         spectrumVm.RemoveChild(group.Id);
                         AcquisitionDataChart.ClearAllSeries();
                     }
-                    // err is cleared before the shutdown calls. Afterwards it holds only the
-                    // ProfilerOff result, and that result is what the check below reports.
-                    err.CleanError();
-                    await Spectrometer.TerminateAcquisition(err);
-                    err = await Spectrometer.ProfilerAcquisition.ProfilerOff(err);
+                    // The shutdown calls use their own ERR, so they run whatever the run's result.
+                    // err keeps the run's error, and the ProfilerOff result is reported only when
+                    // the run itself had none.
+                    var shutdownErr = new ERR(false);
+                    await Spectrometer.TerminateAcquisition(shutdownErr);
+                    shutdownErr = await Spectrometer.ProfilerAcquisition.ProfilerOff(shutdownErr);
+                    if (!err.IsAnError)
+                    {
+                        err = shutdownErr;
+                    }
                 }
                 if (err.IsAnError)
                 {
