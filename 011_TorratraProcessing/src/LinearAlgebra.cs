@@ -55,6 +55,8 @@ namespace Torratra.Processing
             {
                 double max = 0.0;
 
+                indexOfMaxSing = j;
+
                 for (i = j; i < rows; ++i)
                 {
                     sum = vv[i] * System.Math.Abs(matrix[i, j]);
