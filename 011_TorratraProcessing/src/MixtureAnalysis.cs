@@ -413,7 +413,7 @@ namespace Torratra.Processing
             // etat has one element, so this reports at most one index into idOfCandidates.
             for (int i = 0; i < etat.Count(); i++)
             {
-                if (etat[i] < etat.Count())
+                if (etat[i] < idOfCandidates.Count())
                 {
                     negativeCandidates.Add(idOfCandidates[etat[i]]);
                 }
@@ -593,6 +593,8 @@ namespace Torratra.Processing
 
                     float[] sq_norms = new float[pos.Count()];
 
+                    float[] diag_norms = new float[pos.Count() * pos.Count()];
+
                     for (int j = 0; j < pos.Count(); j++)
                     {
                         float x = 0.0f;
@@ -605,17 +607,19 @@ namespace Torratra.Processing
                         double y = Math.Sqrt(x);
 
                         sq_norms[j] = (float)y;
+
+                        diag_norms[j * pos.Count() + j] = (float)y;
                     }
 
                     int[] m2 = new[] { pos.Count() };
 
-                    int[] n2 = new[] { 1 };
+                    int[] n2 = new[] { pos.Count() };
 
                     int[] pre_lda = new[] { pos.Count() };
 
                     // Multiplies the fitted weights by the norms of their library entries.
                     // Normalising to sum 1 then gives each entry's share.
-                    int pre_retval = dgemv_(_noTransp, m2, n2, _alpha, result.Item1, pre_lda, sq_norms, _incx, _beta, weight, _incy);
+                    int pre_retval = dgemv_(_noTransp, m2, n2, _alpha, diag_norms, pre_lda, result.Item1, _incx, _beta, weight, _incy);
 
                     float sum1 = SumElts(weight);
 
