@@ -194,14 +194,12 @@ namespace Torratra.Processing
                         }
                         else
                         {
-                            // The timestamp and wavenumber are set only here, when the search ends
-                            // on a worse step. If the ratio drops to resolution before that
-                            // happens, both are left unset.
-                            retVal.AcquireDateTime = DateTime.Now;
-                            retVal.FirstWavenumber = firstWavenumber;
+                            // The search ends on the first step that does not improve.
                             break;
                         }
                     }
+                    retVal.AcquireDateTime = DateTime.Now;
+                    retVal.FirstWavenumber = firstWavenumber;
 
                 }
             }
