@@ -2341,9 +2341,8 @@ namespace Torratra.Processing
             // find half of max
             double max = spline.Max();
             double min = spline.Min();
-            // This is half of the range from minimum to maximum, measured from zero and not from
-            // the minimum.
-            double half = (max - min) / 2;
+            // This is the level halfway between the minimum and the maximum.
+            double half = min + (max - min) / 2;
             // find two locations that == half
             double distA = -1d;
             double distB = -1d;
@@ -2822,8 +2821,8 @@ namespace Torratra.Processing
 
         /// <summary>
         /// The average is computed only for two or more items; one item, or none, yields an empty
-        /// SpectrumItem. The length check only leaves its own loop, so lists of different lengths
-        /// still reach the summing loop below.
+        /// SpectrumItem. If any item's length differs from the first, it returns zero-filled
+        /// intensities with FirstWavenumber left unset.
         /// </summary>
         public static SpectrumItem AverageSpectrumItems(List<SpectrumItem> spectrumItems)
         {
@@ -2840,7 +2839,7 @@ namespace Torratra.Processing
                 foreach (SpectrumItem spectrumItem in spectrumItems)
                 {
                     if (spectrumItem.Intensities.Count != total)
-                        break;
+                        return result;
                 }
 
                 for (int i = 0; i < spectrumItems[0].Intensities.Count; i++)
@@ -5160,7 +5159,7 @@ namespace Torratra.Processing
 
         /// <summary>
         /// As with the double version, the last matching point wins. When nothing matches the
-        /// result is (0, 0), and callers then average that in like a real peak.
+        /// result is (0, 0).
         /// </summary>
         public static void RegionalPeakFind(double peakToFind, List<Point> peakLocations,
             out Point peakFound, double regionWidth = 10)
@@ -5211,10 +5210,9 @@ namespace Torratra.Processing
                 y = i == count - 1 ? lastMinValue : intensities[location];
 
                 float slope = (y - lastY) / (n - lastX);
-                // The first segment's slope is forced to 1, so unflagged points before the first
-                // anchor rise from firstMinValue by one per index and do not follow the computed
-                // line.
-                if (i == 0) slope = 1;
+                // When the first anchor sits at index 0 the span is zero, so the slope is set to 0;
+                // that point is flagged and never interpolated.
+                if (i == 0 && n == lastX) slope = 0;
                 while (i <= location)
                 {
                     if(mapArray[i] == 1)
@@ -5419,7 +5417,7 @@ namespace Torratra.Processing
         /// For each spectrum, this takes the peak nearest peakWavenumber, using a window of plus or
         /// minus 5, an intensity threshold of 1000 and an apex threshold of 15. It then averages
         /// the heights and positions. The std outputs are mean absolute deviations, not standard
-        /// deviations. A spectrum with no match adds (0, 0) and pulls the averages down.
+        /// deviations. A spectrum with no match is skipped.
         /// </summary>
         public static void PeakAvgAndStdOfSpectrumGroup(SpectrumGroup spectrumGroup,
             double peakWavenumber, out double avgWavenumber, out double stdWavenumber, out double avgIntinsity,
@@ -5436,17 +5434,18 @@ namespace Torratra.Processing
                     spectrumItem.FirstWavenumber, 1000, 15);
                 Point foundPoint;
                 RegionalPeakFind(peakWavenumber, peakPoints, out foundPoint);
+                if (foundPoint == new Point()) continue;
                 peakIntensities.Add(foundPoint.Y);
                 wavenumberCenters.Add(foundPoint.X);
             }
-            avgIntinsity = peakIntensities.Average();
+            avgIntinsity = peakIntensities.DefaultIfEmpty().Average();
             double avgIntensityValue = avgIntinsity;
             stdIntensity = peakIntensities.Sum(i => Math.Abs(i - avgIntensityValue)/peakIntensities.Count);
 
-            avgWavenumber = wavenumberCenters.Average();
+            avgWavenumber = wavenumberCenters.DefaultIfEmpty().Average();
             double avgWavenumberValue = avgWavenumber;
             // Both deviations divide by peakIntensities.Count. That equals the number of
-            // positions, since one of each is added per spectrum.
+            // positions, since one of each is added per matched spectrum.
             stdWavenumber = wavenumberCenters.Sum(i => Math.Abs(i - avgWavenumberValue)/peakIntensities.Count);
         }
 
