@@ -2285,15 +2285,15 @@ namespace Torratra.Processing
                 inputDataArray[i] = inputData[i];
             }
 
-            // Stored points are limited to 1000 slots. Slots still holding int.MinValue count as
-            // unused and are filtered out at the end.
-            int[] indArray = new int[1000];
+            // Stored points get one slot per input sample plus spare slots. Slots still holding
+            // int.MinValue count as unused and are filtered out at the end.
+            int[] indArray = new int[specCnt + 3];
             for (int i = 0; i < indArray.Count(); i++)
             {
                 indArray[i] = int.MinValue;
             }
 
-            float[] intArray = new float[1000];
+            float[] intArray = new float[specCnt + 3];
             for (int i = 0; i < intArray.Count(); i++)
             {
                 // int.MinValue is stored as a float here. These intensity slots are never used as
@@ -2368,7 +2368,7 @@ namespace Torratra.Processing
 
             var baselineTimList = new List<Tuple<int, float>>();
 
-            // Both arrays always have 1000 slots, so this check always passes. Output order
+            // Both arrays always have the same number of slots, so this check always passes. Output order
             // follows slot order, which is the order in which points were found.
             if (indArray.Count() == intArray.Count())
             {
