@@ -293,9 +293,8 @@ namespace Torratra.Records
 
             try
             {
-                // The dialog is shown on a thread-pool thread, which has no STA apartment by
-                // default.
-                await Task.Run(() =>
+                // The dialog is shown on the application's dispatcher thread, which is STA.
+                await Application.Current.Dispatcher.InvokeAsync(() =>
                 {
                     //OpenFileList will be used for file(s) to be opened
                     if (OpenFileList == null)
@@ -673,12 +672,11 @@ namespace Torratra.Records
                                     for (int i = 0; i < subFileSizeArray; i++)
                                     {
                                         int spectralValue = binReader.ReadInt32();
-                                        // The scaled value is truncated to int before it is stored
-                                        // as a float, so fractional parts are lost; for example,
-                                        // with extended 16 and bits 2^32, a raw value of 100000
-                                        // becomes (int)(100000 / 65536) = 1.
-                                        spectralValue = (int)(spectralValue * exponent / bits);
-                                        spectrum.Add(spectralValue);
+                                        // The scaled value is stored as a float, so fractional
+                                        // parts are kept; for example, with extended 16 and bits
+                                        // 2^32, a raw value of 100000 becomes 100000 / 65536.
+                                        float scaledValue = (float)(spectralValue * exponent / bits);
+                                        spectrum.Add(scaledValue);
                                     }
 
                                     item.Intensities = spectrum;
@@ -1055,9 +1053,8 @@ namespace Torratra.Records
             }
             catch (Exception e)
             {
-                ERR errE = new ERR(false);
-                errE.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
-                errE.LogException(e);
+                err.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
+                err.LogException(e);
             }
 
             return err;
@@ -1074,9 +1071,8 @@ namespace Torratra.Records
             }
             catch (Exception e)
             {
-                ERR errE = new ERR(false);
-                errE.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
-                errE.LogException(e);
+                err.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
+                err.LogException(e);
             }
            
             return err;
@@ -1157,9 +1153,8 @@ namespace Torratra.Records
             }
             catch (Exception e)
             {
-                ERR err2 = new ERR(false);
-                err2.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
-                err2.LogException(e);
+                err.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
+                err.LogException(e);
             }
 
             return err;
@@ -1182,9 +1177,8 @@ namespace Torratra.Records
             }
             catch (Exception e)
             {
-                ERR err2 = new ERR(false);
-                err2.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
-                err2.LogException(e);
+                err.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
+                err.LogException(e);
             }
 
             return err;
@@ -1204,9 +1198,8 @@ namespace Torratra.Records
             }
             catch (Exception e)
             {
-                ERR err2 = new ERR(false);
-                err2.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
-                err2.LogException(e);
+                err.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
+                err.LogException(e);
             }
 
             return err;
@@ -1244,9 +1237,8 @@ namespace Torratra.Records
             }
             catch (Exception e)
             {
-                ERR err2 = new ERR(false);
-                err2.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
-                err2.LogException(e);
+                err.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
+                err.LogException(e);
             }
 
             return err;
@@ -1353,9 +1345,8 @@ namespace Torratra.Records
             }
             catch (Exception e)
             {
-                ERR err2 = new ERR(false);
-                err2.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
-                err2.LogException(e);
+                err.SetError(ErrorCodeEnum.UNCAUGHT_ERROR);
+                err.LogException(e);
             }
 
             return err;
