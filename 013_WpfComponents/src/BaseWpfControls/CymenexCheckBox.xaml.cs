@@ -10,20 +10,21 @@ namespace WpfComponents.BaseWpfControls
     public partial class CymenexCheckBox : UserControl
     {
         /// <summary>
-        /// The default decorator is created once and shared by every instance that never sets
-        /// ViewModel, so state changed through it shows on all of them.
+        /// Each instance that never sets ViewModel gets its own default decorator,
+        /// created in the constructor.
         /// </summary>
         public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(
-            nameof(ViewModel), typeof(WpfCheckBoxDecorator), typeof(CymenexCheckBox), new PropertyMetadata(new WpfCheckBoxDecorator()));
+            nameof(ViewModel), typeof(WpfCheckBoxDecorator), typeof(CymenexCheckBox), new PropertyMetadata(null));
 
         public CymenexCheckBox()
         {
+            SetCurrentValue(ViewModelProperty, new WpfCheckBoxDecorator());
             InitializeComponent();
         }
 
         public WpfCheckBoxDecorator ViewModel
         {
-            // Returns that shared default until a value is set or bound.
+            // Returns this instance's own default until a value is set or bound.
             get => (WpfCheckBoxDecorator)GetValue(ViewModelProperty);
             set => SetValue(ViewModelProperty, value);
         }
