@@ -11,8 +11,8 @@ namespace WpfComponents.BaseWpfControls
     public partial class CymenexCheckBoxWithLabel : UserControl
     {
         /// <summary>
-        /// The default decorator instance is shared by every control that never sets ViewModel, so
-        /// mutating it affects all of them.
+        /// Each control gives itself its own decorator instance at construction, so a control that
+        /// never sets ViewModel does not share state with the others.
         /// </summary>
         public static readonly DependencyProperty ViewModelProperty =
         DependencyProperty.Register("ViewModel", typeof(WpfCheckBoxWithLabelDecorator), typeof(CymenexCheckBoxWithLabel), new PropertyMetadata(new WpfCheckBoxWithLabelDecorator()));
@@ -50,6 +50,7 @@ namespace WpfComponents.BaseWpfControls
 
         public CymenexCheckBoxWithLabel()
         {
+            SetCurrentValue(ViewModelProperty, new WpfCheckBoxWithLabelDecorator());
             InitializeComponent();
 
             // Exposes the inner checkbox of the CymenexCheckBox template part; valid only after
