@@ -3,6 +3,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using System.Windows;
 
 namespace WpfComponents.BaseWpfControls
@@ -35,12 +36,10 @@ namespace WpfComponents.BaseWpfControls
             var format = decimals > 0 ? $"0.{new string('0', decimals)}" : "0";
             var newValue = ((string)e.NewValue).Replace(" ", string.Empty);
 
-            // Empty text or a lone dot cannot be parsed, so the text is reset from Value instead.
-            if (newValue != string.Empty && newValue != ".")
+            // Empty text, a lone dot or other text that does not parse is reset from Value instead.
+            // Parsing and formatting use the invariant culture, so the dot is always the separator.
+            if (newValue != string.Empty && newValue != "." && double.TryParse(newValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
             {
-                // Parsing uses the current culture, so a dot separator only parses where the
-                // culture uses it.
-                var result = double.Parse(newValue);
                 var max = (double)d.GetValue(MaximumProperty);
                 var min = (double)d.GetValue(MinimumProperty);
 
@@ -52,10 +51,10 @@ namespace WpfComponents.BaseWpfControls
                 d.SetValue(ValueProperty, Math.Round(result, (int)d.GetValue(DecimalPointsProperty)));
                 // Setting ValueText from inside its own callback re-enters this method once with
                 // already-formatted text, which then formats to the same string.
-                d.SetValue(ValueTextProperty, ((double)d.GetValue(ValueProperty)).ToString(format));
+                d.SetValue(ValueTextProperty, ((double)d.GetValue(ValueProperty)).ToString(format, CultureInfo.InvariantCulture));
             }
             else
-                d.SetValue(ValueTextProperty, ((double)d.GetValue(ValueProperty)).ToString(format));
+                d.SetValue(ValueTextProperty, ((double)d.GetValue(ValueProperty)).ToString(format, CultureInfo.InvariantCulture));
         }
 
         public static readonly DependencyProperty ValueProperty =
@@ -90,7 +89,7 @@ namespace WpfComponents.BaseWpfControls
             // Writing Value here re-enters this callback; the second pass sees an in-range rounded
             // value and stops changing it.
             d.SetValue(ValueProperty, Math.Round(value, (int)d.GetValue(DecimalPointsProperty)));
-            d.SetValue(ValueTextProperty, ((double)d.GetValue(ValueProperty)).ToString(format));
+            d.SetValue(ValueTextProperty, ((double)d.GetValue(ValueProperty)).ToString(format, CultureInfo.InvariantCulture));
         }
 
         public static readonly DependencyProperty IntervalProperty =
