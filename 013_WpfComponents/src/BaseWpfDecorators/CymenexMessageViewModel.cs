@@ -18,8 +18,7 @@ namespace WpfComponents.BaseWpfDecorators
         #region variables
 
         /// <summary>
-        /// Set only by the window constructor; the close paths read it, so instances built
-        /// otherwise fail on close.
+        /// Set only by the window constructor; the close paths restore its opacity when it is set.
         /// </summary>
         private Window _mainWindow;
 
@@ -116,7 +115,7 @@ namespace WpfComponents.BaseWpfDecorators
 
 
         /// <summary>
-        /// This overload leaves _mainWindow null, which the close handlers dereference.
+        /// This overload leaves _mainWindow null, which the close handlers skip.
         /// </summary>
         public CymenexMessageViewModel(CymenexMessageParameters cymenexMessageParameters)
         {
@@ -180,6 +179,7 @@ namespace WpfComponents.BaseWpfDecorators
                 _cymenexMessage.MainPanel.Children.Add(uc);
             }
 
+            _messageResult = false;
             window.Opacity = 0.5;
             // ShowDialog blocks here; the result is read only after a button handler has set
             // _messageResult and closed the window.
@@ -285,7 +285,8 @@ namespace WpfComponents.BaseWpfDecorators
             _messageResult = false;
             _cymenexMessage.Close();
 
-            _mainWindow.Opacity = 1;
+            if (_mainWindow != null)
+                _mainWindow.Opacity = 1;
         }
 
         private void Affirmative(object obj)
@@ -293,7 +294,8 @@ namespace WpfComponents.BaseWpfDecorators
             _messageResult = true;
             _cymenexMessage.Close();
 
-            _mainWindow.Opacity = 1;
+            if (_mainWindow != null)
+                _mainWindow.Opacity = 1;
         }
 
 
