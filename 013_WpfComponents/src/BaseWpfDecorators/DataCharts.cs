@@ -501,7 +501,10 @@ namespace WpfComponents.BaseWpfDecorators
                 }
 
                 series.XAxis = XAxis;
-                SetMaxYAxisForSingle();
+                if (Chart.Series.Count == 0)
+                    SetMaxYAxisForSingle();
+                else
+                    SetMaxYAxisForCollection();
                 series.YAxis = YAxis;
 
                 series.XAxis.ItemsSource = Data;
@@ -554,6 +557,14 @@ namespace WpfComponents.BaseWpfDecorators
         {
             try
             {
+                foreach (var spectrumItem in spectrumGroup.Spectra)
+                {
+                    if (!spectrumItem.DisplayIntensities.Any())
+                    {
+                        spectrumItem.DisplayIntensities = DeepClone.CloneObject(spectrumItem.Intensities);
+                    }
+                }
+
                 // Appending a zero keeps Max from throwing on an empty group and floors the shared
                 // maximum at 0.
                 Single globalMax = spectrumGroup.Spectra.Select(spectrumItem => spectrumItem.DisplayIntensities.Max()).Concat(new Single[1]).Max();
@@ -590,7 +601,10 @@ namespace WpfComponents.BaseWpfDecorators
                     }
 
                     series.XAxis = XAxis;
-                    SetMaxYAxisForSingle();
+                    if (Chart.Series.Count == 0)
+                        SetMaxYAxisForSingle();
+                    else
+                        SetMaxYAxisForCollection();
                     series.YAxis = YAxis;
 
                     series.XAxis.ItemsSource = Data;
@@ -621,6 +635,8 @@ namespace WpfComponents.BaseWpfDecorators
 
                     if (Chart.Axes.Count < 2)
                     {
+                        XAxisMin = spectrumItem.FirstWavenumber;
+                        XAxisMax = spectrumItem.FirstWavenumber + spectrumItem.DisplayIntensities.Count - 1;
                         Chart.Axes.Add(series.XAxis);
                         Chart.Axes.Add(series.YAxis);
                     }
@@ -678,7 +694,10 @@ namespace WpfComponents.BaseWpfDecorators
                     }
 
                     series.XAxis = XAxis;
-                    SetMaxYAxisForSingle();
+                    if (Chart.Series.Count == 0)
+                        SetMaxYAxisForSingle();
+                    else
+                        SetMaxYAxisForCollection();
                     series.YAxis = YAxis;
 
                     series.XAxis.ItemsSource = Data;
@@ -1170,7 +1189,7 @@ namespace WpfComponents.BaseWpfDecorators
             LineSeries series = new LineSeries();
             series.XAxis = XAxis;
             series.YAxis = YAxis;
-            series.XAxis.ItemsSource = itemsSource;
+            series.XAxis.ItemsSource = _initialDataSource;
             series.ItemsSource = itemsSource;
             series.XAxis.Label = "{XValue}";
             series.Legend = ChartLegend;
@@ -1193,6 +1212,7 @@ namespace WpfComponents.BaseWpfDecorators
             if (useInitializeRange)
             {
                 series.XAxis.ItemsSource = _initialDataSource;
+                XAxisMin = _rangeLowEnd;
                 var ymin = itemsSource.Min(ymin1 => ymin1.YValue);
                 var ymax = itemsSource.Max(ymax1 => ymax1.YValue);
                 YAxis.MaximumValue = (ymax - ymin) / 10 + ymax;
