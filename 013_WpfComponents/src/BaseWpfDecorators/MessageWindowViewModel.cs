@@ -153,11 +153,13 @@ namespace WpfComponents.BaseWpfDecorators
         }
 
         /// <summary>
-        /// This overload creates no commands and reads Width, Height and position from nothing, so
-        /// they stay at zero.
+        /// This overload reads Width, Height and position from nothing, so they stay at zero.
         /// </summary>
         public MessageWindowViewModel(Torratra.Helpers.CymenexMessageParameters cymenexMessageParameters, UserControl uc = null)
         {
+            AffirmativeCommand = new RelayCommand<object>(Affirmative);
+            NegativeCommand = new RelayCommand<object>(Negative);
+
             // Set up values
 
             AffirmativeText = cymenexMessageParameters.AffirmativeButtonText;
