@@ -47,8 +47,8 @@ namespace WpfComponents.UserControls.OperatingProcedures.Decorators
             am.IntegrationTime = (float)IntegrationTime;
             am.LaserPower = LaserPower;
             am.Reference = Reference;
-            // DelayTime is saved even when Delay is off.
-            am.DelayTime = (float)DelayTime;
+            // DelayTime is saved as zero when Delay is off.
+            am.DelayTime = Delay ? (float)DelayTime : 0f;
             am.Raster = Raster;
             am.Count = Count;
             return am;
