@@ -300,8 +300,15 @@ namespace MiraCal.Tests
             var file = Path.Combine(_folder, "op.ormp");
             Assert.IsFalse(new RecordHandler().Export(reverted.Op, file).IsAnError);
             const string filter = "Protected Operating Procedure (.ormp)|*.ormp;";
-            var existing = ops.InsertOperatingProcedures(new Tuple<List<OperatingProcedure>, ERR>(new RecordHandler().ImportFiles<OperatingProcedure>(new[] { file }, true, filter).Item1, new ERR(false)));
+            // A new procedure imported after the existing one does not hide the refusal.
+            var fresh = ops.Load(Guid.Empty, 0, true).Op;
+            fresh.Name = "Outgoing ethanol";
+            fresh.Guid = Sha1Key.GuidFromString(fresh.Name);
+            var toImport = new RecordHandler().ImportFiles<OperatingProcedure>(new[] { file }, true, filter).Item1.Concat(new[] { fresh }).ToList();
+            var existing = ops.InsertOperatingProcedures(new Tuple<List<OperatingProcedure>, ERR>(toImport, new ERR(false)));
+            Assert.That(existing.Item2.IsAnError);
             Assert.That(existing.Item2.ErrorMessage, Is.EqualTo(string.Format(ControllerStrings.IMPORT_OPERATINGPROCEDUREEXISTS, op.Name)));
+            Assert.That(ops.OperatingProcedureExists(fresh.Guid));
 
             _cc.UsersController.Logoff(false, true);
             File.Delete(DatabaseFile);
@@ -518,6 +525,11 @@ namespace MiraCal.Tests
                 sync.SyncItemChanged.Event += (s, e) => items.Add(e.SyncString);
                 await sync.MainSync(true, "SN-DEMO");
                 Assert.That(items.Where(i => i.StartsWith(ControllerStrings.SyncLibraryAdd) || i.StartsWith(ControllerStrings.SyncLibraryDelete)), Is.Empty);
+
+                // A device library newer than the local one stays on the device.
+                Assert.IsFalse(northFork.SyncAdd(SyncCommandType.Libraries, library.Id.ToString("N"), JsonConvert.SerializeObject(new { library.Name, Version = "2" })).IsAnError);
+                await sync.MainSync(true, "SN-DEMO");
+                Assert.That(onDevice(SyncCommandType.Libraries), Is.EqualTo(new[] { library.Id.ToString("N") }));
             }
             finally
             {
