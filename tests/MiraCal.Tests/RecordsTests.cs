@@ -18,7 +18,7 @@ using Torratra.Records.Resources;
 namespace MiraCal.Tests
 {
     /// <summary>
-    /// Import, export and the PDF reports of part 012, through RecordHandler and ReportGenerator
+    /// Import, export and the PDF reports of PdfFileWriter, through RecordHandler and ReportGenerator
     /// without their dialogs.
     /// </summary>
     [TestFixture]
