@@ -286,7 +286,7 @@ namespace ComplianceWpf.ViewModels
                 {
                     // SaveComment has to be set before EditSample so that the audit comment
                     // entered in the window goes with this edit.
-                    SampleController.SaveComment = ((SaveCommentViewModel)window.DataContext).DescriptionBox.Text; //#3121
+                    SampleController.SaveComment = ((SaveCommentViewModel)window.DataContext).DescriptionBox.Text;
 
 
 

@@ -169,8 +169,8 @@ namespace ComplianceWpf.ViewModels
 
 
 
-            var sampleAcquisition = new SampleAcquisitionViewModel(_currentAdapter);                                                         //#2521
-            _sampleInfoUc.SampleInfoUc_AcquisitionTabItem.Content = sampleAcquisition.UserControl;                                           //#2521
+            var sampleAcquisition = new SampleAcquisitionViewModel(_currentAdapter);
+            _sampleInfoUc.SampleInfoUc_AcquisitionTabItem.Content = sampleAcquisition.UserControl;
 
             // The results tab is filled when there are identification results or a verification
             // p-value. If neither exists it shows a label, and its visibility is not changed.
@@ -191,18 +191,18 @@ namespace ComplianceWpf.ViewModels
                 _sampleInfoUc.SampleInfoUc_ResultsTabItem.Content = noResultLabel;
             }
 
-            if (_currentAdapter.SignatureLevel > SignatureTypes.NoSignifier && GlobalParams.IsVelvivel)//#1385
+            if (_currentAdapter.SignatureLevel > SignatureTypes.NoSignifier && GlobalParams.IsVelvivel)
             {
                 // A null SampleController gives null signatures; that null is then passed to the
                 // grid and to the report generator.
-                var sigs = SampleController?.GetSignatures(_currentAdapter.Sample.SampleId); //#3639
-                SampleDataVm.SampleSignatures = sigs;                        //#2521
+                var sigs = SampleController?.GetSignatures(_currentAdapter.Sample.SampleId);
+                SampleDataVm.SampleSignatures = sigs;
                 _sampleInfoUc.SampleInfoUc_SignaturesTabItem.Content = new SignaturesItemGrid((System.Collections.Generic.IEnumerable<object>)sigs);
                 _sampleInfoUc.SampleInfoUc_SignaturesTabItem.Visibility = Visibility.Visible;
             }
             else
             {
-                SampleDataVm.SampleSignatures = null;                        //#2521
+                SampleDataVm.SampleSignatures = null;
                 var noSigLabel = new System.Windows.Controls.Label
                 {
                     Content = SampleInfoStrings.NoSignatures,
@@ -213,7 +213,7 @@ namespace ComplianceWpf.ViewModels
             }
             
             // A null or empty reference intensity list shows a label instead of a chart.
-            if (_currentAdapter.Sample.SampleMetaData.ReferenceIntensities != null && _currentAdapter.Sample.SampleMetaData.ReferenceIntensities.Any())//#1413
+            if (_currentAdapter.Sample.SampleMetaData.ReferenceIntensities != null && _currentAdapter.Sample.SampleMetaData.ReferenceIntensities.Any())
             {
                 var referenceUc = new SampleReferenceUc();
                 var dataChart = new DataCharts(referenceUc.ReferenceDataChart, new Infragistics.Controls.Charts.Legend());

@@ -37,7 +37,7 @@ namespace ComplianceWpf.ViewModels
         #endregion [PUBLIC METHODS]
 
         #region [PUBLIC PROPERTIES]
-        //#2157 Begin Get/Set for WindowHeight and WindowWidth
+        // Begin Get/Set for WindowHeight and WindowWidth
         public string WindowTitle
         {
             get
