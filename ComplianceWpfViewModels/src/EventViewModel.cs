@@ -208,27 +208,27 @@ namespace ComplianceWpf.ViewModels
       var userIdFullNames = new Dictionary<string, string>();
 
       Events = new ObservableCollection<Events>(
-        getEvents.Select(dbEventse =>
+        getEvents.Select(dbEvents =>
         {
-          var newEvent = new Events(dbEventse);
+          var newEvent = new Events(dbEvents);
 
           // A failed user lookup is logged and the event is kept without a full name.
           try
           {
             // Events with an empty user id are not looked up.
-            if (!string.Equals(dbEventse.UserId, string.Empty))
+            if (!string.Equals(dbEvents.UserId, string.Empty))
             {
-              if (userIdFullNames.ContainsKey(dbEventse.UserId))
+              if (userIdFullNames.ContainsKey(dbEvents.UserId))
               {
-                newEvent.FullName = userIdFullNames[dbEventse.UserId];
+                newEvent.FullName = userIdFullNames[dbEvents.UserId];
               }
               else
               {
-                var user = ComplianceController.Singleton().UsersController.GetUser(dbEventse.UserId);
+                var user = ComplianceController.Singleton().UsersController.GetUser(dbEvents.UserId);
                 if (user != null)
                 {
                   newEvent.FullName = user.FullName;
-                  userIdFullNames.Add(dbEventse.UserId, newEvent.FullName);
+                  userIdFullNames.Add(dbEvents.UserId, newEvent.FullName);
                 }
               }
             }

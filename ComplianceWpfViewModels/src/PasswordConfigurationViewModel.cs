@@ -262,7 +262,7 @@ namespace ComplianceWpf.ViewModels
             _passwordConfiguration.RequiredPasswordLength = PasswordLength;
             _passwordConfiguration.AutomaticLogoutEnabled = AutomaticLogoffDecorator.CheckBoxDecorator.IsChecked;
             // Whole minutes only; 10 becomes 00:10:00, matching the comparison in
-            // AutomatedLogouChanged.
+            // AutomatedLogoutChanged.
             _passwordConfiguration.AutomaticLogoutTime = new TimeSpan(0, 0, AutomaticLogoffTime, 0);
             _passwordConfiguration.LoginAttempts = LoginAttempts;
             _passwordConfiguration.SaveCommentEnforced = SaveCommentDecorator.CheckBoxDecorator.IsChecked;
@@ -302,7 +302,7 @@ namespace ComplianceWpf.ViewModels
                 }
             }
 
-            if (SaveCommentRequirmentChanged())
+            if (SaveCommentRequirementChanged())
             {
                 if (!SaveCommentDecorator.CheckBoxDecorator.IsChecked)
                 {
@@ -326,7 +326,7 @@ namespace ComplianceWpf.ViewModels
                 _eventController.Add(new DbEvents(EventType.COMPLIANCE, EventAction.ADMIN_SETTING_CHANGED, ComplianceController.Singleton().CurrentUser.UserName, String.Empty, String.Format(DataTypesStrings.COMPLIANCE_PASSWORD_REQUIREMENTS_LOGINEVENTSCHANGED, LoginAttempts, _passwordConfiguration.LoginAttempts)));
             }
 
-            if (AutomatedLogouChanged())
+            if (AutomatedLogoutChanged())
             {
                 // Turning logoff off logs only that it was unenforced, not any time change made at
                 // the same moment.
@@ -366,12 +366,12 @@ namespace ComplianceWpf.ViewModels
             return _passwordConfiguration.SpecialCharactersEnforced ^ SpecialCharactersDecorator.CheckBoxDecorator.IsChecked;
         }
 
-        private bool SaveCommentRequirmentChanged()
+        private bool SaveCommentRequirementChanged()
         {
             return _passwordConfiguration.SaveCommentEnforced ^ SaveCommentDecorator.CheckBoxDecorator.IsChecked;
         }
 
-        private bool AutomatedLogouChanged()
+        private bool AutomatedLogoutChanged()
         {
             // Same pattern as the expiration check; the time is compared as whole minutes.
             return _passwordConfiguration.AutomaticLogoutEnabled ^ AutomaticLogoffDecorator.CheckBoxDecorator.IsChecked ||

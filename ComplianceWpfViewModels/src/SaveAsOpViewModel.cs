@@ -41,7 +41,7 @@ namespace ComplianceWpf.ViewModels
             _renameWindow.Close();
             _renameWindow = null;
         }///end CloseWindow()
-        public void CreateAndLanuchWindow()
+        public void CreateAndLaunchWindow()
         {
             _renameWindow = new CredentialWindow(this, false)
             {
@@ -57,7 +57,7 @@ namespace ComplianceWpf.ViewModels
             // activity.
             ComplianceController.Singleton().ResetTimerListener(_renameWindow.Event);
             _renameWindow.ShowDialog();
-        }///end CreateAndLanuchWindow()
+        }///end CreateAndLaunchWindow()
 
         #endregion [PUBLIC METHODS]
 

@@ -30,7 +30,7 @@ namespace Controllers
 
         public Timer timeoutTimer { get; set; }
 
-        public FirmwareUpdateDesktop CurrentFirmwareUpdatePacakge
+        public FirmwareUpdateDesktop CurrentFirmwareUpdatePackage
         {
             get => _currentFirmwareUpdate;
             set
@@ -71,21 +71,21 @@ namespace Controllers
             return SpectrometerController.Current.FactoryGet();
         }
 
-        public void InitializeFirmwarePackage(SpectrometerType type, string kernalVersion, string mqxVersion,
+        public void InitializeFirmwarePackage(SpectrometerType type, string kernelVersion, string mqxVersion,
             string vcommVersion)
         {
             try
             {
-                CurrentFirmwareUpdatePacakge.Model = SpectrometerController.Current.ModelText;
+                CurrentFirmwareUpdatePackage.Model = SpectrometerController.Current.ModelText;
                 // The serial is re-read from the device and overrides whatever the package
                 // carried, keeping file names tied to the connected unit.
-                _deviceSerialNum = CurrentFirmwareUpdatePacakge.SerialNumber = SpectrometerController.Current.SerialNumber;
+                _deviceSerialNum = CurrentFirmwareUpdatePackage.SerialNumber = SpectrometerController.Current.SerialNumber;
 
-                CurrentFirmwareUpdatePacakge.OldVersion = new FirmwarePackage
+                CurrentFirmwareUpdatePackage.OldVersion = new FirmwarePackage
                 {
                     DeviceType = type,
                     DeviceTypeName = SpectrometerController.Current.ModelText,
-                    KernelVersion = kernalVersion,
+                    KernelVersion = kernelVersion,
                     MqxFoxCreekVersion = mqxVersion,
                     PackageVersion = string.Empty,
                     VcommNorthForkVersion = vcommVersion,
@@ -93,8 +93,8 @@ namespace Controllers
                 };
                 // The pre-upgrade device snapshot and its EEPROM are captured here so
                 // RestoreEeprom can upload them later.
-                CurrentFirmwareUpdatePacakge.OldDeviceInformation = DownloadDeviceInformation();
-                CurrentFirmwareUpdatePacakge.OldDeviceInformation.DeviceEeprom = DownloadDeviceEeprom();
+                CurrentFirmwareUpdatePackage.OldDeviceInformation = DownloadDeviceInformation();
+                CurrentFirmwareUpdatePackage.OldDeviceInformation.DeviceEeprom = DownloadDeviceEeprom();
             }
             catch (Exception e)
             {
@@ -110,7 +110,7 @@ namespace Controllers
                 // The snapshot file is named after the serial, e.g. serial 1234 gives 1234.json
                 // inside UpdateFolder.
                 var path = Path.Combine(UpdateFolder, $"{_deviceSerialNum}.json");
-                JsonTools.SerializeFile(CurrentFirmwareUpdatePacakge, path);
+                JsonTools.SerializeFile(CurrentFirmwareUpdatePackage, path);
             }
             catch (Exception e)
             {
@@ -146,13 +146,13 @@ namespace Controllers
                             true,
                             false);
 
-                        var firmwareUpdateDesktopPacakge = JsonTools.DeserializeFile<FirmwareUpdateDesktop>(
+                        var firmwareUpdateDesktopPackage = JsonTools.DeserializeFile<FirmwareUpdateDesktop>(
                             Path.Combine(DataLocations.Load().FirmwareUpgrade,
                                 $"{deviceSerialNumber}", $"{deviceSerialNumber}.json"));
 
                         foundUpgrade = true;
                         // If several archives match, the last one processed wins.
-                        CurrentFirmwareUpdatePacakge = firmwareUpdateDesktopPacakge;
+                        CurrentFirmwareUpdatePackage = firmwareUpdateDesktopPackage;
                     }
                 }
             }
@@ -186,7 +186,7 @@ namespace Controllers
                 var path = Path.Combine(DataLocations.Load().FirmwareUpgrade,
                     $"CurrentUpgrade_{_deviceSerialNum}",
                     $"{_deviceSerialNum}.json");
-                JsonTools.SerializeFile(CurrentFirmwareUpdatePacakge, path);
+                JsonTools.SerializeFile(CurrentFirmwareUpdatePackage, path);
 
                 // The zip is placed beside UpdateFolder, e.g. folder .../1234 gives
                 // .../CurrentUpgrade_1234.zip.
@@ -208,9 +208,9 @@ namespace Controllers
         {
             try
             {
-                CurrentFirmwareUpdatePacakge.NewDeviceInformation = DownloadDeviceInformation();
+                CurrentFirmwareUpdatePackage.NewDeviceInformation = DownloadDeviceInformation();
                 // This post-upgrade snapshot mirrors the one taken in InitializeFirmwarePackage.
-                CurrentFirmwareUpdatePacakge.NewDeviceInformation.DeviceEeprom = DownloadDeviceEeprom();
+                CurrentFirmwareUpdatePackage.NewDeviceInformation.DeviceEeprom = DownloadDeviceEeprom();
             }
             catch (Exception e)
             {
@@ -225,8 +225,8 @@ namespace Controllers
                 // Either component differing from the package's expected new version flags a
                 // mismatch; an unparsable version string is only logged, and err is returned
                 // unchanged.
-                if (newMqxFcVersion != new Version(CurrentFirmwareUpdatePacakge.NewVersion.MqxFoxCreekVersion) ||
-                    newVcommNfVersion != new Version(CurrentFirmwareUpdatePacakge.NewVersion.VcommNorthForkVersion))
+                if (newMqxFcVersion != new Version(CurrentFirmwareUpdatePackage.NewVersion.MqxFoxCreekVersion) ||
+                    newVcommNfVersion != new Version(CurrentFirmwareUpdatePackage.NewVersion.VcommNorthForkVersion))
                 {
                     err.IsAnError = true;
                     err.ErrorMessage = "Version mismatch";
@@ -244,7 +244,7 @@ namespace Controllers
         {
             // Uploads the EEPROM saved before the upgrade; the device result is inverted into
             // IsAnError.
-            err.IsAnError = !SpectrometerController.Current.UploadRestoreEeprom(CurrentFirmwareUpdatePacakge
+            err.IsAnError = !SpectrometerController.Current.UploadRestoreEeprom(CurrentFirmwareUpdatePackage
                 .OldDeviceInformation
                 .DeviceEeprom);
 

@@ -516,8 +516,8 @@ namespace Controllers
 
 		public bool LibraryInArchive(Guid libGuid, int libVersion)
 		{
-			var archivedLibrarys = _libraryQuery.GetAllArchivedById(libGuid);
-			return archivedLibrarys.Where(archiveLib => archiveLib.Version >= libVersion).Any();
+			var archivedLibraries = _libraryQuery.GetAllArchivedById(libGuid);
+			return archivedLibraries.Where(archiveLib => archiveLib.Version >= libVersion).Any();
 		}
 
 		public void ApplySignature(String UserName, String Reason, String Comment, Guid libGuid, SecureString password, int level, MessageWindows messageWindows)

@@ -69,7 +69,7 @@ namespace MiraCal
 
                     // Screens are registered after the main window is launched and before the
                     // login opens.
-                    ConfigureDispathControl(viewModel);
+                    ConfigureDispatchControl(viewModel);
 
                     // A null or empty beta text skips the notice.
                     if (!string.IsNullOrEmpty(GlobalParams.BetaVersion))
@@ -146,7 +146,7 @@ namespace MiraCal
         /// screens share one view model (OpVm, LibraryManagerVm, TrainingSetManagerVm), so both
         /// work on the same state.
         /// </summary>
-        private void ConfigureDispathControl(AlphaViewModel alphaViewModel)
+        private void ConfigureDispatchControl(AlphaViewModel alphaViewModel)
         {
             _alphaViewModel = alphaViewModel;
             MainAreaDispatch mainAreaDispatch = MainWpfManager.Instance.MainArea;

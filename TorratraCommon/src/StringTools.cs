@@ -11,8 +11,8 @@ namespace Torratra.Common
         /// </summary>
         public static int TokenCount(this string str)
         {
-            const string seperators = " .,\t?";
-            return str.Split(seperators.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Length;
+            const string separators = " .,\t?";
+            return str.Split(separators.ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Length;
         }
 
         /// <summary>
@@ -20,8 +20,8 @@ namespace Torratra.Common
         /// </summary>
         public static List<string> GetTokensFromCarriageReturn(this string str)
         {
-            const char seperators = '\r';
-            return str.Split(seperators.ToString().ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList();
+            const char separators = '\r';
+            return str.Split(separators.ToString().ToCharArray(), StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
         public static string[] SplitByWhiteSpace(this string str)

@@ -190,21 +190,21 @@ namespace Torratra.DataTypes
             }
         }
 
-        public void LogException(Exception pExeption)
+        public void LogException(Exception pException)
         {
             var exInnerMessage = "";
             // A null InnerException throws here, which leaves the inner part empty.
             try
             {
-                exInnerMessage = ">> Inner Exception Msg: " + pExeption.InnerException.Message +
-                                 ">> Inner Exception Stack: " + pExeption.InnerException.StackTrace;
+                exInnerMessage = ">> Inner Exception Msg: " + pException.InnerException.Message +
+                                 ">> Inner Exception Stack: " + pException.InnerException.StackTrace;
             }
             catch (Exception)
             {
                 // ignored
             }
 
-            LogError("\nException: " + pExeption.Message + "\nStack: " + exInnerMessage);
+            LogError("\nException: " + pException.Message + "\nStack: " + exInnerMessage);
         }
 
         /// <summary>

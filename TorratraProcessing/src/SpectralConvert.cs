@@ -117,7 +117,7 @@ namespace Torratra.Processing
             }
         }
 
-        public static double[] TestNatualSpline()
+        public static double[] TestNaturalSpline()
         {
             var y = new List<double>();
             y.Add(442);
@@ -5420,7 +5420,7 @@ namespace Torratra.Processing
         /// deviations. A spectrum with no match is skipped.
         /// </summary>
         public static void PeakAvgAndStdOfSpectrumGroup(SpectrumGroup spectrumGroup,
-            double peakWavenumber, out double avgWavenumber, out double stdWavenumber, out double avgIntinsity,
+            double peakWavenumber, out double avgWavenumber, out double stdWavenumber, out double avgIntensity,
             out double stdIntensity)
         {
             List<double> peakIntensities = new List<double>();
@@ -5438,8 +5438,8 @@ namespace Torratra.Processing
                 peakIntensities.Add(foundPoint.Y);
                 wavenumberCenters.Add(foundPoint.X);
             }
-            avgIntinsity = peakIntensities.DefaultIfEmpty().Average();
-            double avgIntensityValue = avgIntinsity;
+            avgIntensity = peakIntensities.DefaultIfEmpty().Average();
+            double avgIntensityValue = avgIntensity;
             stdIntensity = peakIntensities.Sum(i => Math.Abs(i - avgIntensityValue)/peakIntensities.Count);
 
             avgWavenumber = wavenumberCenters.DefaultIfEmpty().Average();

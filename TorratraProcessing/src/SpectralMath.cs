@@ -2221,7 +2221,7 @@ namespace Torratra.Processing
         /// <param name="inputData"></param>
         /// <param name="width"></param>
         /// <returns></returns>
-        public static List<Tuple<int, float>> FlorescentBaselineTesting(List<float> inputData, int width)
+        public static List<Tuple<int, float>> FluorescentBaselineTesting(List<float> inputData, int width)
         {
             var timBaselineList = new List<Tuple<int, float>>();
             var minPointPair = new Tuple<int, float>(-99, float.MaxValue);

@@ -61,8 +61,8 @@ namespace Torratra.ViewModels
 
             // A revert in the archive viewer shows the reverted version on these screens.
             var controller = ComplianceController.Singleton();
-            OpVm.RefreshItemsListerner(controller.OpController.RefreshEvent);
-            SamplesVm.RefreshItemsListerner(controller.SampleController.RefreshEvent);
+            OpVm.RefreshItemsListener(controller.OpController.RefreshEvent);
+            SamplesVm.RefreshItemsListener(controller.SampleController.RefreshEvent);
             ComplianceVm.LibraryManagerVm.RefreshItemsListener(controller.LibraryController.RefreshEvent);
             ComplianceVm.TrainingSetManagerVm.RefreshItemsListener(controller.TrainingSetsController.RefreshEvent);
         }

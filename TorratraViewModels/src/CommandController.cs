@@ -777,7 +777,7 @@ namespace Torratra.ViewModels
         #endregion
 
         #region PeakMatching and Correlation
-        public RelayCommand<object> CorrelateSelectedLibraryCheckedCommmand { get; set; }
+        public RelayCommand<object> CorrelateSelectedLibraryCheckedCommand { get; set; }
         #endregion
 
         #region UploadNewLibrary

@@ -65,7 +65,7 @@ namespace Torratra.ViewModels
             ResetLogoutTimerCommand = new RelayCommand<object>(ResetTimer);
             SyncCommand = new RelayCommand<object>(Sync, CanSync);
             BackupDbCommand = new RelayCommand<object>(BackupDb);
-            RestoreDbCommand = new RelayCommand<object>(ResotreDb);
+            RestoreDbCommand = new RelayCommand<object>(RestoreDb);
 
             // Users controller events are raised through this dispatcher, so it has to be the UI
             // thread's dispatcher before any login happens.
@@ -487,7 +487,7 @@ namespace Torratra.ViewModels
             }
         }
 
-        private void ResotreDb(object param)
+        private void RestoreDb(object param)
         {
             var reportGenerator = new ReportGenerator();
             var rh = new RecordHandler();

@@ -29,9 +29,9 @@ namespace Torratra.ViewModels
 
         #region CONSTRUCTOR
 
-        public DiagnosticsViewModel(SpectrometerViewModel spectometerVm)
+        public DiagnosticsViewModel(SpectrometerViewModel spectrometerVm)
         {
-            _spectrometerVm = spectometerVm;
+            _spectrometerVm = spectrometerVm;
             CalibrateDeviceCommand = new RelayCommand<object>(CalibrateDevice, CanCalibrateDevice);
             StabilityAnalysisCommand = new RelayCommand<object>(StabilityAnalysis, CanStabilityAnalysis);
         }

@@ -1146,7 +1146,7 @@ namespace Torratra.ViewModels
                 };
                 _saveAsOpViewModel.UserNameDecorator.ValidateTextFunc = Rules.ValidateGenericName;
                 _saveAsOpViewModel.UserNameDecorator.ValidateTextMessage = ComplianceWpfStrings.InvalidEntry;
-                _saveAsOpViewModel.CreateAndLanuchWindow();
+                _saveAsOpViewModel.CreateAndLaunchWindow();
             }
         }
 
@@ -1232,7 +1232,7 @@ namespace Torratra.ViewModels
             WeakEventManager<ThreadedEvent<EventArgs>, EventArgs>.AddHandler(source, "Event", RefreshItemsHandler);
         }
 
-        public void RefreshItemsListerner(ThreadedEvent<EventArgs> source)
+        public void RefreshItemsListener(ThreadedEvent<EventArgs> source)
         {
             WeakEventManager<ThreadedEvent<EventArgs>, EventArgs>.AddHandler(source, "Event", RefreshItemsHandler);
         }

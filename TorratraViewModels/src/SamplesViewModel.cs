@@ -124,7 +124,7 @@ namespace Torratra.ViewModels
                    && SelectedOperatingProcedure != null;
         }
 
-        public RelayCommand<object> ChartCoordinatesCommmand { get; set; }
+        public RelayCommand<object> ChartCoordinatesCommand { get; set; }
         public RelayCommand<object> SelectedSamplesChangedCommand { get; set; }
         public RelayCommand<object> SelectedRightClickChangedCommand { get; set; }
         public RelayCommand<object> ImportCommand { get; set; }
@@ -883,7 +883,7 @@ namespace Torratra.ViewModels
         /// <summary>
         /// Weak subscription, so the event source does not keep this view model alive.
         /// </summary>
-        public void RefreshItemsListerner(ThreadedEvent<TypedEventArgs<object>> source)
+        public void RefreshItemsListener(ThreadedEvent<TypedEventArgs<object>> source)
         {
             WeakEventManager<ThreadedEvent<TypedEventArgs<object>>, TypedEventArgs<object>>.AddHandler(source, "Event", RefreshItemsHandler);
         }

@@ -69,7 +69,7 @@ namespace Torratra.ViewModels
 
         private double _tolueneResolution;
         private bool _applyTolueneResolution;
-        private double _cylcohexaneFwhm;
+        private double _cyclohexaneFwhm;
         private bool _applyCyclohexaneFwhm;
         private double _acetonitrileBalance;
         private string _terminalExecutionResponse;
@@ -741,7 +741,7 @@ namespace Torratra.ViewModels
             }
         }
 
-        public bool DeviceJson => (Spectrometer != null ? Spectrometer.DeviceJason : 0) == 1;
+        public bool DeviceJson => (Spectrometer != null ? Spectrometer.DeviceJson : 0) == 1;
         public bool DeviceLibrary => (Spectrometer != null ? Spectrometer.DeviceDeviceLibrary : 0) == 1;
         public bool EncryptedLibrary => (Spectrometer != null ? Spectrometer.DeviceEncryptedLibrary : 0) == 1;
         public int Averages { get; set; }
@@ -801,8 +801,8 @@ namespace Torratra.ViewModels
 
         public double CyclohexaneFwhm
         {
-            get { return _cylcohexaneFwhm; }
-            set { _cylcohexaneFwhm = value; OnPropertyChanged(); }
+            get { return _cyclohexaneFwhm; }
+            set { _cyclohexaneFwhm = value; OnPropertyChanged(); }
         }
 
         public string StjLibraryVersion

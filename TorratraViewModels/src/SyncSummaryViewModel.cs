@@ -25,9 +25,9 @@ namespace Torratra.ViewModels
             _deviceSyncController = deviceSyncController;
             // Subscribed through WeakEventManager, so the controller's events do not keep this
             // view model alive.
-            SyncTypeChangeListner(_deviceSyncController.SyncTypeChanged);
-            SyncItemChangedListner(_deviceSyncController.SyncItemChanged);
-            SyncItemCountChangedListner(_deviceSyncController.SyncItemCountChanged);
+            SyncTypeChangeListener(_deviceSyncController.SyncTypeChanged);
+            SyncItemChangedListener(_deviceSyncController.SyncItemChanged);
+            SyncItemCountChangedListener(_deviceSyncController.SyncItemCountChanged);
             _currentSyncItem = new ObservableCollection<SyncGridItem>();
             _canLeaveSync = true;
             SyncSummaryUc = new WpfComponents.UserControls.SyncUc {DataContext = this};
@@ -85,7 +85,7 @@ namespace Torratra.ViewModels
             return true;
         }
 
-        private void SyncTypeChangeListner(SyncEventSource source)
+        private void SyncTypeChangeListener(SyncEventSource source)
         {
             WeakEventManager<SyncEventSource, SynceUpdatedEventArgs>.AddHandler(source, "Event", SyncTypeChangeHandler);
         }
@@ -93,7 +93,7 @@ namespace Torratra.ViewModels
         {
             CurrentSynceOperation = eventArgs.SyncString;
         }
-        private void SyncItemCountChangedListner(SyncEventSource source)
+        private void SyncItemCountChangedListener(SyncEventSource source)
         {
             WeakEventManager<SyncEventSource, SynceUpdatedEventArgs>.AddHandler(source, "Event", SyncItemCountChangeHandler);
         }
@@ -101,11 +101,11 @@ namespace Torratra.ViewModels
         {
             CurrentSyncItemCount= eventArgs.SyncString;
         }
-        private void SyncItemChangedListner(SyncEventSource source)
+        private void SyncItemChangedListener(SyncEventSource source)
         {
-            WeakEventManager<SyncEventSource, SynceUpdatedEventArgs>.AddHandler(source, "Event", SyncItmeChangedHandler);
+            WeakEventManager<SyncEventSource, SynceUpdatedEventArgs>.AddHandler(source, "Event", SyncItemChangedHandler);
         }
-        private void SyncItmeChangedHandler(object source, SynceUpdatedEventArgs eventArgs)
+        private void SyncItemChangedHandler(object source, SynceUpdatedEventArgs eventArgs)
         {
             // Sync events may arrive off the UI thread, and an ObservableCollection bound to the
             // grid must be changed on the dispatcher thread.

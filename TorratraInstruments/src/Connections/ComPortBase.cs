@@ -52,17 +52,17 @@ namespace Torratra.Instruments.Connections
 
         /// <summary>
         /// Returns the raw reply. readExactly reads a fixed number of bytes instead of text, and
-        /// timeoutExtention adds milliseconds to the quick timeout.
+        /// timeoutExtension adds milliseconds to the quick timeout.
         /// </summary>
         public ERR SendCommandGetResponse(ERR errorIn, string command, out string response, ResponseType responseType = ResponseType.Standard,
-            int readExactly = 0, int timeoutExtention = 0)
+            int readExactly = 0, int timeoutExtension = 0)
         {
             response = string.Empty;
             if (errorIn.IsAnError)
             {
                 return errorIn;
             }
-            var timeout = QuickTimeout + TimeSpan.FromMilliseconds(timeoutExtention);
+            var timeout = QuickTimeout + TimeSpan.FromMilliseconds(timeoutExtension);
             if (readExactly > 0 || responseType == ResponseType.SpecifiedLength)
             {
                 var data = SendCommand(command, readExactly, timeout);
@@ -159,7 +159,7 @@ namespace Torratra.Instruments.Connections
         /// <summary>
         /// Sum of all bytes, the four-byte integrity value of a transfer without SHA-1.
         /// </summary>
-        public static uint CaluculateCheckSum(byte[] data)
+        public static uint CalculateCheckSum(byte[] data)
         {
             uint sum = 0;
             foreach (var b in data)

@@ -171,11 +171,11 @@ namespace Torratra.Instruments.Connections
         public ERR InitSession(string comPort) => new ERR(false);
 
         /// <summary>
-        /// Looks up the reply only; responseType, readExactly and timeoutExtention are ignored. The
+        /// Looks up the reply only; responseType, readExactly and timeoutExtension are ignored. The
         /// passed-in err is returned, and it is marked only on an unknown command.
         /// </summary>
         public ERR SendCommandGetResponse(ERR err, string command, out string response, ResponseType responseType = ResponseType.Standard,
-            int readExactly = 0, int timeoutExtention = 0)
+            int readExactly = 0, int timeoutExtension = 0)
         {
             if (!Answer(command, out response))
             {

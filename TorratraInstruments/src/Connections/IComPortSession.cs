@@ -17,11 +17,11 @@ namespace Torratra.Instruments.Connections
         bool UseOldEncoding { get; set; }
 
         /// <summary>
-        /// readExactly and timeoutExtention let callers ask for a fixed-size read or a longer wait
+        /// readExactly and timeoutExtension let callers ask for a fixed-size read or a longer wait
         /// than the default.
         /// </summary>
         ERR SendCommandGetResponse(ERR errorIn, string command, out string response, ResponseType responseType = ResponseType.Standard,
-            int readExactly = 0, int timeoutExtention = 0);
+            int readExactly = 0, int timeoutExtension = 0);
 
         Task<ERR> InitSession(ERR errorIn, string comPort);
 

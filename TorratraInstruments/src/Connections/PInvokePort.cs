@@ -263,7 +263,7 @@ namespace Torratra.Instruments.Connections
             else
             {
                 var checksum = ComPortBase.GetCheckSum(data, length);
-                var calcChecksum = ComPortBase.CaluculateCheckSum(responseData);
+                var calcChecksum = ComPortBase.CalculateCheckSum(responseData);
                 retData = (checksum == calcChecksum);
             }
            
@@ -289,7 +289,7 @@ namespace Torratra.Instruments.Connections
             }
             else
             {
-                var checkSum = ComPortBase.CaluculateCheckSum(firmwareByteArray);
+                var checkSum = ComPortBase.CalculateCheckSum(firmwareByteArray);
                 // BitConverter uses the machine byte order, little-endian on Windows x86/x64.
                 byteArray.AddRange(BitConverter.GetBytes(checkSum));
             }

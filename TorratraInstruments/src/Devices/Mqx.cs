@@ -197,7 +197,7 @@ namespace Torratra.Instruments.Devices
             if (autoIntegration)
                 err = await AutoIntegrationOn(err);
             else
-                err = await AutoIntegratinoOff(err);
+                err = await AutoIntegrationOff(err);
 
             err = await SetAverages(err, averages);
             err = await SetIntegrationTime(err, integrationTime);
@@ -670,7 +670,7 @@ namespace Torratra.Instruments.Devices
             return err;
         }
 
-        public async Task<ERR> AutoIntegratinoOff(ERR err)
+        public async Task<ERR> AutoIntegrationOff(ERR err)
         {
             if (err.IsAnError) return err;
             try

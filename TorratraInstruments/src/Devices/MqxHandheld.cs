@@ -646,7 +646,7 @@ namespace Torratra.Instruments.Devices
             return err;
         }
 
-        public async Task<ERR> AutoIntegratinoOff(ERR err)
+        public async Task<ERR> AutoIntegrationOff(ERR err)
         {
             if (err.IsAnError)
                 return err;

@@ -173,7 +173,7 @@ namespace Torratra.Instruments.Devices
             DeviceLaserpwrs = Enumerable.Range(0, Math.Max(HasFlag("has laserpwrs"), 1) + 1).ToList();
             DeviceRaster = HasFlag("has raster");
             DeviceMatching = HasFlag("has matching");
-            DeviceJason = HasFlag("has json");
+            DeviceJson = HasFlag("has json");
             DeviceDeviceLibrary = HasFlag("has device_lib");
             DeviceDrs = HasFlag("has drs") == 1;
             DeviceEncryptedLibrary = HasFlag("has encrypted_lib");
@@ -284,7 +284,7 @@ namespace Torratra.Instruments.Devices
 
         public int DeviceMatching { get; private set; }
         public int DeviceEng { get; private set; }
-        public int DeviceJason { get; private set; }
+        public int DeviceJson { get; private set; }
         public int DeviceDeviceLibrary { get; private set; }
         public int DeviceEncryptedLibrary { get; private set; }
 

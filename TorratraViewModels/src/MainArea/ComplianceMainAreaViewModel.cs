@@ -52,7 +52,7 @@ namespace Torratra.ViewModels.MainArea
 
         private void LogoutEventOnEvent(object sender, System.EventArgs eventArgs)
         {
-            Navigator.SetLoginVisiblity();
+            Navigator.SetLoginVisibility();
         }
 
         private void LoginEventOnEvent(object sender, System.EventArgs eventArgs)
@@ -72,7 +72,7 @@ namespace Torratra.ViewModels.MainArea
 
         private void SyncEventOnEvent(object sender, System.EventArgs eventArgs)
         {
-            Navigator.SetSyncVisiblity();
+            Navigator.SetSyncVisibility();
         }
 
         public void SyncFinishListener(EventSource source)
@@ -82,18 +82,18 @@ namespace Torratra.ViewModels.MainArea
 
         private void SyncFinishOnEvent(object sender, System.EventArgs eventArgs)
         {
-            Navigator.SetSyncFinishVisiblity();
+            Navigator.SetSyncFinishVisibility();
         }
 
         public void ServicePortalListener(TypedEventSource source)
         {
-            WeakEventManager<TypedEventSource, TypedEventArgs<object>>.AddHandler(source, "Event", ServicePortalVisiblityChanged);
+            WeakEventManager<TypedEventSource, TypedEventArgs<object>>.AddHandler(source, "Event", ServicePortalVisibilityChanged);
         }
 
-        private void ServicePortalVisiblityChanged(object sender, TypedEventArgs<object> eventArgs)
+        private void ServicePortalVisibilityChanged(object sender, TypedEventArgs<object> eventArgs)
         {
             // The event data must be a bool, or the unboxing throws.
-            Navigator.SetServicePortalVisiblity((bool)eventArgs.Data);
+            Navigator.SetServicePortalVisibility((bool)eventArgs.Data);
         }
 
 
@@ -104,7 +104,7 @@ namespace Torratra.ViewModels.MainArea
 
         private void OpenAuditTrailOnEvent(object sender, System.EventArgs eventArgs)
         {
-            Navigator.SetAuditTrailVisiblity();
+            Navigator.SetAuditTrailVisibility();
         }
         public void LeaveAuditTrailListener(EventSource source)
         {
@@ -113,7 +113,7 @@ namespace Torratra.ViewModels.MainArea
 
         private void LeaveAuditTrailOnEvent(object sender, System.EventArgs eventArgs)
         {
-            Navigator.SetLeaveAuditTrailVisiblity();
+            Navigator.SetLeaveAuditTrailVisibility();
         }
         
         public MainAreaNavigatorViewModel Navigator

@@ -11,21 +11,21 @@ namespace Torratra.ViewModels.MainArea
     public class MainAreaButtonViewModel : ViewModelBase
     {
         #region Fields
-        private readonly Func<Guid, bool, bool> _cleckStateChanged;
+        private readonly Func<Guid, bool, bool> _checkStateChanged;
         private bool _isChecked;
         private bool _isVisible;
         #endregion
         #region Ctor
-        public MainAreaButtonViewModel(Func<Guid, bool, bool> cleckStateChanged)
+        public MainAreaButtonViewModel(Func<Guid, bool, bool> checkStateChanged)
         {
-            _cleckStateChanged = cleckStateChanged;
+            _checkStateChanged = checkStateChanged;
             // This is a random identity passed to the callback so the owner can tell buttons
             // apart.
             Key = Guid.NewGuid();
             DispatchKey = string.Empty;
         }
 
-        public MainAreaButtonViewModel(Func<Guid, bool, bool> cleckStateChanged, string dispatchKey) : this(cleckStateChanged)
+        public MainAreaButtonViewModel(Func<Guid, bool, bool> checkStateChanged, string dispatchKey) : this(checkStateChanged)
         {
             DispatchKey = dispatchKey;
         }
@@ -59,7 +59,7 @@ namespace Torratra.ViewModels.MainArea
                     }
                     else
                     {
-                        _cleckStateChanged(Key, _isChecked);
+                        _checkStateChanged(Key, _isChecked);
                     }
                 }
                 OnPropertyChanged(nameof(IsChecked));

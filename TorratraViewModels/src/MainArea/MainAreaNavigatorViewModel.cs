@@ -26,7 +26,7 @@ namespace Torratra.ViewModels.MainArea
             {
                 LoginTab, SamplesTab, LibrariesTab, TrainingSetsTab, OPsTab, SyncSummaryTab, ServicePortalTab, AuditTrailTab
             };
-            SetLoginVisiblity();
+            SetLoginVisibility();
         }
 
         public MainAreaButtonViewModel LoginTab { get; }
@@ -41,7 +41,7 @@ namespace Torratra.ViewModels.MainArea
         /// <summary>
         /// Logged out: only the login button shows, checked.
         /// </summary>
-        public void SetLoginVisiblity()
+        public void SetLoginVisibility()
         {
             foreach (var button in _buttons)
             {
@@ -66,7 +66,7 @@ namespace Torratra.ViewModels.MainArea
         /// <summary>
         /// A sync started: its summary shows.
         /// </summary>
-        public void SetSyncVisiblity()
+        public void SetSyncVisibility()
         {
             SyncSummaryTab.IsVisible = true;
             SyncSummaryTab.IsChecked = true;
@@ -75,23 +75,23 @@ namespace Torratra.ViewModels.MainArea
         /// <summary>
         /// The sync summary was left after the sync finished.
         /// </summary>
-        public void SetSyncFinishVisiblity()
+        public void SetSyncFinishVisibility()
         {
             SyncSummaryTab.IsVisible = false;
         }
 
-        public void SetServicePortalVisiblity(bool isVisible)
+        public void SetServicePortalVisibility(bool isVisible)
         {
             ServicePortalTab.IsVisible = isVisible;
         }
 
-        public void SetAuditTrailVisiblity()
+        public void SetAuditTrailVisibility()
         {
             AuditTrailTab.IsVisible = true;
             AuditTrailTab.IsChecked = true;
         }
 
-        public void SetLeaveAuditTrailVisiblity()
+        public void SetLeaveAuditTrailVisibility()
         {
             AuditTrailTab.IsVisible = false;
         }

@@ -139,18 +139,18 @@ namespace WpfComponents.BaseWpfDecorators
 
         public Boolean InterpolatePeaks { get; set; }
 
-        public float _peakThresHold = 0;
+        public float _peakThreshold = 0;
 
         /// <summary>
         /// Every change re-runs the peak callback, once it is set, so the chart refreshes with the
         /// new threshold.
         /// </summary>
-        public float PeakThreshHold
+        public float PeakThreshold
         {
-            get { return _peakThresHold; }
+            get { return _peakThreshold; }
             set
             {
-                _peakThresHold = value;
+                _peakThreshold = value;
                 if (_peakFunc != null)
                 {
                     _peakFunc();
@@ -386,7 +386,7 @@ namespace WpfComponents.BaseWpfDecorators
             InterpolatePeaks = false;
             // Set last, while PeakFunc is still unset, so no peak callback fires during
             // construction.
-            PeakThreshHold = 1;
+            PeakThreshold = 1;
         }
         #endregion
 

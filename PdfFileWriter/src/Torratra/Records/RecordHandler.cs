@@ -904,7 +904,7 @@ namespace Torratra.Records
             int numberSubFiles = spectrumItems.Count;
             const byte newFileTypeFlags = 4;
             const byte newFileVersion = 0x4B;
-            const byte newFLags = 7;
+            const byte newFlags = 7;
             const byte newExperiment = 128;
             // The point count and wavenumber range come only from the first item, and every
             // subfile writes exactly that many points, so the other items must have at least as
@@ -963,7 +963,7 @@ namespace Torratra.Records
                 {
                     binWriter.Write(newFileTypeFlags);
                     binWriter.Write(newFileVersion);
-                    binWriter.Write(newFLags);
+                    binWriter.Write(newFlags);
                     binWriter.Write(newExperiment);
                     binWriter.Write(firstSubFileSize);
                     binWriter.Write(firstFirstWaveNumber);

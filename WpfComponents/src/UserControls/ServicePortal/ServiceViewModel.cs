@@ -219,7 +219,7 @@ namespace WpfComponents.UserControls.ServicePortal
         /// That field is separate from the name passed to the constructor and stays empty unless
         /// assigned.
         /// </summary>
-        public bool IsVelvivelSerivce
+        public bool IsVelvivelService
         {
             get { return UserName.ToUpper() == "VELVIVELSERVICE"; }
         }
@@ -231,7 +231,7 @@ namespace WpfComponents.UserControls.ServicePortal
         {
             get
             {
-                if (IsVelvivelSerivce)
+                if (IsVelvivelService)
                 {
                     return "QC Report";
                 }
@@ -391,7 +391,7 @@ namespace WpfComponents.UserControls.ServicePortal
                         // The report, the validation reply, the laser power and the integration
                         // time are read in one background call before the first acquisition. Every
                         // acquisition below reuses these values.
-                        report = _device.BuildQCReport(!IsVelvivelSerivce);
+                        report = _device.BuildQCReport(!IsVelvivelService);
                         calValidate = _device.CalValidate();
                         laserPwr = _device.GetLaserPwrLevels();
                         standardIntegration = _device.GetIntTime();
@@ -683,9 +683,9 @@ namespace WpfComponents.UserControls.ServicePortal
             {
                 IsDeviceBusy = true;
                 var report = String.Empty;
-                // The flag passed to BuildQCReport is the negation of IsVelvivelSerivce, so the
+                // The flag passed to BuildQCReport is the negation of IsVelvivelService, so the
                 // two user kinds receive different reports.
-                await Task.Run(() => { report = _device.BuildQCReport(!IsVelvivelSerivce); });
+                await Task.Run(() => { report = _device.BuildQCReport(!IsVelvivelService); });
                 IsDeviceBusy = false;
                 
                 // The file name uses spaces here, while the debug dump uses underscores for the

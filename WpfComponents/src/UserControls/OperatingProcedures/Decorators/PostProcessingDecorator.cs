@@ -13,7 +13,7 @@ namespace WpfComponents.UserControls.OperatingProcedures.Decorators
     {
         private bool _smooth;
         private bool _baseline;
-        private string _customSubstractionName;
+        private string _customSubtractionName;
         private List<float> _customSubtractionIntensities;
 
         public PostProcessingDecorator()
@@ -34,7 +34,7 @@ namespace WpfComponents.UserControls.OperatingProcedures.Decorators
         {
             Smooth = postProcessing.Smooth;
             Baseline = postProcessing.Baseline;
-            CustomSubstractionName = postProcessing.CustomSubtractionName;
+            CustomSubtractionName = postProcessing.CustomSubtractionName;
             // The list is shared by reference with the source object and with every PostProcessing
             // that GetPostProcessing returns.
             _customSubtractionIntensities = postProcessing.CustomSubtraction;
@@ -50,7 +50,7 @@ namespace WpfComponents.UserControls.OperatingProcedures.Decorators
             {
                 Baseline = Baseline,
                 Smooth = Smooth,
-                CustomSubtractionName = CustomSubstractionName,
+                CustomSubtractionName = CustomSubtractionName,
                 CustomSubtraction = _customSubtractionIntensities
             };
 
@@ -78,13 +78,13 @@ namespace WpfComponents.UserControls.OperatingProcedures.Decorators
             }
         }
 
-        public string CustomSubstractionName
+        public string CustomSubtractionName
         {
-            get => _customSubstractionName;
+            get => _customSubtractionName;
             set
             {
-                _customSubstractionName = value;
-                OnPropertyChanged(nameof(CustomSubstractionName));
+                _customSubtractionName = value;
+                OnPropertyChanged(nameof(CustomSubtractionName));
             }
         }
         #endregion
