@@ -804,7 +804,7 @@ namespace Controllers
         public bool Revert(DbArchivedOp archiveDbOp)
         {
             // Result of signature checking.
-            bool sigChecking = true;
+            bool reverted = true;
             // Deserialize the archived op.
             OperatingProcedure archiveOp = JsonTools.Deserialize<OperatingProcedure>(archiveDbOp.Json);
             // First check to see if an Op already exists with the same op Guid and version.
@@ -821,11 +821,11 @@ namespace Controllers
                     // Update.
                     UpdateControllerOperatingProcedure(archiveOp);
                     // Save under a new event numver; this is to avoid having two events associated with one operating procedure objectID.
-                    sigChecking = SaveCurrent(EventAction.OperatingProcedureReverted, archiveDbOp.Version);
+                    reverted = SaveCurrent(EventAction.OperatingProcedureReverted, archiveDbOp.Version);
                 }
                 else
                 {
-                    sigChecking = false;
+                    reverted = false;
                 }
             }
             else
@@ -834,10 +834,10 @@ namespace Controllers
                 // Set different version
                 archiveOp.Version = GetHighestVersion(archiveOp.Guid) + 1;
                 UpdateControllerOperatingProcedure(archiveOp);
-                sigChecking = SaveCurrent(EventAction.OperatingProcedureReverted, archiveDbOp.Version);
+                reverted = SaveCurrent(EventAction.OperatingProcedureReverted, archiveDbOp.Version);
             }
             CurrentComment = string.Empty;
-            return sigChecking;
+            return reverted;
         }
 
         /// <summary>

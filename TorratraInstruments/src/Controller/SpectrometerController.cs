@@ -242,24 +242,24 @@ namespace Torratra.Instruments.Controller
 		public bool AutoSave(DeviceInformation di)
 		{
 			StringResponse stringResponse = this._device.Session.StandardTerminated("status save", this._device.QuickTimeout);
-			bool isAnError = !stringResponse.Error.IsAnError;
+			bool succeeded = !stringResponse.Error.IsAnError;
 			di.AutoSave = stringResponse.Response.Contains("ON");
-			return isAnError;
+			return succeeded;
 		}
 
 		public bool CalibrationType(DeviceInformation di)
 		{
 			StringResponse stringResponse = this._device.Session.StandardTerminated("cal", this._device.QuickTimeout);
-			bool isAnError = !stringResponse.Error.IsAnError;
+			bool succeeded = !stringResponse.Error.IsAnError;
 			// Any reply without ABS is taken as TA, including an error reply.
 			di.CalibrationType = stringResponse.Response.Contains("ABS") ? "ABS" : "TA";
-			return isAnError;
+			return succeeded;
 		}
 
 		public bool LdTemp(DeviceInformation di)
 		{
 			StringResponse stringResponse = this._device.Session.StandardTerminated("ldtemp", this._device.QuickTimeout);
-			bool isAnError = !stringResponse.Error.IsAnError;
+			bool succeeded = !stringResponse.Error.IsAnError;
 			// The temperature is read as four characters from column 14; a reply shorter than 17
 			// characters returns false.
 			if (stringResponse.Response.Length >= 17)
@@ -272,9 +272,9 @@ namespace Torratra.Instruments.Controller
 			}
 			else
 			{
-				isAnError = false;
+				succeeded = false;
 			}
-			return isAnError;
+			return succeeded;
 		}
 
 		public bool Bpr(DeviceInformation di)
@@ -524,27 +524,27 @@ namespace Torratra.Instruments.Controller
 
 		public bool Versions(DeviceInformation di)
 		{
-			bool isAnError = false;
-			StringResponse mqxVersion = this._device.MqxVersion;
-			if (mqxVersion.Error.IsAnError)
+			bool succeeded = false;
+			StringResponse versionReply = this._device.MqxVersion;
+			if (versionReply.Error.IsAnError)
 			{
-				this.LastError = mqxVersion.Error;
+				this.LastError = versionReply.Error;
 			}
 			else
 			{
-				isAnError = true;
-				di.MqxVersion = new System.Version(TrimVersion(mqxVersion.Response));
-				mqxVersion = this._device.VcommVersion;
-				if (!mqxVersion.Error.IsAnError)
+				succeeded = true;
+				di.MqxVersion = new System.Version(TrimVersion(versionReply.Response));
+				versionReply = this._device.VcommVersion;
+				if (!versionReply.Error.IsAnError)
 				{
-					di.A5Version = new System.Version(TrimVersion(mqxVersion.Response));
+					di.A5Version = new System.Version(TrimVersion(versionReply.Response));
 					// The Linux version is taken only when the vcomm version read succeeded; its
 					// own error is not checked.
-					mqxVersion = this._device.LinuxVersion;
-					di.LinuxVersion = mqxVersion.Response;
+					versionReply = this._device.LinuxVersion;
+					di.LinuxVersion = versionReply.Response;
 				}
 			}
-			return isAnError;
+			return succeeded;
 		}
 
 		private bool Optics(DeviceInformation device)

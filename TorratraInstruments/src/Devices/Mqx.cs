@@ -240,13 +240,13 @@ namespace Torratra.Instruments.Devices
                     if (Referencing) waitTime = waitTime * 2;
 
                     //Give the unit a few more ms (500) to finish up before communicating again
-                    var itsADoozy = (waitTime * Averages) + 500;
+                    var startTimeout = (waitTime * Averages) + 500;
 
                     //Actually made the acquisition here. Response is "Integration time was set to 0.500 seconds.", tells you what auto integration time was activated here.
                     string response;
                     // The reply to "start" reports the integration time the unit actually used.
                     // Auto integration depends on reading it back from this reply.
-                    err = _session.SendCommandGetResponse(err, "start\r", out response, ResponseType.StdTerminated, 0, itsADoozy);
+                    err = _session.SendCommandGetResponse(err, "start\r", out response, ResponseType.StdTerminated, 0, startTimeout);
 
                     //Get Next Integration Time (if auto is on)
                     if (AutoIntegration)

@@ -120,7 +120,7 @@ namespace Torratra.Instruments.Devices
                 return processor.Error;
             }
             DeviceProcessor = processor.Response;
-            DeviceProfiler = HasFlag("has profiler") == 1;
+            DeviceProfiler = ReadCapability("has profiler") == 1;
             switch (DeviceProcessor)
             {
                 case 1:
@@ -165,19 +165,19 @@ namespace Torratra.Instruments.Devices
 
             var data = _session.StandardTerminated("has data", _quickTimeout).Response;
             DeviceData = AcquisitionTypeNames.Where((name, i) => i < data.Length && data[i] == '1').ToList();
-            DeviceWavelength = HasFlag("has wavelength");
+            DeviceWavelength = ReadCapability("has wavelength");
             var range = _device.HasRange.Response;
             DeviceRange = range.Length >= 8
                 ? new List<int> { int.Parse(range.Substring(0, 4)), int.Parse(range.Substring(4, 4)) }
                 : new List<int>();
-            DeviceLaserpwrs = Enumerable.Range(0, Math.Max(HasFlag("has laserpwrs"), 1) + 1).ToList();
-            DeviceRaster = HasFlag("has raster");
-            DeviceMatching = HasFlag("has matching");
-            DeviceJson = HasFlag("has json");
-            DeviceDeviceLibrary = HasFlag("has device_lib");
-            DeviceDrs = HasFlag("has drs") == 1;
-            DeviceEncryptedLibrary = HasFlag("has encrypted_lib");
-            DeviceEng = HasFlag("has eng");
+            DeviceLaserpwrs = Enumerable.Range(0, Math.Max(ReadCapability("has laserpwrs"), 1) + 1).ToList();
+            DeviceRaster = ReadCapability("has raster");
+            DeviceMatching = ReadCapability("has matching");
+            DeviceJson = ReadCapability("has json");
+            DeviceDeviceLibrary = ReadCapability("has device_lib");
+            DeviceDrs = ReadCapability("has drs") == 1;
+            DeviceEncryptedLibrary = ReadCapability("has encrypted_lib");
+            DeviceEng = ReadCapability("has eng");
             LaserClass3B = _device.DeviceLaserPower.Response.Contains("3B");
             DualStepperAcquisition = DeviceRaster == 2 ? new DualStepper(_session) : null;
             return err;
@@ -186,7 +186,7 @@ namespace Torratra.Instruments.Devices
         /// <summary>
         /// A capability the device reports as a number; 0 when it does not answer.
         /// </summary>
-        private int HasFlag(string command)
+        private int ReadCapability(string command)
         {
             var response = _session.StandardInteger(command, _quickTimeout);
             return response.Error.IsAnError ? 0 : response.Response;

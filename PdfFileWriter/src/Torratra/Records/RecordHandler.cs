@@ -612,9 +612,9 @@ namespace Torratra.Records
                             // scaled by 2^extended / bits.
                             double bits = Math.Pow(2, (((fileVersion & 0x1) == 0 && (fileVersion & 0x4) == 0) ? 16 : 32));
 
-                            int subFileSizeArray = binReader.ReadInt32();
-                            double firstWavenumberBool = binReader.ReadDouble();
-                            double lastWavenumberBool = binReader.ReadDouble();
+                            int pointCount = binReader.ReadInt32();
+                            double firstWavenumber = binReader.ReadDouble();
+                            double lastWavenumber = binReader.ReadDouble();
                             int numberSubfiles = binReader.ReadInt32();
 
                             // The header is consumed field by field so the reader lands on the
@@ -639,21 +639,21 @@ namespace Torratra.Records
                                 {
                                     var item = new SpectrumItem();
                                     item.Path = filePath;
-                                    List<float> spectrum = new List<float>(subFileSizeArray);
+                                    List<float> spectrum = new List<float>(pointCount);
 
                                     // Each subfile starts with a 32-byte header that is skipped,
                                     // which matches the ten fields written per subfile in
                                     // SpcFileSave.
                                     binReader.ReadBytes(32);
 
-                                    for (int i = 0; i < subFileSizeArray; i++)
+                                    for (int i = 0; i < pointCount; i++)
                                     {
                                         float spectralValue = binReader.ReadSingle();
                                         spectrum.Add(spectralValue);
                                     }
 
                                     item.Intensities = spectrum;
-                                    item.FirstWavenumber = (int)firstWavenumberBool;
+                                    item.FirstWavenumber = (int)firstWavenumber;
                                     item.Name = fileName + "_" + subfileIndex;
                                     LoadedSpc.Add(item);
                                 }
@@ -665,11 +665,11 @@ namespace Torratra.Records
                                 {
                                     var item = new SpectrumItem();
                                     item.Path = filePath;
-                                    List<float> spectrum = new List<float>(subFileSizeArray);
+                                    List<float> spectrum = new List<float>(pointCount);
 
                                     binReader.ReadBytes(32);
 
-                                    for (int i = 0; i < subFileSizeArray; i++)
+                                    for (int i = 0; i < pointCount; i++)
                                     {
                                         int spectralValue = binReader.ReadInt32();
                                         // The scaled value is stored as a float, so fractional
@@ -680,7 +680,7 @@ namespace Torratra.Records
                                     }
 
                                     item.Intensities = spectrum;
-                                    item.FirstWavenumber = (int)firstWavenumberBool;
+                                    item.FirstWavenumber = (int)firstWavenumber;
                                     item.Name = fileName + "_" + currentSubFile;
                                     LoadedSpc.Add(item);
                                 }
