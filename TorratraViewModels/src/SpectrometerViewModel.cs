@@ -1476,7 +1476,7 @@ namespace Torratra.ViewModels
             // Spectrometer reports. Calibration needs interface type 1 or 2 and no profiler.
             CalibrationEnabled = ((Spectrometer.DeviceInterfaceType == 1) ||
                                   (Spectrometer.DeviceInterfaceType == 2)) && !HasProfiler;
-            if (Spectrometer.DeviceProcessor == 1)
+            if (Spectrometer.DeviceProcessor == DeviceProcessors.Linux)
             {
                 // FirmwareUpdateEnabled is only ever set to false in this class.
                 FirmwareUpdateEnabled = false; // old processor
