@@ -131,7 +131,7 @@ namespace ComplianceWpf.ViewModels
           else if (fileSaveDialog.FilterIndex == 2)
           {
             var exporter = new DataPresenterExcelExporter();
-            exporter.Export(_eventGrid, path, WorkbookFormat.Excel2007MacroEnabled, new ExportOptions());
+            exporter.Export(_eventGrid, path, WorkbookFormat.Excel2007, new ExportOptions());
           }
         }
       }

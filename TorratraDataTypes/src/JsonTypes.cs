@@ -7,7 +7,7 @@ namespace Torratra.DataTypes
     /// </summary>
     public enum ErrorCodeEnum
     {
-        InvalidInputData = 202,
+        InvalidInputData = 214,
         NotAnError = 0,
         NoError = NotAnError,
         TestError = 1,

@@ -81,8 +81,8 @@ namespace Torratra.Processing
                     // strongest spread point is scaled up to the height of the strongest mean.
                     // Example: max average 1000, max stdev 200 gives a factor of 5, so each point
                     // becomes average minus 5 times its spread. If every spectrum is identical,
-                    // stdevs.Max() is zero and the division produces infinity or NaN.
-                    resultIntensities.Add(averages[i] - stdevs[i] * (averages.Max() / stdevs.Max()));
+                    // for example a group of one, there is no spread and the average is kept.
+                    resultIntensities.Add(stdevs.Max() == 0 ? averages[i] : averages[i] - stdevs[i] * (averages.Max() / stdevs.Max()));
                 }
 
                 if (smooth)

@@ -34,15 +34,14 @@ namespace Torratra.Processing
             if (numDataPoints <= 0) numDataPoints = data.Count();
             var coefficients = GetSavitzkyGolayCoefficients
                 (leftSidePoints,rightSidePoints,derivativeOrder,polynomialOrder, leftSidePoints + rightSidePoints + 1);
-            // The padded FFT buffer is a power of two, from 2^11 = 2048 up to 2^14 = 16384. It
-            // must hold the data plus the filter width so the wrap-around from circular
-            // convolution does not reach the kept points. Longer data is not covered once the cap
-            // is reached.
+            // The padded FFT buffer is a power of two, from 2^11 = 2048 upwards. It must hold the
+            // data plus the filter width so the wrap-around from circular convolution does not
+            // reach the kept points.
             int n = 11, nn = (int)Math.Pow(2, n);
             while ((data.Count() + leftSidePoints + rightSidePoints + 1) > nn)
             {
                 //make sure the FFT is big enough
-                if ((n = n + 1) > 14) break;
+                n = n + 1;
                 nn = (int)Math.Pow(2, n);
             }// end- while
             var pad = new double[nn];

@@ -69,6 +69,58 @@ namespace MiraCal.Tests
 
             Assert.IsFalse(err.IsAnError, err.ErrorMessage);
             CollectionAssert.AreEqual(ResourceIntensities(), _spectrometer.LastStoredAcquisition.Intensities);
+            StringAssert.Contains("int_time max 5", await DeviceLog());
+
+            // A start handed an earlier error sends nothing and keeps that error.
+            err = new ERR(false);
+            err.SetError(ErrorCodeEnum.ActionAborted);
+            err = await _spectrometer.StartAcquisition(err, matching);
+            Assert.AreEqual(ErrorCodeEnum.ActionAborted, err.ErrorCode);
+            Assert.IsNull(_spectrometer.LastStoredAcquisition);
+        }
+
+        [Test]
+        public async Task FirmwareUpdateWithoutAVcommImageStopsBeforeTheReboot()
+        {
+            var linux = (Linux)_spectrometer._iAcquisition;
+            linux.MqxFirmwareFilePath = "Torratra.Instruments.Devices.JSON.txt";
+            linux.VcommFirmwareFilePath = string.Empty;
+
+            var err = await linux.UpdateDeviceFirmware(new ERR(false));
+
+            Assert.IsTrue(err.IsAnError);
+            var log = await DeviceLog();
+            StringAssert.Contains("upload /media/mmcblk0p1/TorraTra_Vybrid.bin", log);
+            StringAssert.DoesNotContain("upload /media/mmcblk0p1/VCOMM_ProcessorCPP", log);
+            StringAssert.DoesNotContain("reboot", log);
+        }
+
+        [Test]
+        public void EncryptedLibraryUploadStopsAtAFailedClearAndNeedsALibraryBeforeItsNames()
+        {
+            var linux = (Linux)_spectrometer._iAcquisition;
+            var folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var library = Path.Combine(folder, "lib.srd");
+                var names = Path.Combine(folder, "lib.txt");
+                File.WriteAllBytes(library, new byte[] { 1, 0xA1, 0 });
+                File.WriteAllText(names, "Library");
+
+                var err = linux.UploadEncryptedLibrary(new[] { names, library });
+                Assert.AreEqual(ErrorCodeEnum.InvalidInputData, err.ErrorCode);
+                Assert.AreNotEqual(ErrorCodeEnum.UploadLibrary, err.ErrorCode);
+
+                // The demo knows no "del" in the library tree, so the clear fails and nothing is
+                // uploaded after it.
+                Assert.IsTrue(linux.UploadEncryptedLibrary(new[] { library, names }).IsAnError);
+                StringAssert.DoesNotContain("upload /torratra/stjapan", DeviceLog().Result);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         [Test]
@@ -140,6 +192,23 @@ namespace MiraCal.Tests
             }
         }
 
+        /// <summary>
+        /// Every command the demo device was sent, read through the log download.
+        /// </summary>
+        private async Task<string> DeviceLog()
+        {
+            var file = Path.GetTempFileName();
+            try
+            {
+                Assert.IsFalse(await _spectrometer.DownloadLogFiles(file));
+                return File.ReadAllText(file);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         private static float[] ResourceIntensities()
         {
             using (var stream = typeof(Spectrometer).Assembly.GetManifestResourceStream("Torratra.Instruments.Devices.JSON.txt"))
@@ -152,7 +221,11 @@ namespace MiraCal.Tests
         [Test]
         public async Task RecentAcquisitionIsListedDownloadedAndDeletedOnOneFolder()
         {
-            var err = await _spectrometer.ListUserLibraryContents(new ERR(false), "Imported_From_Instrument");
+            // A name that climbs out of the user spectra folder is refused before a command is sent.
+            var err = await _spectrometer.DeleteLibrary(new ERR(false), "Imported_From_Instrument/../../../etc");
+            Assert.AreEqual(ErrorCodeEnum.FilePathInvalid, err.ErrorCode);
+
+            err = await _spectrometer.ListUserLibraryContents(new ERR(false), "Imported_From_Instrument");
             var file = _spectrometer.CurrentUserLibraryContents.Single();
             err = await _spectrometer.DownloadUserSpectra(err, "Imported_From_Instrument", file);
             Assert.IsFalse(err.IsAnError, err.ErrorMessage);

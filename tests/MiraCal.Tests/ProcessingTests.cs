@@ -46,6 +46,10 @@ namespace MiraCal.Tests
             }
             // A spectrum with no negative values is not shifted.
             Assert.AreEqual(line[500], smoothed[500], 1e-6);
+
+            // A line longer than 16384 points is smoothed whole.
+            var longLine = Enumerable.Range(0, 20000).Select(i => 1000.0 + 2.0 * i).ToArray();
+            Assert.AreEqual(longLine[19000], Smoothing.SavitzkyGolay(longLine, 15, 15, 0, 3, 0)[19000], 1e-6);
         }
 
         [Test]
@@ -113,6 +117,17 @@ namespace MiraCal.Tests
 
             CollectionAssert.AreEqual(new List<float> { 3, 6, 8 }, average.Intensities);
             Assert.AreEqual(200, average.FirstWavenumber);
+        }
+
+        [Test]
+        public void CarronOfAGroupOfOneSpectrumIsThatSpectrum()
+        {
+            var group = new SpectrumGroup();
+            group.AddChild(new SpectrumItem { FirstWavenumber = 400, Intensities = new List<float> { 2, 4, 6 } });
+
+            var result = ProfilerAlgorithms.CarronAlgorithm(group);
+
+            CollectionAssert.AreEqual(new List<float> { 2, 4, 6 }, result.Intensities);
         }
     }
 }

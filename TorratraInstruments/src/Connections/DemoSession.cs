@@ -116,6 +116,7 @@ namespace Torratra.Instruments.Connections
             {"baselining *\r","\r\n\r\n>" },
             {"int_time auto  *\r","\r\n\r\n>" },
             {"int_time  *\r","\r\n\r\n>" },
+            {"int_time max *\r","\r\n\r\n>" },
             {"averages  *\r","\r\n\r\n>" },
             {"start op *\r","LastAcquisition.json\r\n\r\n>" },
             {"profiler int_time *\r","\r\n\r\n>" },

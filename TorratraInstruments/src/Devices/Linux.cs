@@ -117,6 +117,7 @@ namespace Torratra.Instruments.Devices
         /// </summary>
         public async Task<ERR> StartAcquisition(ERR err, Boolean matching)
         {
+            if (err.IsAnError) return err;
             ERR localErr = new ERR();
             SpectraDownloadFilePath = String.Empty;
             // The start timeout is a 25 s base plus the integration time in milliseconds. For
@@ -204,12 +205,13 @@ namespace Torratra.Instruments.Devices
                                 {
                                     SpectraDownloadFilePath = response.Response;
                                     // The laser, and raster unless Continuous, are switched off
-                                    // only after a successful start. If "start" fails, they are
-                                    // left as they were.
+                                    // after the start. If "start" fails, they are switched off
+                                    // too and the start error is returned.
                                     localErr = TerminateAcquisition();
                                 }
                                 else
                                 {
+                                    TerminateAcquisition();
                                     localErr = response.Error;
                                 }
                             }
@@ -336,6 +338,10 @@ namespace Torratra.Instruments.Devices
                                         if (!err.IsAnError)
                                         {
                                             err = AveragesChange(averages);
+                                            if (!err.IsAnError)
+                                            {
+                                                err = MaxAutoIntegrationTimeSet(maxAutoIntegrationTime);
+                                            }
                                             if (!err.IsAnError)
                                             {
                                                 // IntegrationTime is only updated once every setting
@@ -777,7 +783,7 @@ namespace Torratra.Instruments.Devices
             await Task.Run(() =>
             {
                 string response;
-                Session.SendCommandGetResponse(err, "ls /torratra/userspectra/.recent", out response, ResponseType.StdTerminated, 0, 0);
+                err = Session.SendCommandGetResponse(err, "ls /torratra/userspectra/.recent\r", out response, ResponseType.StdTerminated, 0, 0);
                 if (!err.IsAnError && _rxValidate.RxSubstring(response, 0, 5, out response))
                 {
                     RecentAcquisitionList = response.Split(new[] { '\r', '\n' }).ToList().Where(i => !string.IsNullOrEmpty(i)).ToList();
@@ -895,6 +901,7 @@ namespace Torratra.Instruments.Devices
         {
             return !string.IsNullOrEmpty(name)
                 && name.IndexOfAny(new[] { '\r', '\0' }) < 0
+                && !name.Split('/').Contains("..")
                 && !pruneStrings.Any(s => name.Contains(s));
         }
 
@@ -1286,14 +1293,14 @@ namespace Torratra.Instruments.Devices
                             }
                             else
                             {
-                                // The access file of the other tree is deleted in this branch.
+                                // The rejected access file of this tree is deleted in this branch.
                                 switch (byteArray[1])
                                 {
                                     case 0xA0:
                                         {
                                             await Task.Run(() =>
                                             {
-                                                err = Session.SendCommandGetResponse(err, "del /torratra/wysri/access_file.acc\r", out response, ResponseType.StdTerminated, 0, 0);
+                                                err = Session.SendCommandGetResponse(err, "del /torratra/stjapan/access_file.acc\r", out response, ResponseType.StdTerminated, 0, 0);
                                             });
 
                                             break;
@@ -1302,7 +1309,7 @@ namespace Torratra.Instruments.Devices
                                         {
                                             await Task.Run(() =>
                                             {
-                                                err = Session.SendCommandGetResponse(err, "del /torratra/stjapan/access_file.acc\r", out response, ResponseType.StdTerminated, 0, 0);
+                                                err = Session.SendCommandGetResponse(err, "del /torratra/wysri/access_file.acc\r", out response, ResponseType.StdTerminated, 0, 0);
                                             });
 
                                             break;
@@ -1622,10 +1629,16 @@ namespace Torratra.Instruments.Devices
                         directoryDeleted = true;
                     }
 
-                    err = UploadFile(byteArray, filepath);
+                    if (!err.IsAnError)
+                    {
+                        err = UploadFile(byteArray, filepath);
+                    }
                 }
 
-                err = Session.StandardTerminated("generate_crypt", new TimeSpan(0, 0, 30)).Error;
+                if (!err.IsAnError)
+                {
+                    err = Session.StandardTerminated("generate_crypt", new TimeSpan(0, 0, 30)).Error;
+                }
             }
             catch (Exception ex)
             {
@@ -1681,7 +1694,8 @@ namespace Torratra.Instruments.Devices
                 {
                     // Each embedded resource is loaded into EmbeddedResource and uploaded
                     // immediately. The two loads share that one buffer, so this order must be
-                    // kept. An empty path leaves the previous buffer in place.
+                    // kept. An empty path empties the buffer and stops the update before the
+                    // reboot.
                     err = await EmbeddedResourceToByteArray(err, MqxFirmwareFilePath);
                     err = await UploadFile(err, EmbeddedResource, "/media/mmcblk0p1/TorraTra_Vybrid.bin");
 
@@ -1719,8 +1733,14 @@ namespace Torratra.Instruments.Devices
 
         private async Task<ERR> EmbeddedResourceToByteArray(ERR err, string resourcePath)
         {
-            if (err.IsAnError || string.IsNullOrEmpty(resourcePath))
+            if (err.IsAnError)
             {
+                return err;
+            }
+            if (string.IsNullOrEmpty(resourcePath))
+            {
+                EmbeddedResource = null;
+                err.SetError(ErrorCodeEnum.InvalidData);
                 return err;
             }
 

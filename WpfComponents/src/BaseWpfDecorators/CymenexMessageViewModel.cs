@@ -226,6 +226,8 @@ namespace WpfComponents.BaseWpfDecorators
             }
 
             window.Opacity = 0.5;
+            // Closing by the title bar's close button restores the owner as well.
+            _cymenexMessage.Closed += (s, e) => window.Opacity = 1;
 
             // Show returns at once; the caller must later call CloseDialog or rely on a button to
             // restore the owner's opacity.

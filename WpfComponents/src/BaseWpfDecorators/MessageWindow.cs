@@ -25,6 +25,14 @@ namespace WpfComponents.BaseWpfDecorators
                 if (this.DataContext is IiCloseable)
                     (this.DataContext as IiCloseable).RequestClose += (_, __) => { this.Close(); };
             };
+
+            // The title bar's close button and Alt+F4 bypass the view model's commands, so the
+            // main window that the view model dimmed and made unfocusable is restored here too.
+            this.Closed += (s, e) =>
+            {
+                Application.Current.MainWindow.Opacity = 1;
+                Application.Current.MainWindow.Focusable = true;
+            };
         }
 
 

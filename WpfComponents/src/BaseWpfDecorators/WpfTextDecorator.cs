@@ -199,10 +199,9 @@ namespace WpfComponents.BaseWpfDecorators
         public bool ErrorState { get; set; }
 
         /// <summary>
-        /// An existing error state fails validation before the validator runs, so an error set by
-        /// UpdateError persists until it is cleared.
+        /// Runs the validator on the current text.
         /// </summary>
-        private bool ValidateText => !ErrorState && ValidateTextFunc(Text);
+        private bool ValidateText => ValidateTextFunc(Text);
 
         /// <summary>
         /// If the user nor ValidateTextFunc is assigned, Default is used
@@ -228,8 +227,7 @@ namespace WpfComponents.BaseWpfDecorators
                 {
                     if (!ValidateText)
                     {
-                        // Once this sets ErrorState to true, ValidateText fails on every later
-                        // read, so the error sticks until ClearError or UpdateError resets it.
+                        // ErrorState follows the last validation: valid text clears it below.
                         ErrorState = true;
                         return ValidateTextMessage;
                     }

@@ -684,13 +684,12 @@ namespace Torratra.Records
                 {
                     startPos2 = _currentFirstWavenumber - item.FirstWavenumber;
                 }
-                // The loop runs over sample offsets, yet it indexes the correlation array.
-                for (int i = startPos2; i < length + startPos2; i++)
+                for (int i = startPos1; i < length + startPos1; i++)
                 {
                     pointsChartC.Add(new DataPoint(_currentFirstWavenumber + i / item.ResolutionFactor - startPos1,
                         correlation.Intensities[i]));
                 }
-                for (int i = startPos1; i < length + startPos1; i++)
+                for (int i = startPos2; i < length + startPos2; i++)
                 {
                     pointsChartS.Add(new DataPoint(_currentFirstWavenumber + i / item.ResolutionFactor - startPos2,
                         item.Intensities[i]));
