@@ -75,14 +75,15 @@ namespace Torratra.Processing
 
                 retVal.Intensities = new List<float>(sIC);
                 var resultIntensities = new List<double>(sIC);
+                // The prefactor is the ratio of the largest mean to the largest spread, so the
+                // strongest spread point is scaled up to the height of the strongest mean.
+                // Example: max average 1000, max stdev 200 gives a factor of 5, so each point
+                // becomes average minus 5 times its spread. If every spectrum is identical, for
+                // example a group of one, there is no spread and the average is kept.
+                var prefactor = stdevs.Max() == 0 ? 0 : averages.Max() / stdevs.Max();
                 for (int i = 0; i < sIC; i++)
                 {
-                    // The prefactor is the ratio of the largest mean to the largest spread, so the
-                    // strongest spread point is scaled up to the height of the strongest mean.
-                    // Example: max average 1000, max stdev 200 gives a factor of 5, so each point
-                    // becomes average minus 5 times its spread. If every spectrum is identical,
-                    // for example a group of one, there is no spread and the average is kept.
-                    resultIntensities.Add(stdevs.Max() == 0 ? averages[i] : averages[i] - stdevs[i] * (averages.Max() / stdevs.Max()));
+                    resultIntensities.Add(averages[i] - stdevs[i] * prefactor);
                 }
 
                 if (smooth)
